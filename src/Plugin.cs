@@ -70,7 +70,7 @@ namespace ForgeOfEnchantment
         private void OnDestroy()
         {
             // Null when Awake threw before the Harmony instance was created.
-            _harmony?.UnpatchSelf();
+            _harmony?.UnpatchAll(PluginGuid);
         }
     }
 }

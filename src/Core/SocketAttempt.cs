@@ -41,7 +41,7 @@ namespace ForgeOfEnchantment.Core
             // With no break band, every non-success is a plain failure.
             return odds.BreakChance <= 0f || odds.SuccessChance + odds.FailChance >= roll
                 ? SocketOutcome.Failed
-                : SocketOutcome.Broken;
+                : SocketOutcome.Broke;
         }
     }
 }

@@ -32,8 +32,8 @@ namespace ForgeOfEnchantment.Core
             Scars = scars;
         }
 
-        public static TrophySocket Set(string trophyPrefab, int rarity, EffectPick? effect,
-            float roll, int scars = 0) =>
+        public static TrophySocket Set(string trophyPrefab, int rarity, EffectPick? effect = null,
+            float roll = 0f, int scars = 0) =>
             new TrophySocket(trophyPrefab, rarity, effect, NoCandidates, roll, scars);
 
         public static TrophySocket Pending(string trophyPrefab, int rarity,

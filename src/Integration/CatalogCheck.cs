@@ -3,8 +3,6 @@ using System.Linq;
 using ForgeOfEnchantment.Core;
 using ForgeOfEnchantment.Core.Catalogs;
 using ItemDrop = global::ItemDrop;
-using ObjectDB = global::ObjectDB;
-using ZNetScene = global::ZNetScene;
 
 namespace ForgeOfEnchantment.Integration
 {

@@ -24,7 +24,7 @@ namespace ForgeOfEnchantment.Integration
         {
             // Creation waits for the vanilla prefabs. CreateFrom is also reached from another
             // hook, so either path may run first.
-            SeldaTra.Content.GameData.VanillaPrefabsReady += CreateFromZNetScene;
+            M2Core.Content.GameData.VanillaPrefabsReady += CreateFromZNetScene;
         }
 
         public static bool IsForge(CraftingStation station) =>
@@ -39,18 +39,18 @@ namespace ForgeOfEnchantment.Integration
             // The first successful call wins. Later calls, from either path, change nothing.
             if (Prefab != null || source == null) return;
 
-            Prefab = SeldaTra.Content.Prefabs.Clone(source, PrefabName);
+            Prefab = M2Core.Content.Prefabs.Clone(source, PrefabName);
             // Configuration happens before registration, so the registered prefab already carries
             // the forge settings and marker.
             Configure(Prefab);
-            SeldaTra.Content.Prefabs.Register(Prefab);
+            M2Core.Content.Prefabs.Register(Prefab);
             Plugin.Log.LogInfo($"Forge prefab created from '{source.name}'.");
         }
 
         static void CreateFromZNetScene()
         {
             if (Prefab != null) return;
-            GameObject source = SeldaTra.Content.Prefabs.Find(VanillaStationPrefab);
+            GameObject source = M2Core.Content.Prefabs.Find(VanillaStationPrefab);
             if (source == null)
             {
                 Plugin.Log.LogDebug("'UpgradeStation' not loaded yet; the forge is created from the location asset instead.");

@@ -17,6 +17,12 @@ namespace ForgeOfEnchantment.Integration
         /// </summary>
         static readonly Dictionary<string, Recipe> Cache = new();
 
+        /// <summary>
+        /// Recipes built before the forge prefab and the cost items exist are dropped once the
+        /// game's prefabs and ObjectDB are ready.
+        /// </summary>
+        public static void Register() => M2Core.Content.GameData.ObjectDbReady += Cache.Clear;
+
         public static Recipe Get(ItemDrop.ItemData item, int socketIndex) =>
             GetOrCreate(item, "#" + socketIndex, () => BuildRequirements(ForgeBalance.CostsForSocket(socketIndex)));
 

@@ -1,6 +1,6 @@
 using ForgeOfEnchantment.Integration;
 using HarmonyLib;
-using SeldaTra.UI;
+using M2Core.UI;
 
 namespace ForgeOfEnchantment.Patches
 {

@@ -115,6 +115,34 @@ namespace ForgeOfEnchantment.UI
         }
 
         /// <summary>
+        /// One row a group, top down: the group's head with its stage (and the previewed one), and,
+        /// while expanded, its worn trophies.
+        /// </summary>
+        private static void Build(bool expanded)
+        {
+            UiKit.DestroyChildren(s_content);
+            ForgeCatalog catalog = ForgeCatalog.Current;
+            HuntGroupStanding now = SocketEffectService.Current.HuntGroups;
+            HuntGroupStanding after = s_preview != null ? s_preview.After : now;
+            Dictionary<HuntGroup, List<string>> worn = HuntGroupForecast.Worn();
+            for (int i = 0; i < Groups.Length; i++)
+            {
+                HuntGroup group = Groups[i];
+                RectTransform row = UiKit.Container("foe_hunt_row", s_content);
+                row.anchorMin = row.anchorMax = row.pivot = new Vector2(1f, 1f);
+                row.sizeDelta = new Vector2(HeadSize, HeadSize);
+                row.anchoredPosition = new Vector2(0f, -i * (HeadSize + RowGap));
+                HuntGroupSlot head = HuntGroupSlot.Build(row, HeadSize, group);
+                head.Rect.anchorMin = head.Rect.anchorMax = head.Rect.pivot = new Vector2(1f, 0.5f);
+                head.Rect.anchoredPosition = Vector2.zero;
+                head.Show(group, now, after.Stage(group));
+                if (!expanded) continue;
+                List<string> trophies = worn.TryGetValue(group, out List<string> list) ? list : new List<string>();
+                Trophies(row, group, trophies, InGroup(s_preview?.Added, group), after, catalog);
+            }
+        }
+
+        /// <summary>
         /// Lays out current trophies, then previewed additions, then empty slots up to the last
         /// threshold. It marks the slots at the first three thresholds. With thresholds [2,4,6] and
         /// stage 1, slots 1, 3 and 5 are tinted: slot 1 fully, the other two at 0.65 alpha. This

@@ -1,5 +1,5 @@
 using ForgeOfEnchantment.Style;
-using SeldaTra.UI;
+using M2Core.UI;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
@@ -40,8 +40,8 @@ namespace ForgeOfEnchantment.UI
         /// scaled to fit, with its input stripped.
         /// </summary>
         public static RectTransform Create(Transform parent, float size,
-                                           Sprite trophyIcon, int quality, Color? groupColor,
-                                           UnityAction onClick, int scars = 0)
+                                           Sprite trophyIcon, int quality = 0, Color? groupColor = null,
+                                           UnityAction onClick = null, int scars = 0)
         {
             // Requires InventoryGui.instance to exist; the grid's slot prefab is the template.
             var prefab = InventoryGui.instance.m_playerGrid.m_elementPrefab;

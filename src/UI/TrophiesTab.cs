@@ -328,8 +328,8 @@ internal sealed class TrophiesTab : ForgeTabMode
         if (!EffectsWait(item))
             Compendium.Teach(
                 ForgeBalance.SynergiesEnabled && ItemTraits.Slot(item).GetValueOrDefault() == ItemSlot.Cape
-                    ? Compendium.Topic.CapeTrophy
-                    : Compendium.Topic.HelmetTrophy);
+                    ? Compendium.Topic.Synergies
+                    : Compendium.Topic.HuntGroups);
         return true;
     }
 

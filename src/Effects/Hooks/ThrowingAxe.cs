@@ -2,7 +2,7 @@ namespace ForgeOfEnchantment.Effects.Hooks;
 
 using System.Collections.Generic;
 using System;
-using SeldaTra.Content;
+using M2Core.Content;
 using HarmonyLib;
 using ForgeOfEnchantment.Core;
 using UnityEngine;

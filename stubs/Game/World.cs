@@ -1,0 +1,207 @@
+// Stand-in for the game's world: Game, wind and ships, minimap, biomes, locations, choppable and minable things, sound and trail holders (game, not rebuilt).
+using System;
+using System.Collections.Generic;
+using System.Runtime.CompilerServices;
+using UnityEngine;
+
+public class Game : MonoBehaviour
+{
+    public static Game instance;
+    public static int m_worldLevel;
+    public static float m_durabilityRate = 1f;
+
+    void Awake() => instance = this;
+
+    /// <summary>The world session begins (the host has set up the rest already).</summary>
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public void Start() { }
+
+    public int ScaleDrops(GameObject drop, int amountMin, int amountMax) => UnityEngine.Random.Range(amountMin, amountMax);
+}
+
+public class EnvMan : MonoBehaviour
+{
+    public static EnvMan instance;
+    public Vector3 m_windDir = Vector3.forward;
+
+    void Awake() => instance = this;
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public Vector3 GetWindDir() => m_windDir;
+}
+
+public class ShipControlls : MonoBehaviour
+{
+    public long m_user;
+    public long GetUser() => m_user;
+}
+
+/// <summary>A ship sails by the wind: the more it blows from behind, the more force.</summary>
+public class Ship : MonoBehaviour
+{
+    public ShipControlls m_shipControlls;
+    public List<Player> m_players = new();
+    public float m_sailForceFactor = 0.1f;
+    public Vector3 m_sailForce;
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public float GetWindAngle() => Mathf.Acos(Mathf.Clamp(Vector3.Dot(transform.forward, EnvMan.instance.GetWindDir().normalized), -1f, 1f)) * Mathf.Rad2Deg;
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public float GetWindAngleFactor() => Mathf.Lerp(0.2f, 1f, 1f - GetWindAngle() / 180f);
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public Vector3 GetSailForce(float sailSize, float dt) => EnvMan.instance.GetWindDir() * (sailSize * m_sailForceFactor * GetWindAngleFactor());
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public void UpdateSail() => m_sailForce = GetSailForce(1f, Time.fixedDeltaTime);
+
+    void Update() => UpdateSail();
+}
+
+/// <summary>The map: a grid of explored cells around the world's centre; the local player explores as they go.</summary>
+public class Minimap : MonoBehaviour
+{
+    public class LocationSpriteData
+    {
+        public string m_name;
+        public Sprite m_icon;
+    }
+
+    public static Minimap instance;
+    public List<LocationSpriteData> m_locationIcons = new();
+    public float m_exploreRadius = 100f, m_pixelSize = 64f;
+    public int m_textureSize = 256;
+    public bool[] m_explored;
+
+    void Awake() => instance = this;
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public void Start() => m_explored = new bool[m_textureSize * m_textureSize];
+
+    void Update()
+    {
+        if (Player.m_localPlayer) Explore(Player.m_localPlayer.transform.position, m_exploreRadius);
+    }
+
+    /// <summary>Marks the cells within <paramref name="radius"/> of <paramref name="p"/>; true when any was new.</summary>
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public bool Explore(Vector3 p, float radius)
+    {
+        int r = Mathf.CeilToInt(radius / m_pixelSize), cx = Mathf.FloorToInt(p.x / m_pixelSize) + m_textureSize / 2, cy = Mathf.FloorToInt(p.z / m_pixelSize) + m_textureSize / 2;
+        bool any = false;
+        for (int y = Math.Max(0, cy - r); y <= Math.Min(m_textureSize - 1, cy + r); y++)
+            for (int x = Math.Max(0, cx - r); x <= Math.Min(m_textureSize - 1, cx + r); x++)
+                if (new Vector2(x - cx, y - cy).magnitude * m_pixelSize <= radius && !m_explored[y * m_textureSize + x])
+                    any = m_explored[y * m_textureSize + x] = true;
+        return any;
+    }
+}
+
+public class Heightmap : MonoBehaviour
+{
+    [Flags] public enum Biome { None = 0, Meadows = 1, Swamp = 2, Mountain = 4, BlackForest = 8, Plains = 16, AshLands = 32, DeepNorth = 64, Ocean = 256, Mistlands = 512 }
+    [Flags] public enum BiomeArea { Edge = 1, Median = 2, Everything = 3 }
+}
+
+/// <summary>The stand-in world has one biome everywhere (<see cref="m_biome"/>, set by the host).</summary>
+public class WorldGenerator
+{
+    public static WorldGenerator instance;
+    public Heightmap.Biome m_biome = Heightmap.Biome.Meadows;
+    public Heightmap.Biome GetBiome(Vector3 point) => m_biome;
+}
+
+public class Location : MonoBehaviour
+{
+    public bool m_clearArea = true;
+    public float m_exteriorRadius = 20f;
+}
+
+/// <summary>A set of the game's locations; ZoneSystem gathers all of them.</summary>
+public class LocationList : MonoBehaviour
+{
+    static readonly List<LocationList> s_allLocationLists = new();
+    public List<ZoneSystem.ZoneLocation> m_locations = new();
+
+    void Awake() => s_allLocationLists.Add(this);
+    void OnDestroy() => s_allLocationLists.Remove(this);
+    public static List<LocationList> GetAllLocationLists() => s_allLocationLists;
+}
+
+public class RuneStone : MonoBehaviour { }
+
+/// <summary>Something hit until destroyed, then its drops fall. The game's trees, logs, rocks and destructibles work so.</summary>
+public class Destructible : MonoBehaviour
+{
+    public float m_health = 10f;
+    public DropTable m_dropWhenDestroyed = new();
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public void RPC_Damage(long sender, HitData hit) => Hit(this, ref m_health, m_dropWhenDestroyed, hit);
+
+    public static void Hit(Component target, ref float health, DropTable drops, HitData hit)
+    {
+        if (health <= 0f) return;
+        health -= hit.GetTotalDamage();
+        if (health > 0f) return;
+        foreach (GameObject drop in drops.GetDropList()) Instantiate(drop, target.transform.position, Quaternion.identity);
+        Destroy(target.gameObject);
+    }
+}
+
+public class TreeBase : MonoBehaviour
+{
+    public float m_health = 100f;
+    public DropTable m_dropWhenDestroyed = new();
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public void RPC_Damage(long sender, HitData hit) => Destructible.Hit(this, ref m_health, m_dropWhenDestroyed, hit);
+}
+
+public class TreeLog : MonoBehaviour
+{
+    public float m_health = 60f;
+    public DropTable m_dropWhenDestroyed = new();
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public void RPC_Damage(long sender, HitData hit) => Destructible.Hit(this, ref m_health, m_dropWhenDestroyed, hit);
+}
+
+public class MineRock : MonoBehaviour
+{
+    public float m_health = 100f;
+    public DropTable m_dropItems = new();
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public void RPC_Hit(long sender, HitData hit, int hitAreaIndex) => Destructible.Hit(this, ref m_health, m_dropItems, hit);
+}
+
+public class MineRock5 : MonoBehaviour
+{
+    public float m_health = 100f;
+    public DropTable m_dropItems = new();
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public void RPC_Damage(long sender, HitData hit) => Destructible.Hit(this, ref m_health, m_dropItems, hit);
+}
+
+public class ZSFX : MonoBehaviour
+{
+    public AudioClip[] m_audioClips = new AudioClip[0];
+    public float m_minPitch = 1f, m_maxPitch = 1f, m_minVol = 1f, m_maxVol = 1f;
+}
+
+public class MeleeWeaponTrail : MonoBehaviour
+{
+    public Color[] _colors;
+}
+
+/// <summary>A rope drawn from its object to a peer's (the harpoon's line).</summary>
+public class LineConnect : MonoBehaviour
+{
+    public ZNetView m_peer;
+    public float m_slack;
+    public void SetPeer(ZNetView peer) => m_peer = peer;
+    public void SetSlack(float slack) => m_slack = slack;
+}

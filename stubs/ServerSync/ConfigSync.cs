@@ -1,0 +1,67 @@
+// Stand-in for the ServerSync library (server values reach clients and stay locked there; small replacement).
+using System;
+using System.Collections.Generic;
+using BepInEx.Configuration;
+using BepInEx.Logging;
+
+namespace ServerSync
+{
+    public sealed class SyncedConfigEntry<T>(ConfigEntry<T> entry)
+    {
+        public ConfigEntry<T> SourceConfig { get; } = entry;
+    }
+
+    public sealed class ConfigSync
+    {
+        static readonly List<ConfigSync> s_all = new();
+        static readonly ManualLogSource Log = new("ServerSync");
+        readonly Dictionary<string, ConfigEntryBase> _entries = new();
+        readonly Dictionary<ConfigEntryBase, object> _server = new();
+        public string Name { get; }
+        public string DisplayName, CurrentVersion, MinimumRequiredVersion;
+        public bool ModRequired, IsLocked;
+
+        /// <summary>True until values are received from a server.</summary>
+        public static bool IsSourceOfTruth { get; private set; } = true;
+
+        public ConfigSync(string name)
+        {
+            Name = name;
+            s_all.Add(this);
+        }
+
+        public SyncedConfigEntry<T> AddConfigEntry<T>(ConfigEntry<T> entry)
+        {
+            _entries[entry.Definition.Section + "/" + entry.Definition.Key] = entry;
+            // While locked, a local change to a value the server sent is put back.
+            entry.SettingChanged += (_, _) =>
+            {
+                if (IsLocked && _server.TryGetValue(entry, out object v) && !Equals(entry.BoxedValue, v)) entry.BoxedValue = v;
+            };
+            return new SyncedConfigEntry<T>(entry);
+        }
+
+        /// <summary>This host as a client receiving the server's values ("section/key" → value). False (logged) when
+        /// this client's version is below the server's minimum or the server's below this client's.</summary>
+        public static bool ApplyFromServer(IDictionary<string, string> values, string serverVersion, string serverMinimumVersion)
+        {
+            foreach (ConfigSync sync in s_all)
+                if (new Version(sync.CurrentVersion) < new Version(serverMinimumVersion) || new Version(serverVersion) < new Version(sync.MinimumRequiredVersion))
+                {
+                    Log.LogError($"{sync.DisplayName} {sync.CurrentVersion} refused: the server has {serverVersion} and needs {serverMinimumVersion}, this client needs {sync.MinimumRequiredVersion}.");
+                    return false;
+                }
+            IsSourceOfTruth = false;
+            foreach (ConfigSync sync in s_all)
+                foreach (var kv in values)
+                    if (sync._entries.TryGetValue(kv.Key, out ConfigEntryBase entry))
+                    {
+                        sync._server.Remove(entry);
+                        entry.SetSerializedValue(kv.Value);
+                        sync._server[entry] = entry.BoxedValue;
+                    }
+            Log.LogInfo($"Received {values.Count} configs from the server.");
+            return true;
+        }
+    }
+}

@@ -91,6 +91,8 @@ namespace BepInEx.Configuration
             }
         }
 
+        public ConfigEntryBase this[string section, string key] => _entries.Find(e => e.Definition.Section == section && e.Definition.Key == key);
+
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description) =>
             Bind(section, key, defaultValue, new ConfigDescription(description));
 

@@ -1,0 +1,232 @@
+// The game world's stand-in: the prefabs the plug-in and its data name, the registries, the server
+// and the local player.
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using ItemType = ItemDrop.ItemData.ItemType;
+using Object = UnityEngine.Object;
+
+namespace ForgeHost;
+
+public static class World
+{
+    /// <summary>Prefabs live under an inactive holder, so they never wake; copies do.</summary>
+    public static readonly GameObject Prefabs = Inactive("_prefabs");
+    public static readonly List<GameObject> Items = new(), All = new();
+    public static readonly List<Recipe> Recipes = new();
+
+    static GameObject Inactive(string name) { var go = new GameObject(name); go.SetActive(false); return go; }
+
+    public static GameObject New(string name, params Type[] components)
+    {
+        var go = new GameObject(name);
+        go.transform.SetParent(Prefabs.transform);
+        foreach (Type type in components) go.AddComponent(type);
+        All.Add(go);
+        return go;
+    }
+
+    static Sprite Icon(string name) { var s = Sprite.Create(null, default, default); s.name = name; return s; }
+
+    public static ItemDrop Item(string name, ItemType type, string display, Action<ItemDrop.ItemData.SharedData> setup = null)
+    {
+        GameObject go = New(name, typeof(ZNetView), typeof(ItemDrop));
+        new GameObject("attach").transform.SetParent(go.transform);
+        new GameObject("model", typeof(MeshRenderer)).transform.SetParent(go.transform);
+        ItemDrop drop = go.GetComponent<ItemDrop>();
+        var shared = drop.m_itemData.m_shared;
+        shared.m_name = display;
+        shared.m_itemType = type;
+        shared.m_icons = new[] { Icon(name) };
+        shared.m_maxStackSize = type is ItemType.Material or ItemType.Consumable ? 50 : 1;
+        shared.m_useDurability = type is not (ItemType.Material or ItemType.Trophy or ItemType.Consumable);
+        if (type == ItemType.Trophy) shared.m_maxStackSize = 20;
+        setup?.Invoke(shared);
+        drop.m_itemData.m_durability = shared.m_maxDurability;
+        Items.Add(go);
+        return drop;
+    }
+
+    static void Recipe(ItemDrop item, string station, params (string item, int amount)[] resources)
+    {
+        Recipe recipe = ScriptableObject.CreateInstance<Recipe>();
+        recipe.name = "Recipe_" + item.name;
+        recipe.m_item = item;
+        recipe.m_craftingStation = Station(station);
+        recipe.m_repairStation = recipe.m_craftingStation;
+        recipe.m_resources = Array.ConvertAll(resources, r => new Piece.Requirement
+        {
+            m_resItem = Items.Find(i => i.name == r.item).GetComponent<ItemDrop>(), m_amount = r.amount, m_amountPerLevel = r.amount / 2
+        });
+        Recipes.Add(recipe);
+    }
+
+    public static CraftingStation Station(string name) => All.Find(g => g.name == name)?.GetComponentInChildren<CraftingStation>(true);
+
+    static GameObject StationPrefab(string name, string display)
+    {
+        GameObject go = New(name, typeof(ZNetView), typeof(Piece), typeof(CraftingStation), typeof(WearNTear));
+        go.GetComponent<CraftingStation>().m_name = display;
+        new GameObject("model", typeof(MeshRenderer)).transform.SetParent(go.transform);
+        return go;
+    }
+
+    static void Damage(ItemDrop item, float slash = 0, float blunt = 0, float pierce = 0, float fire = 0, float frost = 0,
+        float lightning = 0, float poison = 0, float spirit = 0, float chop = 0, float pickaxe = 0)
+        => item.m_itemData.m_shared.m_damages = new HitData.DamageTypes
+        {
+            m_slash = slash, m_blunt = blunt, m_pierce = pierce, m_fire = fire, m_frost = frost,
+            m_lightning = lightning, m_poison = poison, m_spirit = spirit, m_chop = chop, m_pickaxe = pickaxe
+        };
+
+    /// <summary>Every prefab: materials, gear, trophies, creatures with their drops, stations and the ruin.</summary>
+    public static void Build()
+    {
+        StationPrefab("piece_workbench", "$piece_workbench");
+        StationPrefab("UpgradeStation", "$piece_artisanstation").GetComponent<CraftingStation>().m_upgrader = true;
+        Item("Wood", ItemType.Material, "Wood");
+        Item("Bronze", ItemType.Material, "Bronze");
+        Item("MushroomYellow", ItemType.Material, "Yellow mushroom");
+        Item("Thunderstone", ItemType.Material, "Thunder stone");
+        Item("CookedMeat", ItemType.Consumable, "Cooked meat", s => { s.m_food = 30; s.m_foodStamina = 10; s.m_foodBurnTime = 1200; });
+
+        void Weapon(string name, ItemType type, string display, Skills.SkillType skill, Action<ItemDrop> more)
+        {
+            ItemDrop item = Item(name, type, display, s => { s.m_skillType = skill; s.m_maxQuality = 4; s.m_maxDurability = 100; });
+            more(item);
+        }
+        Weapon("SwordIron", ItemType.OneHandedWeapon, "Iron sword", Skills.SkillType.Swords, i => Damage(i, slash: 55));
+        Weapon("AxeBronze", ItemType.OneHandedWeapon, "Bronze axe", Skills.SkillType.Axes, i => Damage(i, slash: 30, chop: 40));
+        Weapon("MaceSilver", ItemType.OneHandedWeapon, "Frostner", Skills.SkillType.Clubs, i => Damage(i, blunt: 60, frost: 20, spirit: 20));
+        Weapon("KnifeBlackMetal", ItemType.OneHandedWeapon, "Black metal knife", Skills.SkillType.Knives, i => Damage(i, slash: 30, pierce: 30, poison: 10));
+        Weapon("PickaxeIron", ItemType.TwoHandedWeapon, "Iron pickaxe", Skills.SkillType.Pickaxes, i => Damage(i, pierce: 10, pickaxe: 40));
+        Weapon("Bow", ItemType.Bow, "Crude bow", Skills.SkillType.Bows, i => { Damage(i, pierce: 20); i.m_itemData.m_shared.m_attack.m_drawDurationMin = 2f; });
+        Weapon("CrossbowArbalest", ItemType.Bow, "Arbalest", Skills.SkillType.Crossbows, i =>
+        { Damage(i, pierce: 120); i.m_itemData.m_shared.m_attack.m_requiresReload = true; i.m_itemData.m_shared.m_attack.m_reloadTime = 3f; });
+        Weapon("StaffFireball", ItemType.TwoHandedWeapon, "Staff of embers", Skills.SkillType.ElementalMagic, i =>
+        { Damage(i, blunt: 10, fire: 80, lightning: 10); i.m_itemData.m_shared.m_attack.m_attackEitr = 35f; });
+        Weapon("StaffSkeleton", ItemType.TwoHandedWeapon, "Dead raiser", Skills.SkillType.BloodMagic, i => i.m_itemData.m_shared.m_attack.m_attackHealth = 20f);
+        Weapon("SpearChitin", ItemType.OneHandedWeapon, "Abyssal harpoon", Skills.SkillType.Spears, i =>
+        { Damage(i, pierce: 25); i.m_itemData.m_shared.m_attackStatusEffect = ScriptableObject.CreateInstance<SE_Harpooned>(); });
+        Weapon("SpearFlint", ItemType.OneHandedWeapon, "Flint spear", Skills.SkillType.Spears, i => Damage(i, pierce: 20));
+        Weapon("Torch", ItemType.Torch, "Torch", Skills.SkillType.Clubs, i => { Damage(i, blunt: 5, fire: 15); i.m_itemData.m_shared.m_durabilityDrain = 1f; });
+        Weapon("BowDraugrFang", ItemType.Bow, "Draugr fang", Skills.SkillType.Bows, i =>
+        {
+            Damage(i, pierce: 50, poison: 20);
+            var bow = new GameObject("DraugrFangBow"); bow.transform.SetParent(i.transform.Find("attach"));
+            new GameObject("Particle System", typeof(ParticleSystem)).transform.SetParent(bow.transform);
+        });
+        Item("ShieldWood", ItemType.Shield, "Wood shield", s => { s.m_blockPower = 10; s.m_maxQuality = 3; });
+        Item("HelmetBronze", ItemType.Helmet, "Bronze helmet", s => { s.m_armor = 4; s.m_maxQuality = 4; });
+        Item("ArmorBronzeChest", ItemType.Chest, "Bronze plate cuirass", s => { s.m_armor = 8; s.m_maxQuality = 4; });
+        Item("ArmorIronLegs", ItemType.Legs, "Iron greaves", s => { s.m_armor = 20; s.m_movementModifier = -0.05f; s.m_maxQuality = 4; });
+        Item("CapeDeerHide", ItemType.Shoulder, "Deer hide cape", s => { s.m_armor = 1; s.m_maxQuality = 4; });
+        Item("BeltStrength", ItemType.Utility, "Megingjord", s => s.m_useDurability = false);
+        Item("TrinketBronzeHealth", ItemType.Trinket, "Bronze trinket", s => s.m_useDurability = false);
+
+        GameObject repair = New("piece_repair", typeof(Piece));
+        repair.GetComponent<Piece>().m_repairPiece = true;
+        PieceTable hammerPieces = New("_HammerPieceTable", typeof(PieceTable)).GetComponent<PieceTable>();
+        hammerPieces.m_pieces = new List<GameObject> { repair };
+        Item("Hammer", ItemType.Tool, "Hammer", s => { s.m_buildPieces = hammerPieces; s.m_attack.m_attackStamina = 5f; });
+
+        foreach (var (item, station, res) in new (string, string, (string, int)[])[]
+        {
+            ("SwordIron", "piece_workbench", new[] { ("Wood", 2), ("Bronze", 20) }),
+            ("AxeBronze", "piece_workbench", new[] { ("Wood", 4), ("Bronze", 8) }),
+            ("HelmetBronze", "piece_workbench", new[] { ("Bronze", 5) }),
+            ("ArmorBronzeChest", "piece_workbench", new[] { ("Bronze", 5) }),
+            ("ArmorIronLegs", "piece_workbench", new[] { ("Bronze", 20) }),
+            ("CapeDeerHide", "piece_workbench", new[] { ("Wood", 4) }),
+            ("ShieldWood", "piece_workbench", new[] { ("Wood", 10) }),
+            ("Bow", "piece_workbench", new[] { ("Wood", 10) }),
+            ("Hammer", "piece_workbench", new[] { ("Wood", 3) }),
+        })
+            Recipe(Items.Find(i => i.name == item).GetComponent<ItemDrop>(), station, res);
+
+        GameObject ragdoll = New("creature_ragdoll", typeof(ZNetView), typeof(Ragdoll));
+        ragdoll.GetComponent<Ragdoll>().m_dropItems = true;
+        foreach (var (creature, trophy, ragdolls) in Creatures)
+        {
+            ItemDrop drop = Items.Find(i => i.name == trophy)?.GetComponent<ItemDrop>()
+                ?? Item(trophy, ItemType.Trophy, trophy.Replace("Trophy", "") + " trophy");
+            GameObject go = New(creature, typeof(ZNetView), typeof(Character), typeof(CharacterDrop));
+            go.GetComponent<Character>().m_name = creature;
+            go.GetComponent<Character>().m_health = 50f;
+            go.GetComponent<CharacterDrop>().m_drops.Add(new CharacterDrop.Drop { m_prefab = drop.gameObject, m_chance = 0.1f });
+            if (ragdolls) go.GetComponent<Character>().m_deathEffects.m_effectPrefabs = new[] { new EffectList.EffectData { m_prefab = ragdoll } };
+        }
+        Item("TrophyFrostTroll", ItemType.Trophy, "Frost troll trophy");
+
+        GameObject rock = New("rock4_copper", typeof(ZNetView), typeof(MineRock));
+        rock.GetComponent<MineRock>().m_dropItems.m_drops.Add(new DropTable.DropData { m_item = Items.Find(i => i.name == "Bronze"), m_stackMin = 2, m_stackMax = 2 });
+        GameObject tree = New("Beech1", typeof(ZNetView), typeof(TreeBase));
+        tree.GetComponent<TreeBase>().m_dropWhenDestroyed.m_drops.Add(new DropTable.DropData { m_item = Items.Find(i => i.name == "Wood"), m_stackMin = 3, m_stackMax = 3 });
+
+        New("flintspear_projectile", typeof(ZNetView), typeof(Projectile));
+        New("vfx_Harpooned", typeof(LineConnect));
+        New("Pickable_GlowWorm", typeof(AudioSource));
+        New("Rested", typeof(ZNetView));
+        New("fire", typeof(AudioSource));
+        GameObject statue = New("HunterStatue", typeof(MeshRenderer));
+        statue.GetComponent<MeshRenderer>().sharedMaterial = Material("HunterStatue_mat");
+        New("Upgrader0Weapon", typeof(MeshRenderer));
+        New("BossStone_Eikthyr", typeof(RuneStone), typeof(MeshRenderer)).GetComponent<MeshRenderer>().sharedMaterial = Material("RuneStone_mat");
+
+        GameObject ruin = New("AncientUpgradeStation", typeof(Location));
+        foreach (string part in new[] { "UpgradeStation", "HunterStatue", "BossStone_Eikthyr" })
+        {
+            GameObject copy = Object.Instantiate(All.Find(g => g.name == part), ruin.transform);
+            copy.name = part;
+        }
+        GameObject lists = New("_LocationLists");
+        lists.SetActive(false);
+        lists.transform.SetParent(null);
+        lists.AddComponent<LocationList>().m_locations.Add(new ZoneSystem.ZoneLocation
+        {
+            m_name = "AncientUpgradeStation", m_prefab = new SoftReferenceableAssets.SoftReference<GameObject>(ruin),
+            m_biome = Heightmap.Biome.BlackForest, m_quantity = 20
+        });
+        lists.SetActive(true);
+    }
+
+    static Material Material(string name) => new Material(Shader.Find("Standard")) { name = name };
+
+    /// <summary>Creatures: prefab, trophy, whether its death goes through a ragdoll.</summary>
+    static readonly (string, string, bool)[] Creatures =
+    {
+        ("Boar", "TrophyBoar", false), ("Neck", "TrophyNeck", false), ("Deer", "TrophyDeer", true), ("Wolf", "TrophyWolf", true),
+        ("Hatchling", "TrophyHatchling", false), ("Lox", "TrophyLox", true), ("Troll", "TrophyForestTroll", true),
+        ("Abomination", "TrophyAbomination", false), ("StoneGolem", "TrophySGolem", false), ("GoblinBrute", "TrophyGoblinBrute", true),
+        ("GoblinBrute_Hildir", "TrophyGoblinBruteBrosBrute", true), ("Greydwarf", "TrophyGreydwarf", true), ("Skeleton", "TrophySkeleton", false),
+        ("Draugr", "TrophyDraugr", true), ("Goblin", "TrophyGoblin", true), ("Dverger", "TrophyDvergr", true),
+        ("Skeleton_Hildir", "TrophySkeletonHildir", false), ("Greydwarf_Shaman", "TrophyGreydwarfShaman", true),
+        ("Fenring_Cultist", "TrophyCultist", true), ("GoblinShaman", "TrophyGoblinShaman", true), ("Seeker", "TrophySeeker", true),
+        ("Fenring_Cultist_Hildir", "TrophyCultist_Hildir", true), ("GoblinShaman_Hildir", "TrophyGoblinBruteBrosShaman", true),
+        ("Blob", "TrophyBlob", false), ("Leech", "TrophyLeech", false), ("Deathsquito", "TrophyDeathsquito", false),
+        ("BlobTar", "TrophyGrowth", false), ("Tick", "TrophyTick", false), ("Eikthyr", "TrophyEikthyr", true),
+        ("gd_king", "TrophyTheElder", true), ("Bonemass", "TrophyBonemass", true), ("Dragon", "TrophyDragonQueen", true),
+        ("GoblinKing", "TrophyGoblinKing", true), ("SeekerQueen", "TrophySeekerQueen", true), ("Fader", "TrophyFader", true),
+    };
+
+    /// <summary>The registries (ZNetScene, ObjectDB with the rested effect), the clock's objects and the local player.</summary>
+    public static Player Create()
+    {
+        Build();
+        GameObject scene = Inactive("_ZNetScene");
+        scene.AddComponent<ZNetScene>().m_prefabs.AddRange(All);
+        scene.SetActive(true);
+        GameObject db = Inactive("_ObjectDB");
+        ObjectDB objectDb = db.AddComponent<ObjectDB>();
+        objectDb.m_items.AddRange(Items);
+        objectDb.m_recipes.AddRange(Recipes);
+        SE_Rested rested = ScriptableObject.CreateInstance<SE_Rested>();
+        rested.name = "Rested";
+        objectDb.m_StatusEffects.Add(rested);
+        db.SetActive(true);
+        WorldGenerator.instance = new WorldGenerator { m_biome = Heightmap.Biome.BlackForest };
+        GameObject player = new GameObject("Player", typeof(ZNetView), typeof(VisEquipment), typeof(Player));
+        Player.m_localPlayer = player.GetComponent<Player>();
+        return Player.m_localPlayer;
+    }
+}

@@ -149,15 +149,18 @@ public static partial class Host
     static void Verb_ui(string[] a)
     {
         if (!InventoryGui.IsVisible()) { Say("(no panel open)"); return; }
+        if (Player.GetCurrentCraftingStation() is { } station) Say($"{L(station.m_name)} level {station.GetLevel()}");
         Dump(Gui.m_inventoryRoot, "");
     }
 
     static void Dump(Transform t, string indent)
     {
-        if (!t.gameObject.activeSelf) return;
-        string text = t.GetComponent<TMP_Text>()?.text;
+        if (!t.gameObject.activeSelf || t.GetComponent<InventoryElement>() is { m_used: false }) return;
+        TMP_Text shown = t.GetComponent<TMP_Text>();
+        string text = shown && shown.enabled ? shown.text : null;
         Button button = t.GetComponent<Button>();
-        if (button != null) Say($"{indent}[{t.name}]{(button.interactable ? "" : " (off)")}");
+        string tip = button && !button.interactable ? t.GetComponent<UITooltip>()?.m_text : null;
+        if (button != null) Say($"{indent}[{t.name}]{(button.interactable ? "" : " (off)")}{(string.IsNullOrEmpty(tip) ? "" : " " + L(tip))}");
         else if (!string.IsNullOrWhiteSpace(text)) Say($"{indent}{t.name}: {L(text).Replace("\n", "\n" + indent + "  ")}");
         foreach (Transform child in t) Dump(child, button != null || text != null ? indent + "  " : indent);
     }

@@ -170,7 +170,7 @@ public static class World
         New("fire", typeof(AudioSource));
         GameObject statue = New("HunterStatue", typeof(MeshRenderer));
         statue.GetComponent<MeshRenderer>().sharedMaterial = Material("HunterStatue_mat");
-        New("Upgrader0Weapon", typeof(MeshRenderer));
+        Item("Upgrader0Weapon", ItemType.Material, "Upgrade idol");
         New("BossStone_Eikthyr", typeof(RuneStone), typeof(MeshRenderer)).GetComponent<MeshRenderer>().sharedMaterial = Material("RuneStone_mat");
 
         GameObject ruin = New("AncientUpgradeStation", typeof(Location));

@@ -161,7 +161,9 @@ public class InventoryGui : MonoBehaviour
         m_craftProgressBar.SetValue(m_craftTimer);
         RecipeDataPair selected = m_selectedRecipe;
         ItemDrop.ItemData data = selected.ItemData ?? (selected.Recipe ? selected.Recipe.m_item.m_itemData : null);
-        int quality = selected.ItemData != null ? selected.ItemData.m_quality + 1 : 1;
+        CraftingStation station = player.GetCurrentCraftingStation();
+        // An upgrader station's items cost their upgrader resources, whatever the item's quality.
+        int quality = selected.ItemData != null && !(station && station.m_upgrader) ? selected.ItemData.m_quality + 1 : 1;
         bool can = data != null && (player.HaveRequirements(selected.Recipe, false, quality) || player.NoCostCheat());
         m_recipeName.text = data != null ? L(data.m_shared.m_name) : "";
         m_recipeDecription.enabled = true;

@@ -1,0 +1,35 @@
+// The player's acts at the forge: picking a row of its choice list, and the controller.
+using System;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace ForgeHost;
+
+public static partial class Host
+{
+    /// <summary>Clicks the n-th row (from 1) of the forge's choice list: a trophy, a candidate effect, a socket, a merge target.</summary>
+    static void Verb_pick(string[] a)
+    {
+        Button[] rows = Gui.m_crafting.Find("foe_trophy_panel").GetComponentInChildren<ScrollRect>().content.GetComponentsInChildren<Button>().ToArray();
+        int n = int.Parse(a[0]);
+        if (n < 1 || n > rows.Length) throw new ArgumentException($"no choice {n} of {rows.Length}");
+        rows[n - 1].OnSubmit(null);
+        EngineLoop.Tick(0.1f);
+        Verb_ui(a);
+    }
+
+    /// <summary>A controller press for one frame: `pad JoyRTrigger`, `pad JoyRStickDown`, …; `pad off` puts the controller away.</summary>
+    static void Verb_pad(string[] a)
+    {
+        ZInput.s_gamepadActive = a[0] != "off";
+        if (!ZInput.s_gamepadActive) { EngineLoop.Tick(0.1f); return; }
+        ZInput.s_pressed.Add(a[0]);
+        ZInput.s_rightStick = a[0] switch { "JoyRStickUp" => new(0, 1), "JoyRStickDown" => new(0, -1), "JoyRStickLeft" => new(-1, 0), "JoyRStickRight" => new(1, 0), _ => Vector2.zero };
+        EngineLoop.Tick(0.1f);
+        ZInput.s_pressed.Clear();
+        ZInput.s_rightStick = Vector2.zero;
+        EngineLoop.Tick(0.1f);
+        Verb_ui(a);
+    }
+}

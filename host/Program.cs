@@ -160,7 +160,8 @@ public static partial class Host
         string text = shown && shown.enabled ? shown.text : null;
         Button button = t.GetComponent<Button>();
         string tip = button && !button.interactable ? t.GetComponent<UITooltip>()?.m_text : null;
-        if (button != null) Say($"{indent}[{t.name}]{(button.interactable ? "" : " (off)")}{(string.IsNullOrEmpty(tip) ? "" : " " + L(tip))}");
+        string marks = (button && !button.interactable ? " (off)" : "") + (t.Find("selected") is { } chosen && chosen.gameObject.activeSelf ? " (selected)" : "");
+        if (button != null) Say($"{indent}[{t.name}]{marks}{(string.IsNullOrEmpty(tip) ? "" : " " + L(tip))}");
         else if (!string.IsNullOrWhiteSpace(text)) Say($"{indent}{t.name}: {L(text).Replace("\n", "\n" + indent + "  ")}");
         foreach (Transform child in t) Dump(child, button != null || text != null ? indent + "  " : indent);
     }

@@ -81,7 +81,8 @@ namespace ForgeOfEnchantment.Tests
             Assert.Equal(2, choosing.Split("[foe_trophy_row]").Length - 1);
             Assert.Contains("[CraftButton]\n  Text: Choose", choosing);
             // The second candidate, as its row names it: the Remove tab lists the socket with the same effect and roll.
-            string chosen = choosing.Split("[foe_trophy_row]\n  name: ")[2].Split('\n')[0];
+            Assert.StartsWith(" (selected)\n  name: ", choosing.Split("[foe_trophy_row]")[2]);
+            string chosen = choosing.Split("[foe_trophy_row] (selected)\n  name: ")[1].Split('\n')[0];
             Assert.Contains("name: " + chosen, Of(output, "tab REMOVE"));
             string items = Of(output, "inventory");
             Assert.Contains("ForgeOfEnchantment.Sockets=1|TrophyBoar:3:", items);
@@ -123,16 +124,21 @@ namespace ForgeOfEnchantment.Tests
         [Fact]
         public void GamepadTriggersStepTabsAndTheRightStickRows()
         {
-            string output = Forge("give SwordIron", "equip SwordIron", "foe_open 1", "unequip SwordIron",
+            string output = Forge("foe_stand brenna", "give SwordIron", "equip SwordIron", "foe_open 1", "unequip SwordIron",
                 "foe_trophy TrophyBoar 3", "foe_trophy TrophyNeck 2", "use foe_forge",
-                "pad JoyRTrigger", "pad JoyRStickDown", "pad JoyRStickDown", "pad JoyLTrigger");
-            string trophies = After(output, "pad JoyRTrigger");
+                "pad JoyRTrigger", "pad JoyRStickDown", "pad JoyRStickDown", "craft", "tick 15", "ui", "pad JoyRStickRight",
+                "pad JoyLTrigger", "foe_stand brenna off");
+            string trophies = Of(output, "pad JoyRTrigger");
             Assert.Contains("[foe_tab_foe_tab_trophies] (off)", trophies);
             Assert.Contains("text: <sprite=\"xbox\" name=\"lt\">", trophies);
             Assert.Contains("text: <sprite=\"xbox\" name=\"rt\">", trophies);
             Assert.Contains("foe_preview: <color=#5FA05A>Boar trophy</color>", output.Split("> pad JoyRStickDown")[1]);
             Assert.Contains("foe_preview: <color=#5FA05A>Neck trophy</color>", output.Split("> pad JoyRStickDown")[2]);
-            string back = After(output, "pad JoyLTrigger");
+            // The reels landed: the hint names the stick, which then picks the first candidate.
+            Assert.Contains("Choose an effect with <sprite=\"xbox\" name=\"rs\">.", Of(output, "ui"));
+            Assert.Contains("[foe_trophy_row] (selected)\n  name: " + Of(output, "ui").Split("[foe_trophy_row]\n  name: ")[1].Split('\n')[0],
+                Of(output, "pad JoyRStickRight"));
+            string back = Of(output, "pad JoyLTrigger");
             Assert.Contains("[TabUpgrade] (off)", back);
             Assert.DoesNotContain("name=\"lt\"", back);
         }

@@ -100,15 +100,19 @@ public static class World
         Weapon("MaceSilver", ItemType.OneHandedWeapon, "Frostner", Skills.SkillType.Clubs, i => Damage(i, blunt: 60, frost: 20, spirit: 20));
         Weapon("KnifeBlackMetal", ItemType.OneHandedWeapon, "Black metal knife", Skills.SkillType.Knives, i => Damage(i, slash: 30, pierce: 30, poison: 10));
         Weapon("PickaxeIron", ItemType.TwoHandedWeapon, "Iron pickaxe", Skills.SkillType.Pickaxes, i => Damage(i, pierce: 10, pickaxe: 40));
-        Weapon("Bow", ItemType.Bow, "Crude bow", Skills.SkillType.Bows, i => { Damage(i, pierce: 20); i.m_itemData.m_shared.m_attack.m_drawDurationMin = 2f; });
+        GameObject spear = New("flintspear_projectile", typeof(ZNetView), typeof(Projectile)), arrow = New("bow_projectile", typeof(ZNetView), typeof(Projectile));
+        new GameObject("spear").transform.SetParent(spear.transform);
+        void Throws(ItemDrop i) => i.m_itemData.m_shared.m_secondaryAttack = new Attack { m_attackProjectile = spear, m_projectileVel = 20f };
+        Weapon("Bow", ItemType.Bow, "Crude bow", Skills.SkillType.Bows, i =>
+        { Damage(i, pierce: 20); i.m_itemData.m_shared.m_attack = new Attack { m_drawDurationMin = 2f, m_bowDraw = true, m_attackProjectile = arrow, m_projectileVel = 30f }; });
         Weapon("CrossbowArbalest", ItemType.Bow, "Arbalest", Skills.SkillType.Crossbows, i =>
         { Damage(i, pierce: 120); i.m_itemData.m_shared.m_attack.m_requiresReload = true; i.m_itemData.m_shared.m_attack.m_reloadTime = 3f; });
         Weapon("StaffFireball", ItemType.TwoHandedWeapon, "Staff of embers", Skills.SkillType.ElementalMagic, i =>
         { Damage(i, blunt: 10, fire: 80, lightning: 10); i.m_itemData.m_shared.m_attack.m_attackEitr = 35f; });
         Weapon("StaffSkeleton", ItemType.TwoHandedWeapon, "Dead raiser", Skills.SkillType.BloodMagic, i => i.m_itemData.m_shared.m_attack.m_attackHealth = 20f);
         Weapon("SpearChitin", ItemType.OneHandedWeapon, "Abyssal harpoon", Skills.SkillType.Spears, i =>
-        { Damage(i, pierce: 25); i.m_itemData.m_shared.m_attackStatusEffect = ScriptableObject.CreateInstance<SE_Harpooned>(); });
-        Weapon("SpearFlint", ItemType.OneHandedWeapon, "Flint spear", Skills.SkillType.Spears, i => Damage(i, pierce: 20));
+        { Damage(i, pierce: 25); i.m_itemData.m_shared.m_attackStatusEffect = ScriptableObject.CreateInstance<SE_Harpooned>(); Throws(i); });
+        Weapon("SpearFlint", ItemType.OneHandedWeapon, "Flint spear", Skills.SkillType.Spears, i => { Damage(i, pierce: 20); Throws(i); });
         Weapon("Torch", ItemType.Torch, "Torch", Skills.SkillType.Clubs, i => { Damage(i, blunt: 5, fire: 15); i.m_itemData.m_shared.m_durabilityDrain = 1f; });
         Weapon("BowDraugrFang", ItemType.Bow, "Draugr fang", Skills.SkillType.Bows, i =>
         {
@@ -157,13 +161,20 @@ public static class World
             if (ragdolls) go.GetComponent<Character>().m_deathEffects.m_effectPrefabs = new[] { new EffectList.EffectData { m_prefab = ragdoll } };
         }
         Item("TrophyFrostTroll", ItemType.Trophy, "Frost troll trophy");
+        // A creature the catalog does not know, dropping a trophy it knows.
+        New("GoblinArcher", typeof(ZNetView), typeof(Character), typeof(CharacterDrop)).GetComponent<CharacterDrop>().m_drops
+            .Add(new CharacterDrop.Drop { m_prefab = Items.Find(i => i.name == "TrophyGoblin") });
 
         GameObject rock = New("rock4_copper", typeof(ZNetView), typeof(MineRock));
         rock.GetComponent<MineRock>().m_dropItems.m_drops.Add(new DropTable.DropData { m_item = Items.Find(i => i.name == "Bronze"), m_stackMin = 2, m_stackMax = 2 });
         GameObject tree = New("Beech1", typeof(ZNetView), typeof(TreeBase));
         tree.GetComponent<TreeBase>().m_dropWhenDestroyed.m_drops.Add(new DropTable.DropData { m_item = Items.Find(i => i.name == "Wood"), m_stackMin = 3, m_stackMax = 3 });
+        DropTable.DropData Wood() => new DropTable.DropData { m_item = Items.Find(i => i.name == "Wood"), m_stackMin = 2, m_stackMax = 2 };
+        New("MineRock_Copper", typeof(ZNetView), typeof(MineRock5)).GetComponent<MineRock5>().m_dropItems.m_drops.Add(Wood());
+        New("Beech_log", typeof(ZNetView), typeof(TreeLog)).GetComponent<TreeLog>().m_dropWhenDestroyed.m_drops.Add(Wood());
+        New("Beech_Stub", typeof(ZNetView), typeof(Destructible)).GetComponent<Destructible>().m_dropWhenDestroyed.m_drops.Add(Wood());
+        New("wood_wall", typeof(ZNetView), typeof(Piece), typeof(WearNTear));
 
-        New("flintspear_projectile", typeof(ZNetView), typeof(Projectile));
         New("vfx_Harpooned", typeof(LineConnect));
         New("Pickable_GlowWorm", typeof(AudioSource));
         New("Rested", typeof(ZNetView));
@@ -225,7 +236,7 @@ public static class World
         objectDb.m_StatusEffects.Add(rested);
         db.SetActive(true);
         WorldGenerator.instance = new WorldGenerator { m_biome = Heightmap.Biome.BlackForest };
-        GameObject player = new GameObject("Player", typeof(ZNetView), typeof(VisEquipment), typeof(Player));
+        GameObject player = new GameObject("Player", typeof(ZNetView), typeof(Rigidbody), typeof(VisEquipment), typeof(Player));
         Player.m_localPlayer = player.GetComponent<Player>();
         return Player.m_localPlayer;
     }

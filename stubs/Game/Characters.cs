@@ -5,7 +5,7 @@ using System.Runtime.CompilerServices;
 using System.Text;
 using UnityEngine;
 
-public class Character : MonoBehaviour
+public class Character : MonoBehaviour, IDestructible
 {
     public enum GroundTiltType { None, Flat, FlatRaycast, Raycast }
 
@@ -23,6 +23,8 @@ public class Character : MonoBehaviour
     public Vector3 m_moveDir, m_currentVel;
     public float m_speed = 2f, m_slippage, m_maxAirAltitude;
     public bool m_wallRunning, m_groundContact = true;
+    /// <summary>The animation's speed this frame, as the speed handlers leave it.</summary>
+    public double m_animationSpeed = 1.0;
 
     public virtual void Awake()
     {
@@ -35,6 +37,7 @@ public class Character : MonoBehaviour
     {
         m_seman.Update(Time.deltaTime);
         UpdateMotion();
+        m_animationSpeed = AnimationSpeedManager.Apply(this, 1.0);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -55,6 +58,7 @@ public class Character : MonoBehaviour
     public SEMan GetSEMan() => m_seman;
     public ZDOID GetZDOID() => m_nview != null && m_nview.IsValid() ? m_nview.GetZDO().m_uid : ZDOID.None;
     public virtual void Message(MessageHud.MessageType type, string msg, int amount = 0, Sprite icon = null) { }
+    public virtual void RaiseSkill(Skills.SkillType skill, float value = 1f) { }
 
     /// <summary>A hit: the last hit is kept for the drops, and the character dies at zero health.</summary>
     public void Damage(HitData hit)
@@ -208,7 +212,7 @@ public class Humanoid : Character
         m_visEquipment.SetLeftBackItem(m_hiddenLeftItem?.m_dropPrefab?.name ?? "", m_hiddenLeftItem?.m_variant ?? 0);
     }
 
-    /// <summary>Swings the current weapon; an attack with a projectile fires it.</summary>
+    /// <summary>Starts the current weapon's attack: one with a projectile fires it, any other swings.</summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     public bool StartAttack(Character target, bool secondaryAttack)
     {
@@ -218,6 +222,7 @@ public class Humanoid : Character
         m_currentAttack.m_character = this;
         m_currentAttack.m_weapon = weapon;
         if (m_currentAttack.m_attackProjectile != null) m_currentAttack.FireProjectileBurst();
+        else m_currentAttack.DoMeleeAttack();
         return true;
     }
 
@@ -285,6 +290,7 @@ public class Player : Humanoid
     public long GetPlayerID() => m_playerID;
     public string GetPlayerName() => m_playerName;
     public Skills GetSkills() => m_skills;
+    public override void RaiseSkill(Skills.SkillType skill, float value = 1f) => m_skills.RaiseSkill(skill, value);
     public List<string> GetTrophies() => new List<string>(m_trophies);
     public bool HaveUniqueKey(string name) => m_uniques.Contains(name);
     public void AddUniqueKey(string name) => m_uniques.Add(name);

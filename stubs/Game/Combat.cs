@@ -1,4 +1,4 @@
-// Stand-in for the game's combat: HitData, Attack, Projectile, Ragdoll (game, not rebuilt).
+// Stand-in for the game's combat: HitData, IDestructible, Attack, Projectile, Ragdoll (game, not rebuilt).
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
@@ -38,6 +38,12 @@ public class HitData
     public float GetTotalDamage() => m_damage.GetTotalDamage();
 }
 
+/// <summary>Anything a hit can damage: characters, rocks, trees.</summary>
+public interface IDestructible
+{
+    void Damage(HitData hit);
+}
+
 [Serializable]
 public class Attack
 {
@@ -47,7 +53,7 @@ public class Attack
     public float m_projectileVel = 10f, m_projectileVelMin = 2f;
     public float m_attackStamina, m_attackEitr, m_attackHealth;
     public bool m_requiresReload, m_bowDraw;
-    public float m_reloadTime = 2f, m_drawDurationMin = 1f;
+    public float m_reloadTime = 2f, m_drawDurationMin = 1f, m_attackRange = 1.5f;
 
     public Attack Clone() => (Attack)MemberwiseClone();
 
@@ -57,16 +63,37 @@ public class Attack
     [MethodImpl(MethodImplOptions.NoInlining)]
     public float GetAttackHealth() => m_attackHealth;
 
+    /// <summary>The weapon's hit, changed by the attacker's status effects.</summary>
+    HitData Hit()
+    {
+        HitData hit = new HitData { m_damage = m_weapon.m_shared.m_damages, m_attacker = m_character.GetZDOID(), m_skill = m_weapon.m_shared.m_skillType };
+        m_character.GetSEMan().ModifyAttack(m_weapon.m_shared.m_skillType, ref hit);
+        return hit;
+    }
+
     /// <summary>Launches the projectile from the attacker along its facing, carrying the weapon's damage.</summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void FireProjectileBurst()
     {
         Transform t = m_character.transform;
         GameObject go = UnityEngine.Object.Instantiate(m_attackProjectile, t.position + Vector3.up, t.rotation);
-        HitData hit = new HitData { m_damage = m_weapon.m_shared.m_damages, m_attacker = m_character.GetZDOID(), m_skill = m_weapon.m_shared.m_skillType };
-        m_character.GetSEMan().ModifyAttack(m_weapon.m_shared.m_skillType, ref hit);
-        go.GetComponent<Projectile>().Setup(m_character, t.forward * m_projectileVel, -1f, hit, m_weapon, null);
+        go.GetComponent<Projectile>().Setup(m_character, t.forward * m_projectileVel, -1f, Hit(), m_weapon, null);
         m_weapon.m_lastProjectile = go;
+    }
+
+    /// <summary>A swing: the hit lands on everything damageable within reach in front; a hit trains the weapon's skill.</summary>
+    public void DoMeleeAttack()
+    {
+        Transform t = m_character.transform;
+        bool landed = false;
+        foreach (MonoBehaviour target in Resources.FindObjectsOfTypeAll<MonoBehaviour>())
+            if (target is IDestructible hittable && target != m_character && target.gameObject.activeInHierarchy
+                && Vector3.Distance(target.transform.position, t.position + t.forward) <= m_attackRange)
+            {
+                hittable.Damage(Hit());
+                landed = true;
+            }
+        if (landed) m_character.RaiseSkill(m_weapon.m_shared.m_skillType);
     }
 }
 

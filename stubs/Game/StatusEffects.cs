@@ -13,6 +13,7 @@ public class StatusEffect : ScriptableObject
     public StatusEffect Clone() => (StatusEffect)MemberwiseClone();
     public virtual void Setup(Character character) => m_character = character;
     public virtual void UpdateStatusEffect(float dt) => m_time += dt;
+    public virtual void ResetTime() => m_time = 0f;
     public bool IsDone() => m_ttl > 0f && m_time > m_ttl;
     public virtual void ModifyAttack(Skills.SkillType skill, ref HitData hitData) { }
     public virtual void ModifyArmorMods(ref float armor) { }
@@ -49,6 +50,8 @@ public class SE_Rested : SE_Stats
         UpdateTTL();
     }
 
+    public override void ResetTime() => UpdateTTL();
+
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void UpdateTTL()
     {
@@ -76,7 +79,7 @@ public class SEMan
         StatusEffect se = GetStatusEffect(nameHash);
         if (se != null)
         {
-            if (resetTime) se.m_time = 0f;
+            if (resetTime) se.ResetTime();
             return se;
         }
         StatusEffect asset = ObjectDB.instance.GetStatusEffect(nameHash);

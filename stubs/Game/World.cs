@@ -132,10 +132,12 @@ public class LocationList : MonoBehaviour
 public class RuneStone : MonoBehaviour { }
 
 /// <summary>Something hit until destroyed, then its drops fall. The game's trees, logs, rocks and destructibles work so.</summary>
-public class Destructible : MonoBehaviour
+public class Destructible : MonoBehaviour, IDestructible
 {
     public float m_health = 10f;
     public DropTable m_dropWhenDestroyed = new();
+
+    public void Damage(HitData hit) => RPC_Damage(0L, hit);
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void RPC_Damage(long sender, HitData hit) => Hit(this, ref m_health, m_dropWhenDestroyed, hit);
@@ -150,37 +152,45 @@ public class Destructible : MonoBehaviour
     }
 }
 
-public class TreeBase : MonoBehaviour
+public class TreeBase : MonoBehaviour, IDestructible
 {
     public float m_health = 100f;
     public DropTable m_dropWhenDestroyed = new();
+
+    public void Damage(HitData hit) => RPC_Damage(0L, hit);
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void RPC_Damage(long sender, HitData hit) => Destructible.Hit(this, ref m_health, m_dropWhenDestroyed, hit);
 }
 
-public class TreeLog : MonoBehaviour
+public class TreeLog : MonoBehaviour, IDestructible
 {
     public float m_health = 60f;
     public DropTable m_dropWhenDestroyed = new();
 
+    public void Damage(HitData hit) => RPC_Damage(0L, hit);
+
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void RPC_Damage(long sender, HitData hit) => Destructible.Hit(this, ref m_health, m_dropWhenDestroyed, hit);
 }
 
-public class MineRock : MonoBehaviour
+public class MineRock : MonoBehaviour, IDestructible
 {
     public float m_health = 100f;
     public DropTable m_dropItems = new();
+
+    public void Damage(HitData hit) => RPC_Hit(0L, hit, 0);
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void RPC_Hit(long sender, HitData hit, int hitAreaIndex) => Destructible.Hit(this, ref m_health, m_dropItems, hit);
 }
 
-public class MineRock5 : MonoBehaviour
+public class MineRock5 : MonoBehaviour, IDestructible
 {
     public float m_health = 100f;
     public DropTable m_dropItems = new();
+
+    public void Damage(HitData hit) => RPC_Damage(0L, hit);
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void RPC_Damage(long sender, HitData hit) => Destructible.Hit(this, ref m_health, m_dropItems, hit);

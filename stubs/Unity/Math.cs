@@ -247,7 +247,8 @@ namespace UnityEngine
 
     public static class Random
     {
-        static readonly System.Random rng = new();
+        static System.Random rng = new();
+        public static void InitState(int seed) => rng = new System.Random(seed);
         public static float value => (float)rng.NextDouble();
         public static float Range(float min, float max) => min + (float)rng.NextDouble() * (max - min);
         /// <summary>Max exclusive, as Unity's int overload.</summary>

@@ -48,7 +48,11 @@ namespace ForgeOfEnchantment.Tests
             Assert.Contains("armour 22;", socketed);
             Assert.Contains("swing 1: 60.5 damage", socketed);
             Assert.Equal(Number(plain, @"Swords level ([\d.]+)") + 5f, Number(socketed, @"Swords level ([\d.]+)"));
+            string trained = Session.Cheat("foe_socket skill_xp", "stats", "hit Beech_Stub", "stats");
+            float[] experience = Regex.Matches(trained, @"experience ([\d.]+)").Select(m => float.Parse(m.Groups[1].Value)).ToArray();
+            Assert.Equal(1.3f, experience[1] - experience[0], 3);
             Assert.DoesNotContain("speedModifier", Session.Run("unequip ArmorIronLegs", "stats"));
+            Assert.DoesNotContain("SE_ForgeSockets", Session.Run("unequip SwordIron", "stats"));
 
             string worn = Session.Cheat("give Torch", "equip Torch", "tick 10", "inventory", "foe_socket durability", "tick 10", "inventory");
             float[] left = Regex.Matches(worn, @"Torch"" x1 q1 equipped durability ([\d.]+)").Select(m => float.Parse(m.Groups[1].Value)).ToArray();

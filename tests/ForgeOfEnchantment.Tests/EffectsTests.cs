@@ -91,7 +91,6 @@ namespace ForgeOfEnchantment.Tests
             Assert.Equal(["x2", "x3", "x4", "x6"], Regex.Matches(lucky, @"dropped (?:Bronze|Wood) (x\d)").Select(m => m.Groups[1].Value));
             Assert.Equal(3, Count(lucky, "dropped TrophyBoar"));
         }
-    
 
         [Fact]
         public void ItemEffectsChangeWhatTheItemsDo()

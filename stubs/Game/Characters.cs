@@ -330,8 +330,8 @@ public class Player : Humanoid
 
     public float GetJogSpeedFactor() => 1f + GetEquipmentMovementModifier();
 
-    /// <summary>A roll in [0, 1) for an upgrade attempt.</summary>
-    public float GetItemUpgradeChance(int seed) => (float)new System.Random(unchecked(seed * 31 + Environment.TickCount)).NextDouble();
+    /// <summary>A roll in [0, 1) for an upgrade attempt, from the engine's random.</summary>
+    public float GetItemUpgradeChance(int seed) => UnityEngine.Random.value;
 
     public bool HaveStamina(float amount = 0f) => m_stamina > amount;
     public bool HaveEitr(float amount = 0f) => m_eitr > amount;

@@ -122,6 +122,23 @@ namespace ForgeOfEnchantment.Tests
         }
 
         [Fact]
+        public void MergeFailsWithTheFailStandAndElseBreaksBoth()
+        {
+            string output = Forge("give SwordIron", "give AxeBronze", "give Thunderstone 10",
+                "equip SwordIron", "foe_socket attack_speed 3 50", "unequip SwordIron", "equip AxeBronze", "foe_open", "unequip AxeBronze",
+                "config Merge odds/Merge success chance 0", "seed 1", "foe_stand zil", "config Forge stands/Merge fail band 1",
+                "use foe_forge", "tab MERGE", "select 1", "pick 1", "craft", "inventory",
+                "foe_stand zil off", "seed 2", "select 1", "pick 1", "craft", "inventory");
+            Assert.Contains("[centre] Merging Iron sword into Bronze axe failed.", output);
+            Assert.Contains("SwordIron \"Iron sword\" x1 q1 durability 100 ForgeOfEnchantment.Sockets=1|TrophySkeleton:3:attack_speed:0.5:0", output);
+            Assert.Contains("[centre] Merging broke Iron sword and Bronze axe.", output);
+            string broken = After(output, "inventory");
+            Assert.DoesNotContain("Iron sword", broken);
+            Assert.DoesNotContain("Bronze axe", broken);
+            Assert.Contains("Thunderstone \"Thunder stone\" x8", broken);
+        }
+
+        [Fact]
         public void GamepadTriggersStepTabsAndTheRightStickRows()
         {
             string output = Forge("foe_stand brenna", "give SwordIron", "equip SwordIron", "foe_open 1", "unequip SwordIron",

@@ -83,7 +83,13 @@ public static class World
     public static void Build()
     {
         StationPrefab("piece_workbench", "$piece_workbench");
-        StationPrefab("UpgradeStation", "$piece_artisanstation").GetComponent<CraftingStation>().m_upgrader = true;
+        GameObject upgrader = StationPrefab("UpgradeStation", "$piece_artisanstation");
+        upgrader.GetComponent<CraftingStation>().m_upgrader = true;
+        upgrader.GetComponentInChildren<MeshRenderer>(true).sharedMaterial = Material("UpgradeStation_mat");
+        Child(upgrader, "floor_2x2_snow");
+        GameObject lit = Child(upgrader, "_enabled");
+        Child(lit, "Point light", typeof(Light));
+        Child(lit, "flare", typeof(ParticleSystem));
         Item("Wood", ItemType.Material, "Wood");
         Item("Bronze", ItemType.Material, "Bronze");
         Item("MushroomYellow", ItemType.Material, "Yellow mushroom");
@@ -163,15 +169,27 @@ public static class World
         GameObject tree = New("Beech1", typeof(ZNetView), typeof(TreeBase));
         tree.GetComponent<TreeBase>().m_dropWhenDestroyed.m_drops.Add(new DropTable.DropData { m_item = Items.Find(i => i.name == "Wood"), m_stackMin = 3, m_stackMax = 3 });
 
-        New("flintspear_projectile", typeof(ZNetView), typeof(Projectile));
+        Child(New("flintspear_projectile", typeof(ZNetView), typeof(Projectile)), "spear", typeof(MeshRenderer));
         New("vfx_Harpooned", typeof(LineConnect));
-        New("Pickable_GlowWorm", typeof(AudioSource));
+        New("Pickable_GlowWorm", typeof(AudioSource)).GetComponent<AudioSource>().outputAudioMixerGroup = new UnityEngine.Audio.AudioMixerGroup { name = "SFX" };
         New("Rested", typeof(ZNetView));
-        New("fire", typeof(AudioSource));
+        New("fire", typeof(AudioSource)).GetComponent<AudioSource>().clip = AudioClip.Create("fire", 1, 1, 44100, false);
+        Material skin = new Material(Shader.Find("Custom/Creature")) { name = "TrollSkin_mat" };
+        skin.SetTexture("_NoiseGlowTex", new Texture2D(4, 4));
+        skin.SetFloat("_NoiseGlowEnabled", 1f);
+        Child(All.Find(g => g.name == "Troll"), "body", typeof(MeshRenderer)).GetComponent<MeshRenderer>().sharedMaterial = skin;
         GameObject statue = New("HunterStatue", typeof(MeshRenderer));
         statue.GetComponent<MeshRenderer>().sharedMaterial = Material("HunterStatue_mat");
         New("Upgrader0Weapon", typeof(MeshRenderer));
-        New("BossStone_Eikthyr", typeof(RuneStone), typeof(MeshRenderer)).GetComponent<MeshRenderer>().sharedMaterial = Material("RuneStone_mat");
+        GameObject stone = New("BossStone_Eikthyr", typeof(RuneStone), typeof(MeshRenderer));
+        Material moss = Material("RuneStone_mat");
+        moss.SetTexture("_MossTex", null);
+        moss.SetFloat("_MossTransition", 0.3f);
+        stone.GetComponent<MeshRenderer>().sharedMaterial = moss;
+        GameObject column = Child(stone, "Model", typeof(MeshFilter), typeof(MeshRenderer));
+        column.GetComponent<MeshFilter>().sharedMesh = new Mesh { name = "BossStone", subMeshCount = 2 };
+        column.GetComponent<MeshRenderer>().sharedMaterial = Material("BossStone_metal");
+        Child(stone, "itemstand", typeof(ZNetView), typeof(ItemStand));
 
         GameObject ruin = New("AncientUpgradeStation", typeof(Location));
         foreach (string part in new[] { "UpgradeStation", "HunterStatue", "BossStone_Eikthyr" })
@@ -188,6 +206,13 @@ public static class World
             m_biome = Heightmap.Biome.BlackForest, m_quantity = 20
         });
         lists.SetActive(true);
+    }
+
+    static GameObject Child(GameObject parent, string name, params Type[] components)
+    {
+        var go = new GameObject(name, components);
+        go.transform.SetParent(parent.transform);
+        return go;
     }
 
     static Material Material(string name) => new Material(Shader.Find("Standard")) { name = name };

@@ -32,8 +32,8 @@ namespace M2Core.UI
 {
     public static class UiScene
     {
-        /// <summary>True: this host has no screen.</summary>
-        public static bool IsHeadless = true;
+        /// <summary>True on a dedicated server, which has no screen; the host plays a client with one.</summary>
+        public static bool IsHeadless;
     }
 
     public static class UiTheme

@@ -26,13 +26,27 @@ public static class World
         return go;
     }
 
+    /// <summary>The one mesh and material every item's model wears, held and dropped.</summary>
+    static readonly Mesh Blade = BladeMesh();
+    static readonly Material ItemMaterial = Material("item_mat");
+
+    static Mesh BladeMesh()
+    {
+        var mesh = new Mesh { name = "blade", vertices = new[] { new Vector3(-0.1f, 0f, 0f), new Vector3(0.1f, 0f, 0f), new Vector3(0f, 1f, 0f) }, triangles = new[] { 0, 1, 2 } };
+        mesh.RecalculateBounds();
+        return mesh;
+    }
+
     static Sprite Icon(string name) { var s = Sprite.Create(null, default, default); s.name = name; return s; }
 
     public static ItemDrop Item(string name, ItemType type, string display, Action<ItemDrop.ItemData.SharedData> setup = null)
     {
         GameObject go = New(name, typeof(ZNetView), typeof(ItemDrop));
-        new GameObject("attach").transform.SetParent(go.transform);
-        new GameObject("model", typeof(MeshRenderer)).transform.SetParent(go.transform);
+        GameObject attach = Child(go, "attach");
+        GameObject model = Child(go, "model", typeof(MeshFilter), typeof(MeshRenderer));
+        model.GetComponent<MeshFilter>().sharedMesh = Blade;
+        model.GetComponent<MeshRenderer>().sharedMaterial = ItemMaterial;
+        Object.Instantiate(model, attach.transform).name = "model";
         ItemDrop drop = go.GetComponent<ItemDrop>();
         var shared = drop.m_itemData.m_shared;
         shared.m_name = display;
@@ -90,6 +104,12 @@ public static class World
         GameObject lit = Child(upgrader, "_enabled");
         Child(lit, "Point light", typeof(Light));
         Child(lit, "flare", typeof(ParticleSystem));
+        New("piece_workbench_ext1", typeof(ZNetView), typeof(Piece), typeof(StationExtension)).GetComponent<StationExtension>().m_craftingStation = Station("piece_workbench");
+        New("itemstand", typeof(ZNetView), typeof(Piece), typeof(ItemStand));
+        GameObject armorStand = New("ArmorStand", typeof(ZNetView), typeof(Piece), typeof(VisEquipment), typeof(ArmorStand));
+        armorStand.GetComponent<ArmorStand>().m_visEquipment = armorStand.GetComponent<VisEquipment>();
+        foreach (VisSlot slot in new[] { VisSlot.HandRight, VisSlot.HandLeft, VisSlot.Helmet, VisSlot.Chest, VisSlot.Legs })
+            armorStand.GetComponent<ArmorStand>().m_slots.Add(new ArmorStand.ArmorStandSlot { m_slot = slot });
         Item("Wood", ItemType.Material, "Wood");
         Item("Bronze", ItemType.Material, "Bronze");
         Item("MushroomYellow", ItemType.Material, "Yellow mushroom");

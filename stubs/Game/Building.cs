@@ -1,4 +1,4 @@
-// Stand-in for the game's building side: crafting stations and recipes, pieces, repair and wards, item and armour stands, equipment visuals (game, not rebuilt).
+// Stand-in for the game's building side: crafting stations, their extensions and recipes, pieces, repair and wards, item and armour stands, equipment visuals (game, not rebuilt).
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
@@ -47,6 +47,16 @@ public class CraftingStation : MonoBehaviour, Interactable
 
     public static CraftingStation HaveBuildStationInRange(string name, Vector3 point) =>
         m_allStations.Find(s => s.m_name == name && Vector3.Distance(s.transform.position, point) < s.m_rangeBuild);
+}
+
+/// <summary>A station's extension: placed near its station, it raises the station's level.</summary>
+public class StationExtension : MonoBehaviour
+{
+    public CraftingStation m_craftingStation;
+    public float m_maxStationDistance = 5f;
+
+    void Start() => CraftingStation.m_allStations.Find(s => s.m_name == m_craftingStation.m_name
+        && Vector3.Distance(s.transform.position, transform.position) < m_maxStationDistance)?.m_attachedExtensions.Add(gameObject);
 }
 
 public class Recipe : ScriptableObject
@@ -122,7 +132,7 @@ public class PrivateArea : MonoBehaviour
 }
 
 /// <summary>An item stand: the item given is kept in its ZDO and shown by its model's "attach" part.</summary>
-public class ItemStand : MonoBehaviour
+public class ItemStand : MonoBehaviour, Interactable
 {
     public ZNetView m_nview;
     public Transform m_attachOther;
@@ -132,6 +142,8 @@ public class ItemStand : MonoBehaviour
     public string m_visualName = "";
 
     void Awake() => m_nview = GetComponent<ZNetView>();
+
+    public bool Interact(Humanoid user, bool hold, bool alt) => false;
 
     public bool UseItem(Humanoid user, ItemDrop.ItemData item)
     {
@@ -172,7 +184,7 @@ public class ItemStand : MonoBehaviour
 public enum VisSlot { HandLeft, HandRight, BackLeft, BackRight, Chest, Legs, Helmet, Shoulder, Utility, Trinket, Beard, Hair }
 
 /// <summary>An armour stand: each slot keeps its item in the ZDO (under its index) and shows it on the stand's equipment visuals.</summary>
-public class ArmorStand : MonoBehaviour
+public class ArmorStand : MonoBehaviour, Interactable
 {
     [Serializable]
     public class ArmorStandSlot
@@ -185,6 +197,8 @@ public class ArmorStand : MonoBehaviour
     public List<ArmorStandSlot> m_slots = new();
 
     void Awake() => m_nview = GetComponent<ZNetView>();
+
+    public bool Interact(Humanoid user, bool hold, bool alt) => false;
 
     static VisSlot SlotOf(ItemDrop.ItemData item) => item.m_shared.m_itemType switch
     {

@@ -363,7 +363,7 @@ public class InventoryGui : MonoBehaviour
         texts.gameObject.SetActive(false);
 
         Ui("HotKeyBar", go.transform, typeof(HotkeyBar));
-        MessageHud hud = Ui("MessageHud", go.transform, typeof(MessageHud)).GetComponent<MessageHud>();
+        MessageHud hud = Ui("MessageHud", go.transform).AddComponent<MessageHud>();
         hud.m_messageCenterText = Text("CenterText", hud.transform);
         hud.m_biomeFoundPrefab = Ui("BiomeFound", null);
         Text("Title", hud.m_biomeFoundPrefab.transform).fontSize = 48f;

@@ -1,5 +1,6 @@
 // Stand-in for the game's network layer: ZNet, ZNetPeer, ZRpc, ZRoutedRpc, ZNetView, ZDO, ZDOID, ZDOMan, ZDOVars, ZPackage (game, not rebuilt).
-// One process: RPCs are delivered in memory, routed RPCs to this peer's own handlers.
+// One process: a call is queued at the connection's other end and handled when that end's ZNet updates its peers;
+// routed RPCs run this peer's own handlers and go to every connected peer.
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
@@ -17,6 +18,12 @@ public class ZNet : MonoBehaviour
     {
         instance = this;
         ZRoutedRpc.instance = new ZRoutedRpc();
+    }
+
+    /// <summary>Each frame every connection handles the calls that reached it.</summary>
+    void Update()
+    {
+        foreach (ZNetPeer peer in m_peers.ToArray()) peer.m_rpc.Update();
     }
 
     public bool IsServer() => m_isServer;
@@ -63,6 +70,7 @@ public class ZRpc
     /// <summary>The other end of the connection, whose handlers our Invoke calls reach.</summary>
     public ZRpc m_remote;
     public Dictionary<int, Delegate> m_functions = new Dictionary<int, Delegate>();
+    public Queue<(string, object[])> m_received = new();
 
     public ZRpc(ISocket socket) => m_socket = socket;
 
@@ -71,14 +79,15 @@ public class ZRpc
     public void Register(string name, RpcMethod.Method f) => m_functions[name.GetStableHashCode()] = f;
     public void Register<T>(string name, Action<ZRpc, T> f) => m_functions[name.GetStableHashCode()] = f;
 
-    public void Invoke(string method, params object[] parameters)
+    public void Invoke(string method, params object[] parameters) => m_remote?.m_received.Enqueue((method, parameters));
+
+    /// <summary>Handles the calls received, each by the handler registered under its name.</summary>
+    public void Update()
     {
-        if (m_remote != null && m_remote.m_functions.TryGetValue(method.GetStableHashCode(), out Delegate f))
+        while (m_received.Count > 0)
         {
-            object[] args = new object[parameters.Length + 1];
-            args[0] = m_remote;
-            parameters.CopyTo(args, 1);
-            f.DynamicInvoke(args);
+            (string method, object[] parameters) = m_received.Dequeue();
+            if (m_functions.TryGetValue(method.GetStableHashCode(), out Delegate f)) f.DynamicInvoke([this, .. parameters]);
         }
     }
 }
@@ -93,19 +102,25 @@ public class ZRoutedRpc
 
     public void Register<T, U>(string name, Action<long, T, U> f) => m_functions[name.GetStableHashCode()] = f;
 
+    /// <summary>A connected peer: routed calls it sends run here.</summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public void AddPeer(ZNetPeer peer) => m_peers.Add(peer);
+    public void AddPeer(ZNetPeer peer)
+    {
+        m_peers.Add(peer);
+        peer.m_rpc.m_functions["RoutedRPC".GetStableHashCode()] = new Action<ZRpc, long, string, object[]>((_, sender, method, args) => Handle(sender, method, args));
+    }
 
-    /// <summary>Runs the handler registered under the name, as sent by this peer (to everybody or to this peer).</summary>
+    /// <summary>Runs the handler here when sent to everybody or this peer, and sends it to each connected peer it is for.</summary>
     public void InvokeRoutedRPC(long targetPeerID, string methodName, params object[] parameters)
     {
-        if ((targetPeerID == Everybody || targetPeerID == m_id) && m_functions.TryGetValue(methodName.GetStableHashCode(), out Delegate f))
-        {
-            object[] args = new object[parameters.Length + 1];
-            args[0] = m_id;
-            parameters.CopyTo(args, 1);
-            f.DynamicInvoke(args);
-        }
+        if (targetPeerID == Everybody || targetPeerID == m_id) Handle(m_id, methodName, parameters);
+        foreach (ZNetPeer peer in m_peers)
+            if (targetPeerID == Everybody || targetPeerID == peer.m_uid) peer.m_rpc.Invoke("RoutedRPC", m_id, methodName, parameters);
+    }
+
+    void Handle(long sender, string methodName, object[] parameters)
+    {
+        if (m_functions.TryGetValue(methodName.GetStableHashCode(), out Delegate f)) f.DynamicInvoke([sender, .. parameters]);
     }
 }
 

@@ -16,7 +16,7 @@ namespace ServerSync
         static readonly List<ConfigSync> s_all = new();
         static readonly ManualLogSource Log = new("ServerSync");
         readonly Dictionary<string, ConfigEntryBase> _entries = new();
-        readonly Dictionary<ConfigEntryBase, object> _server = new();
+        readonly Dictionary<ConfigEntryBase, object> _server = new(), _local = new();
         public string Name { get; }
         public string DisplayName, CurrentVersion, MinimumRequiredVersion;
         public bool ModRequired, IsLocked;
@@ -56,12 +56,24 @@ namespace ServerSync
                 foreach (var kv in values)
                     if (sync._entries.TryGetValue(kv.Key, out ConfigEntryBase entry))
                     {
-                        sync._server.Remove(entry);
+                        if (!sync._server.Remove(entry)) sync._local[entry] = entry.BoxedValue;
                         entry.SetSerializedValue(kv.Value);
                         sync._server[entry] = entry.BoxedValue;
                     }
             Log.LogInfo($"Received {values.Count} configs from the server.");
             return true;
+        }
+
+        /// <summary>The connection to the server ends: the local values come back, unlocked.</summary>
+        public static void Disconnect()
+        {
+            IsSourceOfTruth = true;
+            foreach (ConfigSync sync in s_all)
+            {
+                sync._server.Clear();
+                foreach (var kv in sync._local) kv.Key.BoxedValue = kv.Value;
+                sync._local.Clear();
+            }
         }
     }
 }

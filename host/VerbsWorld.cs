@@ -46,13 +46,15 @@ public static partial class Host
 {
     static readonly Dictionary<string, Client> Clients = new();
 
-    /// <summary>`server Section/Key value`: this game, as a client, gets a server's value (ServerSync); `server off` disconnects.</summary>
+    /// <summary>`server [version] Section/Key=value;…`: this game, as a client, gets a server's values (ServerSync; the server
+    /// of that version, else of this one); `server off` disconnects.</summary>
     static void Verb_server(string[] a)
     {
         if (a[0] == "off") { ServerSync.ConfigSync.Disconnect(); Say("disconnected: own settings back"); return; }
-        string key = string.Join(" ", a.Take(a.Length - 1));
-        bool taken = ServerSync.ConfigSync.ApplyFromServer(new Dictionary<string, string> { [key] = a[^1] }, ForgeOfEnchantment.Plugin.PluginVersion, ForgeOfEnchantment.Plugin.PluginVersion);
-        Say(taken ? $"{key} = {Plugin.Config[key.Split('/')[0], key.Split('/')[1]].BoxedValue} (from the server)" : "refused");
+        string version = a[0].Count(c => c == '.') == 2 && Version.TryParse(a[0], out _) ? a[0] : ForgeOfEnchantment.Plugin.PluginVersion;
+        var values = string.Join(" ", a.SkipWhile(w => w == version)).Split(';').Select(p => p.Split('=')).ToDictionary(p => p[0].Trim(), p => p[1].Trim());
+        if (!ServerSync.ConfigSync.ApplyFromServer(values, version, version)) { Say("refused: the versions do not match"); return; }
+        foreach (string key in values.Keys) Say($"{key} = {Plugin.Config[key.Split('/')[0], key.Split('/')[1]]?.BoxedValue}");
     }
 
     /// <summary>`join name [metres] [admin]`: another player connects as a client, standing that far ahead.</summary>
@@ -191,6 +193,9 @@ public static partial class Host
             ParticleSystem[] motes = glow.GetComponentsInChildren<ParticleSystem>().Where(p => p.name == "foe_gear_glow").ToArray();
             if (motes.Length > 0) Say($"glow on {glow.transform.root.name}/{glow.name}: {motes.Length} x {Hex(motes[0].colorOverLifetime.color.gradient.colorKeys[1].color)}");
         }
+        foreach (Player p in Live<Player>())
+            foreach (string key in new[] { GearGlowSync.RightKey, GearGlowSync.LeftKey, GearGlowSync.BackRightKey, GearGlowSync.BackLeftKey })
+                if (p.m_nview.GetZDO().GetInt(key) is int rarity and > 0) Say($"{p.GetPlayerName()}'s ZDO: {key} {rarity}");
         foreach (ItemDrop drop in Live<ItemDrop>())
             if (drop.transform.Find("foe_trophy_mark(Clone)")?.GetComponentInChildren<Light>() is Light light)
                 Say($"mark on {drop.name} q{drop.m_itemData.m_quality}: light {Hex(light.color)} range {light.range:0.#}");

@@ -298,7 +298,7 @@ public class Tutorial : MonoBehaviour
     }
 }
 
-/// <summary>The raven's hints; each told one stays in the journal.</summary>
+/// <summary>The raven's hints; each told one stays in the journal and counts as seen by the local player.</summary>
 public class Raven : MonoBehaviour
 {
     [Serializable]
@@ -313,6 +313,7 @@ public class Raven : MonoBehaviour
 
     public static void AddTempText(string key, string topic, string text, string label, bool munin)
     {
+        Player.m_localPlayer?.m_shownTutorials.Add(key);
         if (!m_tempTexts.Exists(t => t.m_key == key))
             m_tempTexts.Add(new RavenText { m_key = key, m_topic = topic, m_text = text, m_label = label, m_munin = munin });
     }

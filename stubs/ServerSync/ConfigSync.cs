@@ -52,6 +52,7 @@ namespace ServerSync
                     return false;
                 }
             IsSourceOfTruth = false;
+            int received = 0;
             foreach (ConfigSync sync in s_all)
                 foreach (var kv in values)
                     if (sync._entries.TryGetValue(kv.Key, out ConfigEntryBase entry))
@@ -59,8 +60,9 @@ namespace ServerSync
                         if (!sync._server.Remove(entry)) sync._local[entry] = entry.BoxedValue;
                         entry.SetSerializedValue(kv.Value);
                         sync._server[entry] = entry.BoxedValue;
+                        received++;
                     }
-            Log.LogInfo($"Received {values.Count} configs from the server.");
+            Log.LogInfo($"Received {received} configs from the server.");
             return true;
         }
 

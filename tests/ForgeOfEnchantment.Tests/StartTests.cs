@@ -13,6 +13,8 @@ namespace ForgeOfEnchantment.Tests
             Assert.Contains("ForgeOfEnchantment 1.1.0 loaded.", output);
             Assert.Contains("Forge location registered.", output);
             Assert.Contains("[Catalog] check against the running game: 0 problem(s).", output);
+            Assert.DoesNotContain("[Warning", output);
+            Assert.DoesNotContain("[Error", output);
             string config = File.ReadAllText(Path.Combine(Session.ConfigDir, Plugin.PluginGuid + ".cfg"));
             Assert.Contains("Drop chance floor = 0.3", config);
             Assert.Contains("Tier-up chance boss = 0.7", config);

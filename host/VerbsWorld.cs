@@ -149,6 +149,7 @@ public static partial class Host
     static void Mounted()
     {
         foreach (CraftingStation forge in CraftingStation.m_allStations.Where(ForgeStation.IsForge)) Say("forge level " + forge.GetLevel());
+        Say("world keys: " + string.Join(" ", ZoneSystem.instance.m_globalKeys));
         foreach (Player p in Clients.Values.Select(c => c.Player).Prepend(Player))
             Say($"{p.GetPlayerName()}: {string.Join(" ", p.m_uniques.Where(k => k.StartsWith(ForgeStands.KeyPrefix)).DefaultIfEmpty("no stand"))}");
     }

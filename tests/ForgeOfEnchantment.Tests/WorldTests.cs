@@ -79,6 +79,7 @@ namespace ForgeOfEnchantment.Tests
             Assert.Contains("stand thungr takes TrophyGoblinBruteBrosBrute", stands);
             Assert.Contains("nothing happened", stands);
             Assert.Contains("[centre] One more effect to choose from when setting a trophy.", stands);
+            Assert.Contains("world keys: foe_stand_brenna\n", stands);
             Assert.Contains("bob: foe_stand_brenna", stands);
             Assert.Contains("carl: no stand", stands);
             Assert.Contains("forge level 5", stands);

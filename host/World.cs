@@ -26,13 +26,27 @@ public static class World
         return go;
     }
 
+    /// <summary>The one mesh and material every item's model wears, held and dropped.</summary>
+    static readonly Mesh Blade = BladeMesh();
+    static readonly Material ItemMaterial = Material("item_mat");
+
+    static Mesh BladeMesh()
+    {
+        var mesh = new Mesh { name = "blade", vertices = new[] { new Vector3(-0.1f, 0f, 0f), new Vector3(0.1f, 0f, 0f), new Vector3(0f, 1f, 0f) }, triangles = new[] { 0, 1, 2 } };
+        mesh.RecalculateBounds();
+        return mesh;
+    }
+
     static Sprite Icon(string name) { var s = Sprite.Create(null, default, default); s.name = name; return s; }
 
     public static ItemDrop Item(string name, ItemType type, string display, Action<ItemDrop.ItemData.SharedData> setup = null)
     {
         GameObject go = New(name, typeof(ZNetView), typeof(ItemDrop));
-        new GameObject("attach").transform.SetParent(go.transform);
-        new GameObject("model", typeof(MeshRenderer)).transform.SetParent(go.transform);
+        GameObject attach = Child(go, "attach");
+        GameObject model = Child(go, "model", typeof(MeshFilter), typeof(MeshRenderer));
+        model.GetComponent<MeshFilter>().sharedMesh = Blade;
+        model.GetComponent<MeshRenderer>().sharedMaterial = ItemMaterial;
+        Object.Instantiate(model, attach.transform).name = "model";
         ItemDrop drop = go.GetComponent<ItemDrop>();
         var shared = drop.m_itemData.m_shared;
         shared.m_name = display;
@@ -83,7 +97,19 @@ public static class World
     public static void Build()
     {
         StationPrefab("piece_workbench", "$piece_workbench");
-        StationPrefab("UpgradeStation", "$piece_artisanstation").GetComponent<CraftingStation>().m_upgrader = true;
+        GameObject upgrader = StationPrefab("UpgradeStation", "$piece_artisanstation");
+        upgrader.GetComponent<CraftingStation>().m_upgrader = true;
+        upgrader.GetComponentInChildren<MeshRenderer>(true).sharedMaterial = Material("UpgradeStation_mat");
+        Child(upgrader, "floor_2x2_snow");
+        GameObject lit = Child(upgrader, "_enabled");
+        Child(lit, "Point light", typeof(Light));
+        Child(lit, "flare", typeof(ParticleSystem));
+        New("piece_workbench_ext1", typeof(ZNetView), typeof(Piece), typeof(StationExtension)).GetComponent<StationExtension>().m_craftingStation = Station("piece_workbench");
+        New("itemstand", typeof(ZNetView), typeof(Piece), typeof(ItemStand));
+        GameObject armorStand = New("ArmorStand", typeof(ZNetView), typeof(Piece), typeof(VisEquipment), typeof(ArmorStand));
+        armorStand.GetComponent<ArmorStand>().m_visEquipment = armorStand.GetComponent<VisEquipment>();
+        foreach (VisSlot slot in new[] { VisSlot.HandRight, VisSlot.HandLeft, VisSlot.Helmet, VisSlot.Chest, VisSlot.Legs })
+            armorStand.GetComponent<ArmorStand>().m_slots.Add(new ArmorStand.ArmorStandSlot { m_slot = slot });
         Item("Wood", ItemType.Material, "Wood");
         Item("Bronze", ItemType.Material, "Bronze");
         Item("MushroomYellow", ItemType.Material, "Yellow mushroom");
@@ -101,7 +127,7 @@ public static class World
         Weapon("KnifeBlackMetal", ItemType.OneHandedWeapon, "Black metal knife", Skills.SkillType.Knives, i => Damage(i, slash: 30, pierce: 30, poison: 10));
         Weapon("PickaxeIron", ItemType.TwoHandedWeapon, "Iron pickaxe", Skills.SkillType.Pickaxes, i => Damage(i, pierce: 10, pickaxe: 40));
         GameObject spear = New("flintspear_projectile", typeof(ZNetView), typeof(Projectile)), arrow = New("bow_projectile", typeof(ZNetView), typeof(Projectile));
-        new GameObject("spear").transform.SetParent(spear.transform);
+        Child(spear, "spear", typeof(MeshRenderer));
         void Throws(ItemDrop i) => i.m_itemData.m_shared.m_secondaryAttack = new Attack { m_attackProjectile = spear, m_projectileVel = 20f };
         Weapon("Bow", ItemType.Bow, "Crude bow", Skills.SkillType.Bows, i =>
         { Damage(i, pierce: 20); i.m_itemData.m_shared.m_attack = new Attack { m_drawDurationMin = 2f, m_bowDraw = true, m_attackProjectile = arrow, m_projectileVel = 30f }; });
@@ -176,13 +202,25 @@ public static class World
         New("wood_wall", typeof(ZNetView), typeof(Piece), typeof(WearNTear));
 
         New("vfx_Harpooned", typeof(LineConnect));
-        New("Pickable_GlowWorm", typeof(AudioSource));
+        New("Pickable_GlowWorm", typeof(AudioSource)).GetComponent<AudioSource>().outputAudioMixerGroup = new UnityEngine.Audio.AudioMixerGroup { name = "SFX" };
         New("Rested", typeof(ZNetView));
-        New("fire", typeof(AudioSource));
+        New("fire", typeof(AudioSource)).GetComponent<AudioSource>().clip = AudioClip.Create("fire", 1, 1, 44100, false);
+        Material skin = new Material(Shader.Find("Custom/Creature")) { name = "TrollSkin_mat" };
+        skin.SetTexture("_NoiseGlowTex", new Texture2D(4, 4));
+        skin.SetFloat("_NoiseGlowEnabled", 1f);
+        Child(All.Find(g => g.name == "Troll"), "body", typeof(MeshRenderer)).GetComponent<MeshRenderer>().sharedMaterial = skin;
         GameObject statue = New("HunterStatue", typeof(MeshRenderer));
         statue.GetComponent<MeshRenderer>().sharedMaterial = Material("HunterStatue_mat");
         Item("Upgrader0Weapon", ItemType.Material, "Upgrade idol");
-        New("BossStone_Eikthyr", typeof(RuneStone), typeof(MeshRenderer)).GetComponent<MeshRenderer>().sharedMaterial = Material("RuneStone_mat");
+        GameObject stone = New("BossStone_Eikthyr", typeof(RuneStone), typeof(MeshRenderer));
+        Material moss = Material("RuneStone_mat");
+        moss.SetTexture("_MossTex", null);
+        moss.SetFloat("_MossTransition", 0.3f);
+        stone.GetComponent<MeshRenderer>().sharedMaterial = moss;
+        GameObject column = Child(stone, "Model", typeof(MeshFilter), typeof(MeshRenderer));
+        column.GetComponent<MeshFilter>().sharedMesh = new Mesh { name = "BossStone", subMeshCount = 2 };
+        column.GetComponent<MeshRenderer>().sharedMaterial = Material("BossStone_metal");
+        Child(stone, "itemstand", typeof(ZNetView), typeof(ItemStand));
 
         GameObject ruin = New("AncientUpgradeStation", typeof(Location));
         foreach (string part in new[] { "UpgradeStation", "HunterStatue", "BossStone_Eikthyr" })
@@ -199,6 +237,13 @@ public static class World
             m_biome = Heightmap.Biome.BlackForest, m_quantity = 20
         });
         lists.SetActive(true);
+    }
+
+    static GameObject Child(GameObject parent, string name, params Type[] components)
+    {
+        var go = new GameObject(name, components);
+        go.transform.SetParent(parent.transform);
+        return go;
     }
 
     static Material Material(string name) => new Material(Shader.Find("Standard")) { name = name };

@@ -266,8 +266,22 @@ public static class World
     };
 
     /// <summary>The registries (ZNetScene, ObjectDB with the rested effect), the clock's objects and the local player.</summary>
+    /// <summary>The game's own English words that the plug-in's texts show.</summary>
+    static readonly string[] Words =
+    {
+        "KEY_Use", "E", "inventory_activeeffects", "Active effects", "inventory_craftbutton", "Craft", "inventory_pickup", "Pick up",
+        "inventory_upgradebutton", "Upgrade", "inventory_upgradeitem", "Upgrade", "item_armor", "Armor", "item_blockarmor", "Block armor",
+        "item_durability", "Durability", "item_movement_modifier", "Movement", "item_quality", "Quality", "item_repairlevel", "Repair level",
+        "item_total", "Total", "msg_broke", "Broke", "msg_harpoon_targettoofar", "Target too far", "msg_missingrequirement", "Missing requirements",
+        "msg_removed", "Removed", "msg_repaired", "Repaired", "piece_artisanstation", "Artisan table", "piece_itemstand_attach", "Attach",
+        "piece_itemstand_cantattach", "Can't attach", "piece_itemstand_missingitem", "Missing item", "piece_workbench", "Workbench",
+    };
+
     public static Player Create()
     {
+        for (int i = 0; i < Words.Length; i += 2) Localization.instance.AddWord(Words[i], Words[i + 1]);
+        foreach (Skills.SkillType skill in Enum.GetValues(typeof(Skills.SkillType)))
+            Localization.instance.AddWord("skill_" + skill.ToString().ToLowerInvariant(), skill.ToString());
         Build();
         GameObject scene = Inactive("_ZNetScene");
         scene.AddComponent<ZNetScene>().m_prefabs.AddRange(All);

@@ -98,10 +98,10 @@ namespace ForgeOfEnchantment.Tests
             using var scene = new Scene("close");
             string slow = Session.Cheat("give ArmorIronLegs", "equip ArmorIronLegs", "stats", "hover ArmorIronLegs");
             Assert.Contains("movement -5%", slow);
-            Assert.Contains("item_movement_modifier", slow);
+            Assert.Contains("Movement: <color=orange>-5%", slow);
             string freed = Session.Cheat("foe_socket movement_penalty", "stats", "hover ArmorIronLegs");
             Assert.Contains("movement 0%", freed);
-            Assert.DoesNotContain("item_movement_modifier", freed);
+            Assert.DoesNotContain("Movement: ", freed);
 
             string burnt = Session.Cheat("give Torch", "equip Torch", "tick 101", "inventory");
             Assert.DoesNotContain("Torch", burnt[burnt.IndexOf("> inventory")..]);

@@ -169,7 +169,7 @@ namespace ForgeOfEnchantment.Tests
                 "equip HelmetBronze", "foe_open", "unequip HelmetBronze", "equip AxeBronze", "foe_open 1", "unequip AxeBronze",
                 "tab TROPHIES", "tab UPGRADE", "tab MERGE");
             string cantPay = Of(output, "use foe_forge");
-            Assert.Contains("res_amount: 1/2\n[CraftButton] (off) [msg_missingrequirement]", cantPay);
+            Assert.Contains("res_amount: 1/2\n[CraftButton] (off) Missing requirements", cantPay);
             Assert.DoesNotContain("Sockets", Of(output, "inventory"));
             // A free socket but no trophy: the list and the hint say so, the button stays off.
             string noTrophy = Of(output, "tab TROPHIES");

@@ -155,7 +155,7 @@ public static partial class Host
 
     static void Dump(Transform t, string indent)
     {
-        if (!t.gameObject.activeSelf || t.GetComponent<InventoryElement>() is { m_used: false }) return;
+        if (!t.gameObject.activeSelf || (t.parent == Gui.m_playerGrid.transform && t.GetComponent<InventoryElement>() is { m_used: false })) return;
         TMP_Text shown = t.GetComponent<TMP_Text>();
         string text = shown && shown.enabled ? shown.text : null;
         Button button = t.GetComponent<Button>();

@@ -139,6 +139,17 @@ namespace ForgeOfEnchantment.Tests
         }
 
         [Fact]
+        public void HuntGroupPanelPreviewsTheStageAPickedTrophyReaches()
+        {
+            string output = Forge("give ArmorIronLegs", "equip ArmorIronLegs", "foe_socket stamina_regen", "give KnifeBlackMetal",
+                "equip KnifeBlackMetal", "foe_open 1", "foe_trophy TrophyNeck 2", "use foe_forge", "tab TROPHIES", "pick 1",
+                "unequip KnifeBlackMetal", "unequip ArmorIronLegs");
+            // Boar (worn) and the picked Neck make two Wildlife trophies: stage I after the insert.
+            Assert.DoesNotContain("→", Of(output, "tab TROPHIES"));
+            Assert.Contains("quality: –<color=#78DB5C> → </color>I", Of(output, "pick 1"));
+        }
+
+        [Fact]
         public void GamepadTriggersStepTabsAndTheRightStickRows()
         {
             string output = Forge("foe_stand brenna", "give SwordIron", "equip SwordIron", "foe_open 1", "unequip SwordIron",

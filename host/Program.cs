@@ -125,9 +125,12 @@ public static partial class Host
     static void Verb_tab(string[] a) => Verb_click(a);
 
     /// <summary>Selects the n-th row (from 1) of the open recipe list.</summary>
-    static void Verb_select(string[] a)
+    static void Verb_select(string[] a) => ClickRow(Gui.m_recipeListRoot, a);
+
+    /// <summary>Clicks the n-th button (from 1) under a list.</summary>
+    static void ClickRow(Transform list, string[] a)
     {
-        Button[] rows = Gui.m_recipeListRoot.GetComponentsInChildren<Button>().ToArray();
+        Button[] rows = list.GetComponentsInChildren<Button>().ToArray();
         int n = int.Parse(a[0]);
         if (n < 1 || n > rows.Length) throw new ArgumentException($"no row {n} of {rows.Length}");
         rows[n - 1].OnSubmit(null);

@@ -9,15 +9,7 @@ namespace ForgeHost;
 public static partial class Host
 {
     /// <summary>Clicks the n-th row (from 1) of the forge's choice list: a trophy, a candidate effect, a socket, a merge target.</summary>
-    static void Verb_pick(string[] a)
-    {
-        Button[] rows = Gui.m_crafting.Find("foe_trophy_panel").GetComponentInChildren<ScrollRect>().content.GetComponentsInChildren<Button>().ToArray();
-        int n = int.Parse(a[0]);
-        if (n < 1 || n > rows.Length) throw new ArgumentException($"no choice {n} of {rows.Length}");
-        rows[n - 1].OnSubmit(null);
-        EngineLoop.Tick(0.1f);
-        Verb_ui(a);
-    }
+    static void Verb_pick(string[] a) => ClickRow(Gui.m_crafting.Find("foe_trophy_panel").GetComponentInChildren<ScrollRect>().content, a);
 
     /// <summary>A controller press for one frame: `pad JoyRTrigger`, `pad JoyRStickDown`, …; `pad off` puts the controller away.</summary>
     static void Verb_pad(string[] a)

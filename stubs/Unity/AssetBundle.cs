@@ -107,8 +107,6 @@ namespace UnityEngine
                 {
                     var n = l.Select(x => System.Convert.ToSingle(x, CultureInfo.InvariantCulture)).Concat(new float[4]).ToArray();
                     if (t == typeof(Vector3)) return new Vector3(n[0], n[1], n[2]);
-                    if (t == typeof(Vector2)) return new Vector2(n[0], n[1]);
-                    if (t == typeof(Vector4)) return new Vector4(n[0], n[1], n[2], n[3]);
                     if (t == typeof(Color)) return new Color(n[0], n[1], n[2], l.Count > 3 ? n[3] : 1);
                 }
                 var e = t.IsArray ? t.GetElementType() : t.GetGenericArguments()[0];

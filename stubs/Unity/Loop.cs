@@ -13,16 +13,12 @@ namespace UnityEngine
         public static int frameCount;
     }
 
-    public class YieldInstruction { }
-    public sealed class WaitForSeconds(float seconds) : YieldInstruction { internal float s = seconds; }
-
-    public sealed class Coroutine : YieldInstruction
+    public sealed class Coroutine
     {
         internal MonoBehaviour owner;
         internal readonly Stack<IEnumerator> stack = new();
         internal object wait;
         internal int frame;
-        internal float until;
         internal bool done;
     }
 
@@ -135,14 +131,9 @@ namespace UnityEngine
             foreach (var c in routines.Where(c => c.owner == b && which(c)).ToList()) { c.done = true; routines.Remove(c); }
         }
 
-        static bool Ready(Coroutine c) => c.wait switch
-        {
-            WaitForSeconds => Time.time >= c.until,
-            Coroutine inner => inner.done,
-            _ => Time.frameCount > c.frame,
-        };
+        static bool Ready(Coroutine c) => c.wait is Coroutine inner ? inner.done : Time.frameCount > c.frame;
 
-        /// <summary>Runs the coroutine to its next wait (null: a frame; WaitForSeconds; a Coroutine). Nested enumerators run inside it.</summary>
+        /// <summary>Runs the coroutine to its next wait (null: a frame; a Coroutine). Nested enumerators run inside it.</summary>
         static void Step(Coroutine c)
         {
             while (c.stack.Count > 0)
@@ -155,7 +146,6 @@ namespace UnityEngine
                 var w = top.Current;
                 if (w is IEnumerator nested) { c.stack.Push(nested); continue; }
                 c.wait = w; c.frame = Time.frameCount;
-                if (w is WaitForSeconds s) c.until = Time.time + s.s;
                 return;
             }
             c.done = true;
@@ -163,28 +153,9 @@ namespace UnityEngine
         }
     }
 
-    public enum LogType { Error, Assert, Warning, Log, Exception }
-
-    public static class Application
-    {
-        public delegate void LogCallback(string condition, string stackTrace, LogType type);
-        /// <summary>Receives every Debug line; with no listener the lines go to standard error.</summary>
-        public static event LogCallback logMessageReceived;
-        internal static void Log(LogType type, object message, string stack = "")
-        {
-            if (logMessageReceived != null) logMessageReceived(message?.ToString(), stack, type);
-            else System.Console.Error.WriteLine($"[{type}] {message}");
-        }
-    }
-
     public static class Debug
     {
-        public static void Log(object message) => Application.Log(LogType.Log, message);
-        public static void Log(object message, Object context) => Log(message);
-        public static void LogWarning(object message) => Application.Log(LogType.Warning, message);
-        public static void LogWarning(object message, Object context) => LogWarning(message);
-        public static void LogError(object message) => Application.Log(LogType.Error, message);
-        public static void LogError(object message, Object context) => LogError(message);
-        public static void LogException(Exception exception) => Application.Log(LogType.Exception, $"{exception.GetType().Name}: {exception.Message}", exception.StackTrace);
+        public static void LogError(object message) => System.Console.Error.WriteLine($"[Error] {message}");
+        public static void LogException(Exception exception) => System.Console.Error.WriteLine($"[Exception] {exception.GetType().Name}: {exception.Message}");
     }
 }

@@ -76,8 +76,6 @@ namespace UnityEngine
         internal bool active = true, asset;
         public int layer;
         public Transform transform => (Transform)comps[0];
-        public GameObject gameObject => this;
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name, params Type[] components)
         {
             this.name = name;
@@ -123,7 +121,6 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
         public T[] GetComponentsInChildren<T>(bool includeInactive) => Tree(includeInactive).SelectMany(g => g.GetComponents<T>()).ToArray();
         IEnumerable<GameObject> Up(bool inactive) { for (var t = transform; t is not null; t = t.p) if (inactive || t.go.activeInHierarchy) yield return t.go; }
-        public T GetComponentInParent<T>() => GetComponentInParent<T>(false);
         public T GetComponentInParent<T>(bool includeInactive) => Up(includeInactive).Select(g => g.GetComponent<T>()).FirstOrDefault(c => c != null);
 
         internal void Kill()
@@ -184,7 +181,7 @@ namespace UnityEngine
         }
         internal void Link(Transform parent) { p?.kids.Remove(this); p = parent; parent?.kids.Add(this); }
 
-        public Transform parent { get => p; set => SetParent(value, true); }
+        public Transform parent => p;
         public void SetParent(Transform parent) => SetParent(parent, true);
         public void SetParent(Transform parent, bool worldPositionStays)
         {
@@ -217,7 +214,7 @@ namespace UnityEngine
         public Quaternion rotation { get => p is null ? localRotation : p.rotation * localRotation; set => localRotation = p is null ? value : Quaternion.Inverse(p.rotation) * value; }
         public Vector3 lossyScale => p is null ? localScale : Vector3.Scale(p.lossyScale, localScale);
         public void Rotate(float x, float y, float z) => localRotation *= Quaternion.Euler(x, y, z);
-        public Vector3 localEulerAngles { get => localRotation.eulerAngles; set => localRotation = Quaternion.Euler(value); }
+        public Vector3 localEulerAngles { set => localRotation = Quaternion.Euler(value); }
         public Vector3 forward => rotation * Vector3.forward;
         public Vector3 TransformPoint(Vector3 v) { var l = localPosition + localRotation * Vector3.Scale(localScale, v); return p is null ? l : p.TransformPoint(l); }
         public Vector3 InverseTransformPoint(Vector3 w)

@@ -1,17 +1,14 @@
 // Stand-in for Unity's AssetBundle and Resources (engine, not rebuilt). A bundle here is UTF-8 JSON:
-// {"assets": [ {"name", "type": "Sprite" | "Texture2D" | "Material" | "AudioClip" | "Mesh" | "GameObject", …} ]}
-//   Sprite/Texture2D: "width", "height".  Mesh: "subMeshes".  Material: "shader", "tags" {k: v}, "floats" {k: n},
-//   "colors" {k: [r,g,b,a]}, "keywords" [..], "renderQueue".
-//   GameObject: "active", "layer", "position"/"rotation" (euler)/"scale" [x,y,z], "children" [same shape],
+// {"assets": [ {"name", "type": "Sprite" | "Material" | "AudioClip" | "GameObject", …} ]}
+//   Material: "shader", "tags" {k: v}, "colors" {k: [r,g,b,a]}, "keywords" [..].
+//   GameObject: "position"/"rotation" (euler) [x,y,z], "children" [same shape],
 //   "components" [ {"type": full type name, looked up in every loaded assembly, "fields": {name: value}} ].
-//   Field values follow the field's type: numbers, bools, strings, enums by name, [..] for vectors, colours,
-//   arrays and lists, and a string naming another asset of the bundle for an Object reference.
+//   Field values follow the field's type: numbers, bools, arrays, and a string naming another asset of the bundle
+//   for an Object reference.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using System.Reflection;
 using System.Text;
 
 namespace UnityEngine
@@ -43,16 +40,11 @@ namespace UnityEngine
             switch ((string)s["type"])
             {
                 case "GameObject": o = Tree(s, null); break;
-                case "Sprite":
-                    var t = new Texture2D(Get(s, "width", 4), Get(s, "height", 4)) { name = name };
-                    o = Sprite.Create(t, new Rect(0, 0, t.width, t.height), new Vector2(0.5f, 0.5f)); break;
-                case "Texture2D": o = new Texture2D(Get(s, "width", 4), Get(s, "height", 4)); break;
-                case "Mesh": o = new Mesh { subMeshCount = Get(s, "subMeshes", 1) }; break;
+                case "Sprite": o = new Sprite(); break;
                 case "AudioClip": o = AudioClip.Create(name, 1, 1, 44100, false); break;
                 case "Material":
-                    var m = new Material(Shader.Find(Get(s, "shader", "Standard"))) { renderQueue = Get(s, "renderQueue", 2000) };
+                    var m = new Material(Shader.Find(Get(s, "shader", "Standard")));
                     foreach (var p in Get(s, "tags", new Dictionary<string, object>())) m.SetOverrideTag(p.Key, (string)p.Value);
-                    foreach (var p in Get(s, "floats", new Dictionary<string, object>())) m.SetFloat(p.Key, System.Convert.ToSingle(p.Value));
                     foreach (var p in Get(s, "colors", new Dictionary<string, object>())) m.SetColor(p.Key, (Color)Convert(p.Value, typeof(Color), null));
                     foreach (var k in Get(s, "keywords", new List<object>())) m.EnableKeyword((string)k);
                     o = m; break;
@@ -65,12 +57,11 @@ namespace UnityEngine
         /// <summary>A prefab asset: outside the scene, so nothing in it wakes until it is instantiated.</summary>
         static GameObject Tree(Dictionary<string, object> s, Transform parent)
         {
-            var g = new GameObject((string)s["name"]) { asset = parent is null, active = Get(s, "active", true), layer = Get(s, "layer", 0) };
+            var g = new GameObject((string)s["name"]) { asset = parent is null };
             var t = g.transform;
             t.Link(parent);
             t.localPosition = Get(s, "position", Vector3.zero);
             t.localRotation = Quaternion.Euler(Get(s, "rotation", Vector3.zero));
-            t.localScale = Get(s, "scale", Vector3.one);
             foreach (Dictionary<string, object> k in Get(s, "children", new List<object>())) Tree(k, t);
             return g;
         }
@@ -86,10 +77,8 @@ namespace UnityEngine
                 var comp = g.GetComponent(type) ?? g.AddComponent(type);
                 foreach (var f in Get(c, "fields", new Dictionary<string, object>()))
                 {
-                    var fi = type.GetField(f.Key, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-                    if (fi != null) { fi.SetValue(comp, Convert(f.Value, fi.FieldType, this)); continue; }
-                    var pi = type.GetProperty(f.Key) ?? throw new MissingMemberException(name, f.Key);
-                    pi.SetValue(comp, Convert(f.Value, pi.PropertyType, this));
+                    var fi = type.GetField(f.Key) ?? throw new MissingMemberException(name, f.Key);
+                    fi.SetValue(comp, Convert(f.Value, fi.FieldType, this));
                 }
             }
             var kids = Get(s, "children", new List<object>());
@@ -98,29 +87,21 @@ namespace UnityEngine
 
         static object Convert(object v, Type t, AssetBundle b)
         {
-            if (v is null || t.IsInstanceOfType(v) && t != typeof(object)) return v;
+            if (t.IsInstanceOfType(v)) return v;
             if (typeof(Object).IsAssignableFrom(t)) return b.LoadAsset((string)v, t);
-            if (t.IsEnum) return Enum.Parse(t, (string)v);
-            if (v is List<object> l)
+            if (v is not List<object> l) return System.Convert.ChangeType(v, t, CultureInfo.InvariantCulture);
+            if (t.IsArray)
             {
-                if (t.IsValueType)
-                {
-                    var n = l.Select(x => System.Convert.ToSingle(x, CultureInfo.InvariantCulture)).Concat(new float[4]).ToArray();
-                    if (t == typeof(Vector3)) return new Vector3(n[0], n[1], n[2]);
-                    if (t == typeof(Color)) return new Color(n[0], n[1], n[2], l.Count > 3 ? n[3] : 1);
-                }
-                var e = t.IsArray ? t.GetElementType() : t.GetGenericArguments()[0];
-                var items = l.Select(x => Convert(x, e, b)).ToList();
-                if (t.IsArray) { var a = Array.CreateInstance(e, items.Count); for (int i = 0; i < a.Length; i++) a.SetValue(items[i], i); return a; }
-                var list = (IList)Activator.CreateInstance(t);
-                foreach (var x in items) list.Add(x);
-                return list;
+                var a = Array.CreateInstance(t.GetElementType(), l.Count);
+                for (int i = 0; i < a.Length; i++) a.SetValue(Convert(l[i], t.GetElementType(), b), i);
+                return a;
             }
-            return System.Convert.ChangeType(v, t, CultureInfo.InvariantCulture);
+            var n = l.Select(x => System.Convert.ToSingle(x, CultureInfo.InvariantCulture)).ToArray();
+            return t == typeof(Vector3) ? new Vector3(n[0], n[1], n[2]) : new Color(n[0], n[1], n[2], n.Length > 3 ? n[3] : 1);
         }
     }
 
-    /// <summary>A small JSON reader: objects, arrays, strings, numbers (double), bools, null.</summary>
+    /// <summary>A small JSON reader: objects, arrays, strings (no escapes), numbers (double), bools.</summary>
     static class Json
     {
         internal static object Parse(string s) { int i = 0; return Value(s, ref i); }
@@ -155,7 +136,6 @@ namespace UnityEngine
                 case '"': return Str(s, ref i);
                 case 't': i += 4; return true;
                 case 'f': i += 5; return false;
-                case 'n': i += 4; return null;
                 default:
                     int start = i;
                     while (i < s.Length && "+-0123456789.eE".IndexOf(s[i]) >= 0) i++;
@@ -165,16 +145,9 @@ namespace UnityEngine
 
         static string Str(string s, ref int i)
         {
-            var sb = new StringBuilder();
-            for (i++; s[i] != '"'; i++)
-            {
-                if (s[i] != '\\') { sb.Append(s[i]); continue; }
-                char c = s[++i];
-                if (c == 'u') { sb.Append((char)int.Parse(s.Substring(i + 1, 4), NumberStyles.HexNumber)); i += 4; }
-                else sb.Append(c switch { 'n' => '\n', 't' => '\t', 'r' => '\r', 'b' => '\b', 'f' => '\f', _ => c });
-            }
-            i++;
-            return sb.ToString();
+            int start = i + 1;
+            i = s.IndexOf('"', start) + 1;
+            return s.Substring(start, i - start - 1);
         }
     }
 

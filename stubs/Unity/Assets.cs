@@ -16,9 +16,7 @@ namespace UnityEngine
 
     public sealed class Sprite : Object
     {
-        public Texture2D texture;
-        public Rect rect;
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new() { texture = texture, rect = rect };
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new();
     }
 
     public partial struct Bounds(Vector3 center, Vector3 size)
@@ -46,7 +44,7 @@ namespace UnityEngine
         public Material(Material source) : this(source.shader) { Take(source); name = source.name; }
         void Take(Material s)
         {
-            renderQueue = s.renderQueue; globalIlluminationFlags = s.globalIlluminationFlags;
+            renderQueue = s.renderQueue;
             foreach (var p in s.props) props[p.Key] = p.Value;
             foreach (var t in s.tags) tags[t.Key] = t.Value;
             keywords.UnionWith(s.keywords);
@@ -54,11 +52,10 @@ namespace UnityEngine
         internal override Object Copy() => new Material(this);
         public void CopyPropertiesFromMaterial(Material mat) => Take(mat);
 
-        public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
         public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
         public Vector2 mainTextureScale { get => props.TryGetValue("_MainTex_Scale", out var v) ? (Vector2)v : Vector2.one; set => props["_MainTex_Scale"] = value; }
         public Vector2 mainTextureOffset { get => props.TryGetValue("_MainTex_Offset", out var v) ? (Vector2)v : Vector2.zero; set => props["_MainTex_Offset"] = value; }
-        public MaterialGlobalIlluminationFlags globalIlluminationFlags = MaterialGlobalIlluminationFlags.EmissiveIsBlack;
+        public MaterialGlobalIlluminationFlags globalIlluminationFlags;
         /// <summary>Properties the material has: those set on it (a blank shader declares none).</summary>
         public bool HasProperty(string name) => props.ContainsKey(name);
         T Get<T>(string n) => props.TryGetValue(n, out var v) && v is T t ? t : default;

@@ -12,7 +12,6 @@ namespace UnityEngine.Events
     {
         List<UnityAction> calls = [];
         public void AddListener(UnityAction call) => calls.Add(call);
-        public void RemoveAllListeners() => calls.Clear();
         public void Invoke() { foreach (var c in calls.ToArray()) c(); }
     }
 }

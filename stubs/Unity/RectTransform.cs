@@ -4,7 +4,6 @@ namespace UnityEngine
     public sealed class RectTransform : Transform
     {
         public enum Axis { Horizontal, Vertical }
-        public enum Edge { Left, Right, Top, Bottom }
         public Vector2 anchorMin = new(0.5f, 0.5f), anchorMax = new(0.5f, 0.5f), sizeDelta = new(100, 100), pivot = new(0.5f, 0.5f);
         public Vector2 anchoredPosition;
         /// <summary>The pivot's place in the parent rect: from the anchors, then <see cref="anchoredPosition"/>.</summary>

@@ -8,8 +8,8 @@ using UnityEngine.Rendering;
 namespace UnityEngine.Rendering
 {
     public enum IndexFormat { UInt16, UInt32 }
-    public enum VertexAttribute { Position, Normal, Tangent, Color, TexCoord0 }
-    public enum VertexAttributeFormat { Float32, Float16, UNorm8, SNorm8, UNorm16, SNorm16 }
+    public enum VertexAttribute { Position }
+    public enum VertexAttributeFormat { Float32, Float16 }
     public struct SubMeshDescriptor
     {
         public int indexStart, indexCount, baseVertex;
@@ -19,8 +19,8 @@ namespace UnityEngine.Rendering
 
 namespace UnityEngine
 {
-    public enum MeshTopology { Triangles = 0, Quads = 2, Lines = 3, LineStrip = 4, Points = 5 }
-    [Flags] public enum MaterialGlobalIlluminationFlags { None = 0, RealtimeEmissive = 1, BakedEmissive = 2, EmissiveIsBlack = 4, AnyEmissive = 3 }
+    public enum MeshTopology { Triangles }
+    public enum MaterialGlobalIlluminationFlags { None }
 
     public partial struct Bounds
     {
@@ -78,9 +78,6 @@ namespace UnityEngine
     public struct LayerMask
     {
         static readonly List<string> names = ["Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", ""];
-        public int value;
-        public static implicit operator int(LayerMask m) => m.value;
-        public static implicit operator LayerMask(int v) => new() { value = v };
         /// <summary>Layers past Unity's built-in ones are the game's; each name gets the next free layer when first asked.</summary>
         public static int NameToLayer(string layerName)
         {
@@ -98,7 +95,6 @@ namespace UnityEngine
         internal GraphicsBuffer(byte[] data, int stride) { this.data = data; this.stride = stride; count = data.Length / stride; }
         public void GetData(Array into) => Buffer.BlockCopy(data, 0, into, 0, Math.Min(data.Length, Buffer.ByteLength(into)));
         public void Dispose() { }
-        public void Release() { }
     }
 
     /// <summary>Positions and triangles per sub-mesh. Its GPU buffers hold the positions alone (Float32 xyz) and the indices.</summary>
@@ -110,11 +106,10 @@ namespace UnityEngine
         public IndexFormat indexFormat;
         public Bounds bounds;
         public Mesh() { name = ""; }
-        public Vector3[] vertices { get => (Vector3[])verts.Clone(); set => verts = (Vector3[])value.Clone(); }
+        public Vector3[] vertices { set => verts = (Vector3[])value.Clone(); }
         public int vertexCount => verts.Length;
         public int[] triangles { get => subs.SelectMany(s => s).ToArray(); set { subs = [value.ToArray()]; } }
         public int subMeshCount { get => subs.Count; set { while (subs.Count < value) subs.Add([]); if (subs.Count > value) subs.RemoveRange(value, subs.Count - value); } }
-        public void SetTriangles(int[] tris, int submesh) => subs[submesh] = tris.ToArray();
         public void SetTriangles(List<int> tris, int submesh) => subs[submesh] = tris.ToArray();
         public SubMeshDescriptor GetSubMesh(int index) =>
             new() { indexStart = subs.Take(index).Sum(s => s.Length), indexCount = subs[index].Length, topology = MeshTopology.Triangles };
@@ -147,7 +142,6 @@ namespace UnityEngine
     public sealed class MeshFilter : Component
     {
         public Mesh sharedMesh;
-        public Mesh mesh { get => sharedMesh; set => sharedMesh = value; }
     }
 
     public class Renderer : Component
@@ -156,19 +150,6 @@ namespace UnityEngine
         public bool enabled = true;
         public Material[] sharedMaterials { get => (Material[])m_Materials.Clone(); set => m_Materials = (Material[])value.Clone(); }
         public Material sharedMaterial { get => m_Materials.FirstOrDefault(); set => m_Materials = [value]; }
-        /// <summary>Copies of the shared materials owned by this renderer, named "… (Instance)", as Unity makes them on first use.</summary>
-        public Material[] materials
-        {
-            get
-            {
-                for (int i = 0; i < m_Materials.Length; i++)
-                    if (m_Materials[i] != null && !m_Materials[i].name.EndsWith(" (Instance)"))
-                        m_Materials[i] = new Material(m_Materials[i]) { name = m_Materials[i].name + " (Instance)" };
-                return sharedMaterials;
-            }
-            set => sharedMaterials = value;
-        }
-        public Material material { get => materials.FirstOrDefault(); set => sharedMaterial = value; }
         protected virtual Bounds? LocalBounds => GetComponent<MeshFilter>()?.sharedMesh?.bounds;
         /// <summary>World-space box of the mesh; a point at the object's position without one.</summary>
         public Bounds bounds => LocalBounds is { } b ? b.Map(transform.TransformPoint) : new Bounds(transform.position, Vector3.zero);
@@ -197,10 +178,9 @@ namespace UnityEngine
 
     public class Collider : Component
     {
-        public bool enabled = true;
         public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>(true);
     }
-    public class BoxCollider : Collider { public Vector3 center, size = Vector3.one; }
+    public class BoxCollider : Collider { public Vector3 center, size; }
     public class MeshCollider : Collider { public Mesh sharedMesh; }
 
     public sealed class Rigidbody : Component
@@ -208,60 +188,57 @@ namespace UnityEngine
         public Vector3 linearVelocity;
     }
 
-    public enum ParticleSystemSimulationSpace { Local, World, Custom }
-    public enum ParticleSystemScalingMode { Hierarchy, Local, Shape }
-    public enum ParticleSystemShapeType { Sphere = 0, Hemisphere = 2, Cone = 4, Box = 5, Mesh = 6, Circle = 10, Edge = 12, MeshRenderer = 13, SkinnedMeshRenderer = 14 }
-    public enum ParticleSystemMeshShapeType { Vertex, Edge, Triangle }
+    public enum ParticleSystemSimulationSpace { Local }
+    public enum ParticleSystemScalingMode { Shape }
+    public enum ParticleSystemShapeType { Mesh, MeshRenderer, SkinnedMeshRenderer }
+    public enum ParticleSystemMeshShapeType { Triangle }
     public enum ParticleSystemStopBehavior { StopEmittingAndClear, StopEmitting }
 
-    public struct GradientColorKey(Color col, float time) { public Color color = col; public float time = time; }
-    public struct GradientAlphaKey(float alpha, float time) { public float alpha = alpha; public float time = time; }
+    public struct GradientColorKey(Color col, float time) { public Color color = col; }
+    public struct GradientAlphaKey(float alpha, float time);
 
     [Serializable]
     public class Gradient
     {
         public GradientColorKey[] colorKeys = [new(Color.white, 0), new(Color.white, 1)];
-        public GradientAlphaKey[] alphaKeys = [new(1, 0), new(1, 1)];
-        public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys) { this.colorKeys = colorKeys; this.alphaKeys = alphaKeys; }
+        public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys) => this.colorKeys = colorKeys;
     }
 
     public sealed class ParticleSystem : Component
     {
-        public struct MinMaxCurve(float constant)
+        public struct MinMaxCurve
         {
-            public float constant = constant;
-            public static implicit operator MinMaxCurve(float v) => new(v);
+            public static implicit operator MinMaxCurve(float v) => new();
         }
 
         public struct MinMaxGradient
         {
-            public Color colorMin, colorMax;
+            public Color colorMax;
             public Gradient gradient;
-            public MinMaxGradient(Color color) { colorMin = colorMax = color; gradient = null; }
-            public MinMaxGradient(Color min, Color max) { colorMin = min; colorMax = max; gradient = null; }
-            public MinMaxGradient(Gradient gradient) { colorMin = colorMax = Color.white; this.gradient = gradient; }
-            public Color color { get => colorMax; set => colorMin = colorMax = value; }
+            public MinMaxGradient(Color color) => colorMax = color;
+            public MinMaxGradient(Color min, Color max) => colorMax = max;
+            public MinMaxGradient(Gradient gradient) { colorMax = Color.white; this.gradient = gradient; }
+            public Color color => colorMax;
             public static implicit operator MinMaxGradient(Color c) => new(c);
-            public static implicit operator MinMaxGradient(Gradient g) => new(g);
         }
 
         [Serializable] public class MainModule
         {
             public ParticleSystemSimulationSpace simulationSpace;
-            public ParticleSystemScalingMode scalingMode = ParticleSystemScalingMode.Local;
-            public int maxParticles = 1000;
+            public ParticleSystemScalingMode scalingMode;
+            public int maxParticles;
             public float startSizeMultiplier = 1f;
             public MinMaxGradient startColor = Color.white;
         }
         [Serializable] public class EmissionModule
         {
-            public bool enabled = true;
-            public MinMaxCurve rateOverTime = 10f;
+            public bool enabled;
+            public MinMaxCurve rateOverTime;
         }
         [Serializable] public class ShapeModule
         {
-            public bool enabled = true;
-            public ParticleSystemShapeType shapeType = ParticleSystemShapeType.Cone;
+            public bool enabled;
+            public ParticleSystemShapeType shapeType;
             public ParticleSystemMeshShapeType meshShapeType;
             public Mesh mesh;
             public MeshRenderer meshRenderer;
@@ -282,14 +259,14 @@ namespace UnityEngine
         public ShapeModule shape => m_Shape;
         public ColorOverLifetimeModule colorOverLifetime => m_Colors;
 
-        public bool isPlaying, isEmitting;
+        public bool isPlaying;
         IEnumerable<ParticleSystem> With(bool children) => children ? GetComponentsInChildren<ParticleSystem>(true) : [this];
-        public void Play(bool withChildren = true) { foreach (var p in With(withChildren)) p.isPlaying = p.isEmitting = true; }
+        public void Play(bool withChildren = true) { foreach (var p in With(withChildren)) p.isPlaying = true; }
         public void Stop(bool withChildren = true, ParticleSystemStopBehavior stopBehavior = ParticleSystemStopBehavior.StopEmitting)
         {
-            foreach (var p in With(withChildren)) { p.isEmitting = false; p.isPlaying &= stopBehavior == ParticleSystemStopBehavior.StopEmitting; }
+            foreach (var p in With(withChildren)) p.isPlaying &= stopBehavior == ParticleSystemStopBehavior.StopEmitting;
         }
     }
 
-    public enum KeyCode { None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32, Delete = 127, F1 = 282 }
+    public enum KeyCode { None }
 }

@@ -4,17 +4,12 @@ using UnityEngine.Events;
 
 namespace UnityEngine
 {
-    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
+    public enum TextAnchor { MiddleLeft }
 
-    [Serializable]
-    public class RectOffset(int left, int right, int top, int bottom)
-    {
-        public int left = left, right = right, top = top, bottom = bottom;
-        public RectOffset() : this(0, 0, 0, 0) { }
-    }
+    public class RectOffset(int left, int right, int top, int bottom);
 
     public sealed class Canvas : Behaviour { public static void ForceUpdateCanvases() { } }
-    public sealed class CanvasGroup : Behaviour { public float alpha = 1f; }
+    public sealed class CanvasGroup : Behaviour { public float alpha; }
 }
 
 namespace UnityEngine.EventSystems
@@ -30,7 +25,7 @@ namespace UnityEngine.UI
     public abstract class Graphic : UIBehaviour
     {
         public Color color = Color.white;
-        public bool raycastTarget = true;
+        public bool raycastTarget;
         public Material material;
         public RectTransform rectTransform => (RectTransform)transform;
     }
@@ -39,7 +34,7 @@ namespace UnityEngine.UI
 
     public class Image : MaskableGraphic
     {
-        public enum Type { Simple, Sliced, Tiled, Filled }
+        public enum Type { Simple, Sliced }
         public Sprite sprite;
         public Type type;
         public bool preserveAspect;
@@ -47,22 +42,22 @@ namespace UnityEngine.UI
     }
 
     [RequireComponent(typeof(RectTransform))]
-    public class Mask : UIBehaviour { public bool showMaskGraphic = true; }
+    public class Mask : UIBehaviour { public bool showMaskGraphic; }
     [RequireComponent(typeof(RectTransform))]
     public class RectMask2D : UIBehaviour { }
 
     public struct Navigation
     {
-        [Flags] public enum Mode { None = 0, Horizontal = 1, Vertical = 2, Automatic = 3, Explicit = 4 }
+        public enum Mode { None }
         public Mode mode;
     }
 
     public class Selectable : UIBehaviour
     {
-        public enum Transition { None, ColorTint, SpriteSwap, Animation }
+        public enum Transition { None }
         public bool interactable = true;
-        public Transition transition = Transition.ColorTint;
-        public Navigation navigation = new() { mode = Navigation.Mode.Automatic };
+        public Transition transition;
+        public Navigation navigation;
         public Graphic targetGraphic;
         public bool IsInteractable() => interactable;
     }
@@ -75,48 +70,40 @@ namespace UnityEngine.UI
         public void OnSubmit(EventSystems.BaseEventData eventData) { if (isActiveAndEnabled && interactable) onClick.Invoke(); }
     }
 
-    public class Scrollbar : Selectable
-    {
-        public float value, size = 0.2f;
-    }
+    public class Scrollbar : Selectable { }
 
     [RequireComponent(typeof(RectTransform))]
     public class ScrollRect : UIBehaviour
     {
-        public enum MovementType { Unrestricted, Elastic, Clamped }
+        public enum MovementType { Clamped }
         public RectTransform content, viewport;
-        public bool horizontal = true, vertical = true, inertia = true;
-        public MovementType movementType = MovementType.Elastic;
+        public bool horizontal, vertical, inertia;
+        public MovementType movementType;
         public float scrollSensitivity = 1f;
         public Scrollbar verticalScrollbar;
-        public Vector2 velocity;
         [SerializeField] float m_Vertical = 1f;
-        /// <summary>0 is the bottom, 1 the top; the vertical scrollbar follows.</summary>
-        public float verticalNormalizedPosition
-        {
-            get => m_Vertical;
-            set { m_Vertical = Mathf.Clamp01(value); if (verticalScrollbar != null) verticalScrollbar.value = m_Vertical; }
-        }
-        public void StopMovement() => velocity = Vector2.zero;
+        /// <summary>0 is the bottom, 1 the top.</summary>
+        public float verticalNormalizedPosition { get => m_Vertical; set => m_Vertical = Mathf.Clamp01(value); }
+        public void StopMovement() { }
     }
 
     [RequireComponent(typeof(RectTransform))]
     public class LayoutElement : UIBehaviour
     {
-        public float minWidth = -1, minHeight = -1, preferredWidth = -1, preferredHeight = -1, flexibleWidth = -1;
+        public float minWidth, minHeight, preferredWidth, preferredHeight, flexibleWidth;
     }
 
     [DisallowMultipleComponent, RequireComponent(typeof(RectTransform))]
     public abstract class LayoutGroup : UIBehaviour
     {
-        public RectOffset padding = new();
+        public RectOffset padding;
         public TextAnchor childAlignment;
     }
 
     public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
     {
         public float spacing;
-        public bool childForceExpandWidth = true, childForceExpandHeight = true, childControlWidth = true, childControlHeight = true;
+        public bool childForceExpandWidth, childForceExpandHeight, childControlWidth, childControlHeight;
     }
 
     public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
@@ -124,10 +111,10 @@ namespace UnityEngine.UI
 
     public class GridLayoutGroup : LayoutGroup
     {
-        public enum Constraint { Flexible, FixedColumnCount, FixedRowCount }
-        public Vector2 cellSize = new(100, 100), spacing;
+        public enum Constraint { FixedColumnCount }
+        public Vector2 cellSize, spacing;
         public Constraint constraint;
-        public int constraintCount = 2;
+        public int constraintCount;
     }
 
     [RequireComponent(typeof(RectTransform))]

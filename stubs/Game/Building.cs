@@ -7,7 +7,6 @@ using UnityEngine;
 public interface Hoverable
 {
     string GetHoverText();
-    string GetHoverName();
 }
 
 public interface Interactable
@@ -236,7 +235,6 @@ public class ArmorStand : MonoBehaviour, Interactable
 public class VisEquipment : MonoBehaviour
 {
     public string m_rightItem = "", m_leftItem = "", m_rightBackItem = "", m_leftBackItem = "";
-    public int m_leftItemVariant, m_leftBackItemVariant;
     public int m_currentRightItemHash, m_currentLeftItemHash, m_currentRightBackItemHash, m_currentLeftBackItemHash;
     public GameObject m_rightItemInstance, m_leftItemInstance, m_rightBackItemInstance, m_leftBackItemInstance;
     public ZNetView m_nview;
@@ -244,16 +242,16 @@ public class VisEquipment : MonoBehaviour
     void Awake() => m_nview = GetComponent<ZNetView>();
 
     public void SetRightItem(string name) => m_rightItem = name;
-    public void SetLeftItem(string name, int variant) { m_leftItem = name; m_leftItemVariant = variant; }
+    public void SetLeftItem(string name) => m_leftItem = name;
     public void SetRightBackItem(string name) => m_rightBackItem = name;
-    public void SetLeftBackItem(string name, int variant) { m_leftBackItem = name; m_leftBackItemVariant = variant; }
+    public void SetLeftBackItem(string name) => m_leftBackItem = name;
 
-    public void SetItem(VisSlot slot, string name, int variant = 0)
+    public void SetItem(VisSlot slot, string name)
     {
         if (slot == VisSlot.HandRight) SetRightItem(name);
-        else if (slot == VisSlot.HandLeft) SetLeftItem(name, variant);
+        else if (slot == VisSlot.HandLeft) SetLeftItem(name);
         else if (slot == VisSlot.BackRight) SetRightBackItem(name);
-        else if (slot == VisSlot.BackLeft) SetLeftBackItem(name, variant);
+        else if (slot == VisSlot.BackLeft) SetLeftBackItem(name);
     }
 
     void Update() => UpdateEquipmentVisuals();

@@ -30,7 +30,7 @@ public class Character : MonoBehaviour, IDestructible
     {
         m_nview = GetComponent<ZNetView>();
         m_body = GetComponent<Rigidbody>();
-        m_seman = new SEMan(this, m_nview);
+        m_seman = new SEMan(this);
     }
 
     public virtual void Update()
@@ -207,9 +207,9 @@ public class Humanoid : Character
     {
         if (m_visEquipment == null) return;
         m_visEquipment.SetRightItem(m_rightItem?.m_dropPrefab?.name ?? "");
-        m_visEquipment.SetLeftItem(m_leftItem?.m_dropPrefab?.name ?? "", m_leftItem?.m_variant ?? 0);
+        m_visEquipment.SetLeftItem(m_leftItem?.m_dropPrefab?.name ?? "");
         m_visEquipment.SetRightBackItem(m_hiddenRightItem?.m_dropPrefab?.name ?? "");
-        m_visEquipment.SetLeftBackItem(m_hiddenLeftItem?.m_dropPrefab?.name ?? "", m_hiddenLeftItem?.m_variant ?? 0);
+        m_visEquipment.SetLeftBackItem(m_hiddenLeftItem?.m_dropPrefab?.name ?? "");
     }
 
     /// <summary>Starts the current weapon's attack: one with a projectile fires it, any other swings.</summary>
@@ -253,7 +253,6 @@ public class Player : Humanoid
     public class Food
     {
         public string m_name;
-        public ItemDrop.ItemData m_item;
         public float m_time, m_health, m_stamina, m_eitr;
     }
 
@@ -364,7 +363,7 @@ public class Player : Humanoid
     public bool ConsumeItem(Inventory inventory, ItemDrop.ItemData item, bool checkWorldLevel = false)
     {
         if (item.m_shared.m_food <= 0f) return false;
-        m_foods.Add(new Food { m_name = item.m_shared.m_name, m_item = item, m_time = item.m_shared.m_foodBurnTime, m_health = item.m_shared.m_food, m_stamina = item.m_shared.m_foodStamina, m_eitr = item.m_shared.m_foodEitr });
+        m_foods.Add(new Food { m_name = item.m_shared.m_name, m_time = item.m_shared.m_foodBurnTime, m_health = item.m_shared.m_food, m_stamina = item.m_shared.m_foodStamina, m_eitr = item.m_shared.m_foodEitr });
         inventory.RemoveOneItem(item);
         return true;
     }

@@ -32,8 +32,6 @@ public class HitData
 
     public DamageTypes m_damage;
     public ZDOID m_attacker;
-    public Skills.SkillType m_skill;
-    public Vector3 m_point, m_dir;
 
     public float GetTotalDamage() => m_damage.GetTotalDamage();
 }
@@ -66,7 +64,7 @@ public class Attack
     /// <summary>The weapon's hit, changed by the attacker's status effects.</summary>
     HitData Hit()
     {
-        HitData hit = new HitData { m_damage = m_weapon.m_shared.m_damages, m_attacker = m_character.GetZDOID(), m_skill = m_weapon.m_shared.m_skillType };
+        HitData hit = new HitData { m_damage = m_weapon.m_shared.m_damages, m_attacker = m_character.GetZDOID() };
         m_character.GetSEMan().ModifyAttack(m_weapon.m_shared.m_skillType, ref hit);
         return hit;
     }
@@ -99,10 +97,8 @@ public class Attack
 
 public class Projectile : MonoBehaviour
 {
-    public Character m_owner;
     public Vector3 m_vel, m_spawnOffset;
     public HitData m_damage;
-    public ItemDrop.ItemData m_weapon;
     public GameObject m_visual;
     public bool m_canChangeVisuals, m_changedVisual, m_stayAfterHitStatic;
     public float m_stayTTL = 1f;
@@ -116,10 +112,8 @@ public class Projectile : MonoBehaviour
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void Setup(Character owner, Vector3 velocity, float hitNoise, HitData hitData, ItemDrop.ItemData item, ItemDrop.ItemData ammo)
     {
-        m_owner = owner;
         m_vel = velocity;
         m_damage = hitData;
-        m_weapon = item;
     }
 
     /// <summary>A hit: the listeners hear it, and a projectile staying on static ground lives its stay time.</summary>

@@ -13,7 +13,6 @@ public class InventoryGui : MonoBehaviour
         public Recipe Recipe;
         public ItemDrop.ItemData ItemData;
         public GameObject InterfaceElement;
-        public bool CanCraft;
     }
 
     public static InventoryGui instance;
@@ -118,7 +117,7 @@ public class InventoryGui : MonoBehaviour
         quality.gameObject.SetActive(item != null);
         quality.text = item?.m_quality.ToString() ?? "";
         element.GetComponent<Button>().onClick.AddListener(() => OnSelectedRecipe(element));
-        m_availableRecipes.Add(new RecipeDataPair { Recipe = recipe, ItemData = item, InterfaceElement = element, CanCraft = canCraft });
+        m_availableRecipes.Add(new RecipeDataPair { Recipe = recipe, ItemData = item, InterfaceElement = element });
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]

@@ -74,8 +74,6 @@ public class ItemDrop : MonoBehaviour
         public float m_durability = 100f;
         public bool m_equipped;
         public bool m_cheated;
-        public long m_crafterID;
-        public string m_crafterName = "";
         public Vector2i m_gridPos;
         public Dictionary<string, string> m_customData = new Dictionary<string, string>();
 
@@ -127,7 +125,6 @@ public class ItemDrop : MonoBehaviour
             public Sprite[] m_icons = new Sprite[0];
             public int m_maxStackSize = 1;
             public int m_maxQuality = 1;
-            public float m_weight = 1f;
             public float m_food, m_foodStamina, m_foodEitr, m_foodBurnTime;
             public bool m_useDurability;
             public bool m_destroyBroken = true;
@@ -149,18 +146,16 @@ public class ItemDrop : MonoBehaviour
 
 public class Inventory
 {
-    public string m_name;
     public int m_width, m_height;
     public List<ItemDrop.ItemData> m_inventory = new List<ItemDrop.ItemData>();
     public Action m_onChanged;
 
-    public Inventory(string name, Sprite bkg, int w, int h) { m_name = name; m_width = w; m_height = h; }
+    public Inventory(string name, Sprite bkg, int w, int h) { m_width = w; m_height = h; }
 
     public List<ItemDrop.ItemData> GetAllItems() => m_inventory;
     public List<ItemDrop.ItemData> GetEquippedItems() => m_inventory.FindAll(i => i.m_equipped);
     public bool ContainsItem(ItemDrop.ItemData item) => m_inventory.Contains(item);
     public ItemDrop.ItemData GetItemAt(int x, int y) => m_inventory.Find(i => i.m_gridPos.x == x && i.m_gridPos.y == y);
-    public ItemDrop.ItemData GetItem(string name) => m_inventory.Find(i => i.m_shared.m_name == name);
 
     public int CountItems(string name)
     {
@@ -215,8 +210,6 @@ public class Inventory
         item.m_quality = quality;
         item.m_variant = variant;
         item.m_durability = item.GetMaxDurability();
-        item.m_crafterID = crafterID;
-        item.m_crafterName = crafterName;
         item.m_cheated = cheated;
         return AddItem(item) ? item : null;
     }

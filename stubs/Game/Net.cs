@@ -29,7 +29,6 @@ public class ZNet : MonoBehaviour
     public bool IsServer() => m_isServer;
     public bool IsDedicated() => m_isDedicated;
     public bool IsAdmin(string hostName) => m_adminList.Contains(hostName);
-    public List<ZNetPeer> GetPeers() => m_peers;
     public ZNetPeer GetServerPeer() => m_isServer || m_peers.Count == 0 ? null : m_peers[0];
     public int GetNrOfPlayers() => m_peers.Count + (m_isDedicated ? 0 : 1);
 
@@ -168,9 +167,7 @@ public class ZDO
     public int GetInt(string name, int defaultValue = 0) => Get(name.GetStableHashCode(), defaultValue);
     public int GetInt(int hash, int defaultValue = 0) => Get(hash, defaultValue);
     public float GetFloat(string name, float defaultValue = 0f) => Get(name.GetStableHashCode(), defaultValue);
-    public float GetFloat(int hash, float defaultValue = 0f) => Get(hash, defaultValue);
     public string GetString(string name, string defaultValue = "") => Get(name.GetStableHashCode(), defaultValue);
-    public string GetString(int hash, string defaultValue = "") => Get(hash, defaultValue);
     public bool GetString(int hash, out string value) => (value = Get<string>(hash, null)) != null;
 }
 

@@ -65,10 +65,9 @@ public class SE_Harpooned : StatusEffect { }
 public class SEMan
 {
     public Character m_character;
-    public ZNetView m_nview;
     public List<StatusEffect> m_statusEffects = new List<StatusEffect>();
 
-    public SEMan(Character character, ZNetView nview) { m_character = character; m_nview = nview; }
+    public SEMan(Character character) => m_character = character;
 
     public StatusEffect GetStatusEffect(int nameHash) => m_statusEffects.Find(se => se.NameHash() == nameHash);
     public bool HaveStatusEffect(int nameHash) => GetStatusEffect(nameHash) != null;

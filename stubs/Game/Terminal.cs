@@ -20,20 +20,18 @@ public class Terminal : MonoBehaviour
     {
         /// <summary>The typed words, the command's name first.</summary>
         public string[] Args;
-        public string FullLine;
         public Terminal Context;
     }
 
     public class ConsoleCommand
     {
-        public string Command, Description;
+        public string Command;
         public bool IsCheat;
         public Action<ConsoleEventArgs> Action;
 
         public ConsoleCommand(string command, string description, Action<ConsoleEventArgs> action, bool isCheat = false)
         {
             Command = command.ToLower();
-            Description = description;
             Action = action;
             IsCheat = isCheat;
             commands[Command] = this;
@@ -52,7 +50,7 @@ public class Terminal : MonoBehaviour
             if (!silentFail) AddString("Unknown command: " + args[0]);
         }
         else if (command.IsCheat && !m_cheat && !skipAllowedCheck) AddString("'" + command.Command + "' is a cheat: enable devcommands first");
-        else command.Action(new ConsoleEventArgs { Args = args, FullLine = line, Context = this });
+        else command.Action(new ConsoleEventArgs { Args = args, Context = this });
     }
 
     /// <summary>Shows a line: kept in m_chatBuffer and written to standard output.</summary>

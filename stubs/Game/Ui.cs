@@ -107,7 +107,6 @@ public class UITooltip : MonoBehaviour
     public static UITooltip m_current;
     public static GameObject m_tooltip;
     public GameObject m_tooltipPrefab, m_gamepadFocusObject;
-    public RectTransform m_anchor;
     public string m_topic = "", m_text = "";
 
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -115,7 +114,6 @@ public class UITooltip : MonoBehaviour
     {
         m_topic = topic;
         m_text = text;
-        if (anchor) m_anchor = anchor;
         if (m_current == this && m_tooltip) Fill();
     }
 
@@ -163,8 +161,8 @@ public class UIGroupHandler : MonoBehaviour
 
 public class GuiBar : MonoBehaviour
 {
-    public float m_maxValue = 1f, m_value;
-    public void SetValue(float value) => m_value = value;
+    public float m_maxValue = 1f;
+    public void SetValue(float value) { }
 }
 
 public class ButtonSfx : MonoBehaviour

@@ -42,7 +42,6 @@ public class Ship : MonoBehaviour
     public ShipControlls m_shipControlls;
     public List<Player> m_players = new();
     public float m_sailForceFactor = 0.1f;
-    public Vector3 m_sailForce;
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public float GetWindAngle() => Mathf.Acos(Mathf.Clamp(Vector3.Dot(transform.forward, EnvMan.instance.GetWindDir().normalized), -1f, 1f)) * Mathf.Rad2Deg;
@@ -54,7 +53,7 @@ public class Ship : MonoBehaviour
     public Vector3 GetSailForce(float sailSize, float dt) => EnvMan.instance.GetWindDir() * (sailSize * m_sailForceFactor * GetWindAngleFactor());
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public void UpdateSail() => m_sailForce = GetSailForce(1f, Time.fixedDeltaTime);
+    public void UpdateSail() => GetSailForce(1f, Time.fixedDeltaTime);
 
     void Update() => UpdateSail();
 }
@@ -115,7 +114,6 @@ public class WorldGenerator
 public class Location : MonoBehaviour
 {
     public bool m_clearArea = true;
-    public float m_exteriorRadius = 20f;
 }
 
 /// <summary>A set of the game's locations; ZoneSystem gathers all of them.</summary>
@@ -211,7 +209,6 @@ public class MeleeWeaponTrail : MonoBehaviour
 public class LineConnect : MonoBehaviour
 {
     public ZNetView m_peer;
-    public float m_slack;
     public void SetPeer(ZNetView peer) => m_peer = peer;
-    public void SetSlack(float slack) => m_slack = slack;
+    public void SetSlack(float slack) { }
 }

@@ -81,13 +81,11 @@ public class ZoneSystem : MonoBehaviour
     public class ZoneLocation
     {
         public bool m_enable = true;
-        public string m_name, m_group;
+        public string m_name;
         public SoftReference<GameObject> m_prefab;
         public Heightmap.Biome m_biome;
-        public Heightmap.BiomeArea m_biomeArea;
         public int m_quantity;
-        public bool m_unique, m_prioritized, m_randomRotation, m_iconAlways, m_iconPlaced;
-        public float m_minDistance, m_maxDistance, m_minAltitude, m_maxAltitude, m_minTerrainDelta, m_maxTerrainDelta, m_forestTresholdMin, m_forestTresholdMax;
+        public float m_minDistance, m_maxDistance;
     }
 }
 

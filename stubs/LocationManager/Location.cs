@@ -41,14 +41,8 @@ namespace LocationManager
             foreach (Location l in s_all)
                 zoneSystem.m_locations.Add(new ZoneSystem.ZoneLocation
                 {
-                    m_name = l.Prefab.name, m_prefab = new SoftReference<GameObject>(l.Prefab), m_biome = l.Biome, m_biomeArea = l.SpawnArea,
-                    m_quantity = l.Count, m_unique = l.Unique, m_prioritized = l.Prioritize, m_group = l.GroupName,
-                    m_minDistance = l.SpawnDistance.min, m_maxDistance = l.SpawnDistance.max,
-                    m_minAltitude = l.SpawnAltitude.min, m_maxAltitude = l.SpawnAltitude.max,
-                    m_minTerrainDelta = l.HeightDelta.min, m_maxTerrainDelta = l.HeightDelta.max,
-                    m_forestTresholdMin = l.ForestThreshold.min, m_forestTresholdMax = l.ForestThreshold.max,
-                    m_randomRotation = l.Rotation == Rotation.Random,
-                    m_iconAlways = l.ShowMapIcon == ShowIcon.Always, m_iconPlaced = l.ShowMapIcon == ShowIcon.Explored,
+                    m_name = l.Prefab.name, m_prefab = new SoftReference<GameObject>(l.Prefab), m_biome = l.Biome,
+                    m_quantity = l.Count, m_minDistance = l.SpawnDistance.min, m_maxDistance = l.SpawnDistance.max,
                 });
         }
     }

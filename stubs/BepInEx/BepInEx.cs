@@ -13,14 +13,9 @@ namespace BepInEx
     {
         public string GUID { get; } = guid;
         public string Name { get; } = name;
-        public Version Version { get; } = new(version);
     }
 
-    public class PluginInfo
-    {
-        public BepInPlugin Metadata;
-        public BaseUnityPlugin Instance;
-    }
+    public class PluginInfo { }
 
     public static class Paths
     {
@@ -37,7 +32,7 @@ namespace BepInEx
         protected BaseUnityPlugin()
         {
             var m = (BepInPlugin)Attribute.GetCustomAttribute(GetType(), typeof(BepInPlugin));
-            Info = new PluginInfo { Metadata = m, Instance = this };
+            Info = new PluginInfo();
             Logger = new ManualLogSource(m.Name);
             Config = new ConfigFile(Path.Combine(Paths.ConfigPath, m.GUID + ".cfg"));
         }
@@ -64,7 +59,7 @@ namespace BepInEx.Bootstrap
 
 namespace BepInEx.Logging
 {
-    public enum LogLevel { Error, Warning, Message, Info, Debug }
+    public enum LogLevel { Error, Warning, Info, Debug }
 
     /// <summary>Writes `[Level: Source] message` lines to standard output.</summary>
     public class ManualLogSource(string sourceName)
@@ -73,7 +68,6 @@ namespace BepInEx.Logging
         public void Log(LogLevel level, object data) => System.Console.Out.WriteLine($"[{level}: {SourceName}] {data}");
         public void LogError(object data) => Log(LogLevel.Error, data);
         public void LogWarning(object data) => Log(LogLevel.Warning, data);
-        public void LogMessage(object data) => Log(LogLevel.Message, data);
         public void LogInfo(object data) => Log(LogLevel.Info, data);
         public void LogDebug(object data) => Log(LogLevel.Debug, data);
     }

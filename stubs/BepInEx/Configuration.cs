@@ -14,11 +14,10 @@ namespace BepInEx.Configuration
         public string Key { get; } = key;
     }
 
-    public class ConfigDescription(string description, AcceptableValueBase acceptableValues = null, params object[] tags)
+    public class ConfigDescription(string description, AcceptableValueBase acceptableValues = null)
     {
         public string Description { get; } = description;
         public AcceptableValueBase AcceptableValues { get; } = acceptableValues;
-        public object[] Tags { get; } = tags;
     }
 
     public abstract class AcceptableValueBase
@@ -92,9 +91,6 @@ namespace BepInEx.Configuration
         }
 
         public ConfigEntryBase this[string section, string key] => _entries.Find(e => e.Definition.Section == section && e.Definition.Key == key);
-
-        public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description) =>
-            Bind(section, key, defaultValue, new ConfigDescription(description));
 
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, ConfigDescription configDescription = null)
         {

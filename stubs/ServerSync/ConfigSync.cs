@@ -6,10 +6,7 @@ using BepInEx.Logging;
 
 namespace ServerSync
 {
-    public sealed class SyncedConfigEntry<T>(ConfigEntry<T> entry)
-    {
-        public ConfigEntry<T> SourceConfig { get; } = entry;
-    }
+    public sealed class SyncedConfigEntry<T>;
 
     public sealed class ConfigSync
     {
@@ -17,18 +14,10 @@ namespace ServerSync
         static readonly ManualLogSource Log = new("ServerSync");
         readonly Dictionary<string, ConfigEntryBase> _entries = new();
         readonly Dictionary<ConfigEntryBase, object> _server = new(), _local = new();
-        public string Name { get; }
         public string DisplayName, CurrentVersion, MinimumRequiredVersion;
         public bool ModRequired, IsLocked;
 
-        /// <summary>True until values are received from a server.</summary>
-        public static bool IsSourceOfTruth { get; private set; } = true;
-
-        public ConfigSync(string name)
-        {
-            Name = name;
-            s_all.Add(this);
-        }
+        public ConfigSync(string name) => s_all.Add(this);
 
         public SyncedConfigEntry<T> AddConfigEntry<T>(ConfigEntry<T> entry)
         {
@@ -38,7 +27,7 @@ namespace ServerSync
             {
                 if (IsLocked && _server.TryGetValue(entry, out object v) && !Equals(entry.BoxedValue, v)) entry.BoxedValue = v;
             };
-            return new SyncedConfigEntry<T>(entry);
+            return new SyncedConfigEntry<T>();
         }
 
         /// <summary>This host as a client receiving the server's values ("section/key" → value). False (logged) when
@@ -51,7 +40,6 @@ namespace ServerSync
                     Log.LogError($"{sync.DisplayName} {sync.CurrentVersion} refused: the server has {serverVersion} and needs {serverMinimumVersion}, this client needs {sync.MinimumRequiredVersion}.");
                     return false;
                 }
-            IsSourceOfTruth = false;
             int received = 0;
             foreach (ConfigSync sync in s_all)
                 foreach (var kv in values)
@@ -69,7 +57,6 @@ namespace ServerSync
         /// <summary>The connection to the server ends: the local values come back, unlocked.</summary>
         public static void Disconnect()
         {
-            IsSourceOfTruth = true;
             foreach (ConfigSync sync in s_all)
             {
                 sync._server.Clear();

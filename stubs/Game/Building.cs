@@ -21,7 +21,7 @@ public class CraftingStation : MonoBehaviour, Interactable
     public static List<CraftingStation> m_allStations = new();
     public string m_name = "";
     public float m_rangeBuild = 10f;
-    public bool m_upgrader, m_hasCraftTab = true, m_canRepair = true, m_craftRequireRoof = true, m_craftRequireFire = true, m_showBasicRecipies;
+    public bool m_upgrader, m_hasCraftTab = true, m_canRepair = true, m_craftRequireRoof, m_craftRequireFire, m_showBasicRecipies;
     public EffectList m_craftItemDoneEffects = new(), m_craftItemDoneFailEffects = new();
     public List<GameObject> m_attachedExtensions = new();
 

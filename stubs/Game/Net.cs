@@ -52,7 +52,7 @@ public class ZPackage { }
 public class ZNetPeer
 {
     public long m_uid;
-    public string m_playerName = "";
+    public string m_playerName;
     public ZRpc m_rpc;
 
     public ZNetPeer(ISocket socket) => m_rpc = new ZRpc(socket);

@@ -279,7 +279,7 @@ public class Tutorial : MonoBehaviour
     [Serializable]
     public class TutorialText
     {
-        public string m_name = "", m_globalKeyTrigger = "", m_tutorialTrigger = "", m_topic = "", m_label = "", m_text = "";
+        public string m_name = "", m_globalKeyTrigger, m_tutorialTrigger, m_topic = "", m_label = "", m_text = "";
     }
 
     public static Tutorial instance;
@@ -304,7 +304,7 @@ public class Raven : MonoBehaviour
     {
         public bool m_alwaysSpawn = true, m_munin, m_isTutorial;
         public int m_priority;
-        public string m_key = "", m_topic = "", m_label = "", m_text = "";
+        public string m_key = "", m_topic = "", m_label, m_text = "";
     }
 
     public static List<RavenText> m_tempTexts = new();
@@ -313,7 +313,7 @@ public class Raven : MonoBehaviour
     {
         Player.m_localPlayer?.m_shownTutorials.Add(key);
         if (!m_tempTexts.Exists(t => t.m_key == key))
-            m_tempTexts.Add(new RavenText { m_key = key, m_topic = topic, m_text = text, m_label = label, m_munin = munin });
+            m_tempTexts.Add(new RavenText { m_key = key, m_topic = topic, m_text = text });
     }
 }
 

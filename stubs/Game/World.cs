@@ -197,7 +197,7 @@ public class MineRock5 : MonoBehaviour, IDestructible
 public class ZSFX : MonoBehaviour
 {
     public AudioClip[] m_audioClips = new AudioClip[0];
-    public float m_minPitch = 1f, m_maxPitch = 1f, m_minVol = 1f, m_maxVol = 1f;
+    public float m_minPitch, m_maxPitch, m_minVol, m_maxVol;
 }
 
 public class MeleeWeaponTrail : MonoBehaviour

@@ -17,7 +17,7 @@ namespace LocationManager
     /// <summary>A location prefab and where the world places it.</summary>
     public class Location
     {
-        public static bool ConfigurationEnabled = true;
+        public static bool ConfigurationEnabled;
         static readonly List<Location> s_all = new();
         public GameObject Prefab;
         public Heightmap.Biome Biome;

@@ -97,7 +97,7 @@ public class Humanoid : Character
     public override void Awake()
     {
         base.Awake();
-        m_inventory = new Inventory("Inventory", null, 8, 4);
+        m_inventory = new Inventory(8, 4);
         m_visEquipment = GetComponent<VisEquipment>();
     }
 
@@ -283,7 +283,7 @@ public class Player : Humanoid
 
     public override void Message(MessageHud.MessageType type, string msg, int amount = 0, Sprite icon = null)
     {
-        if (this == m_localPlayer) MessageHud.instance?.ShowMessage(type, msg, amount, icon);
+        if (this == m_localPlayer) MessageHud.instance?.ShowMessage(type, msg, amount);
     }
 
     public long GetPlayerID() => m_playerID;

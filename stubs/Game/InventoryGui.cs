@@ -78,7 +78,7 @@ public class InventoryGui : MonoBehaviour
         if (station && !station.m_hasCraftTab) { m_tabCraft.interactable = true; m_tabUpgrade.interactable = false; }
         UpdateRecipeList(ObjectDB.instance.m_recipes.FindAll(r => r.m_enabled && r.m_item && Fits(r, station, 1)));
         int index = GetSelectedRecipeIndex();
-        SetRecipe(Mathf.Max(0, index), focusView);
+        SetRecipe(Mathf.Max(0, index));
     }
 
     /// <summary>The craft tab lists the station's recipes; the upgrade tab the carried items the station can take a level up.</summary>
@@ -121,9 +121,9 @@ public class InventoryGui : MonoBehaviour
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public void OnSelectedRecipe(GameObject button) => SetRecipe(m_availableRecipes.FindIndex(p => p.InterfaceElement == button), false);
+    public void OnSelectedRecipe(GameObject button) => SetRecipe(m_availableRecipes.FindIndex(p => p.InterfaceElement == button));
 
-    public void SetRecipe(int index, bool center)
+    public void SetRecipe(int index)
     {
         foreach (RecipeDataPair pair in m_availableRecipes) pair.InterfaceElement.transform.Find("selected").gameObject.SetActive(false);
         m_selectedRecipe = index >= 0 && index < m_availableRecipes.Count ? m_availableRecipes[index] : default;
@@ -215,8 +215,8 @@ public class InventoryGui : MonoBehaviour
     {
         if (!m_inventoryGroup.IsActive || m_activeGroup != 3 || m_availableRecipes.Count == 0) return;
         int index = GetSelectedRecipeIndex();
-        if (ZInput.GetButtonDown("JoyLStickDown")) SetRecipe(Mathf.Min(m_availableRecipes.Count - 1, index + 1), true);
-        if (ZInput.GetButtonDown("JoyLStickUp")) SetRecipe(Mathf.Max(0, index - 1), true);
+        if (ZInput.GetButtonDown("JoyLStickDown")) SetRecipe(Mathf.Min(m_availableRecipes.Count - 1, index + 1));
+        if (ZInput.GetButtonDown("JoyLStickUp")) SetRecipe(Mathf.Max(0, index - 1));
     }
 
     /// <summary>Repairs the first worn-down item the station can repair.</summary>

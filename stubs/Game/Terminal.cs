@@ -10,7 +10,7 @@ public class Terminal : MonoBehaviour
     public static readonly Dictionary<string, ConsoleCommand> commands = new();
     public List<string> m_chatBuffer = new();
 
-    static Terminal() => new ConsoleCommand("devcommands", "toggles cheats", a =>
+    static Terminal() => new ConsoleCommand("devcommands", a =>
     {
         m_cheat = !m_cheat;
         a.Context.AddString("Dev commands: " + m_cheat);
@@ -29,7 +29,7 @@ public class Terminal : MonoBehaviour
         public bool IsCheat;
         public Action<ConsoleEventArgs> Action;
 
-        public ConsoleCommand(string command, string description, Action<ConsoleEventArgs> action, bool isCheat = false)
+        public ConsoleCommand(string command, Action<ConsoleEventArgs> action, bool isCheat = false)
         {
             Command = command.ToLower();
             Action = action;

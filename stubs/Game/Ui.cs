@@ -266,7 +266,7 @@ public class MessageHud : MonoBehaviour
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void Awake() => instance = this;
 
-    public void ShowMessage(MessageType type, string text, int amount = 0, Sprite icon = null)
+    public void ShowMessage(MessageType type, string text, int amount = 0)
     {
         text = Localization.instance.Localize(text);
         if (type == MessageType.Center) m_messageCenterText.text = text;
@@ -292,7 +292,7 @@ public class Tutorial : MonoBehaviour
     public void ShowText(string name, bool force)
     {
         TutorialText text = m_texts.Find(t => t.m_name == name);
-        if (text != null) Raven.AddTempText(text.m_name, text.m_topic, text.m_text, text.m_label, false);
+        if (text != null) Raven.AddTempText(text.m_name, text.m_topic, text.m_text);
     }
 }
 
@@ -309,7 +309,7 @@ public class Raven : MonoBehaviour
 
     public static List<RavenText> m_tempTexts = new();
 
-    public static void AddTempText(string key, string topic, string text, string label, bool munin)
+    public static void AddTempText(string key, string topic, string text)
     {
         Player.m_localPlayer?.m_shownTutorials.Add(key);
         if (!m_tempTexts.Exists(t => t.m_key == key))

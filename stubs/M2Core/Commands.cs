@@ -23,7 +23,7 @@ namespace M2Core.Commands
         public static void Register(params ModCommand[] commands)
         {
             foreach (ModCommand c in commands)
-                new Terminal.ConsoleCommand(c.Name, c.Help, a => c.Run(new CommandInput(a.Args.Skip(1).ToArray())), c.IsCheat);
+                new Terminal.ConsoleCommand(c.Name, a => c.Run(new CommandInput(a.Args.Skip(1).ToArray())), c.IsCheat);
         }
     }
 }

@@ -180,7 +180,7 @@ public class ItemStand : MonoBehaviour, Interactable
     public static GameObject GetAttachGameObject(GameObject prefab) => prefab;
 }
 
-public enum VisSlot { HandLeft, HandRight, BackLeft, BackRight, Chest, Legs, Helmet, Shoulder, Utility, Trinket, Beard, Hair }
+public enum VisSlot { HandLeft, HandRight, BackLeft, BackRight, Chest, Legs, Helmet, Shoulder, Utility }
 
 /// <summary>An armour stand: each slot keeps its item in the ZDO (under its index) and shows it on the stand's equipment visuals.</summary>
 public class ArmorStand : MonoBehaviour, Interactable

@@ -7,7 +7,7 @@ using UnityEngine;
 
 public class Character : MonoBehaviour, IDestructible
 {
-    public enum GroundTiltType { None, Flat, FlatRaycast, Raycast }
+    public enum GroundTiltType { None }
 
     public string m_name = "";
     public float m_health = 10f;

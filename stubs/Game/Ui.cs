@@ -279,7 +279,7 @@ public class Tutorial : MonoBehaviour
     [Serializable]
     public class TutorialText
     {
-        public string m_name = "", m_globalKeyTrigger, m_tutorialTrigger, m_topic = "", m_label = "", m_text = "";
+        public string m_name = "", m_globalKeyTrigger, m_tutorialTrigger, m_topic = "", m_label, m_text = "";
     }
 
     public static Tutorial instance;

@@ -100,7 +100,7 @@ public class Minimap : MonoBehaviour
 public class Heightmap : MonoBehaviour
 {
     [Flags] public enum Biome { None = 0, Meadows = 1, Swamp = 2, Mountain = 4, BlackForest = 8, Plains = 16, AshLands = 32, DeepNorth = 64, Ocean = 256, Mistlands = 512 }
-    [Flags] public enum BiomeArea { Edge = 1, Median = 2, Everything = 3 }
+    public enum BiomeArea { Median }
 }
 
 /// <summary>The stand-in world has one biome everywhere (<see cref="m_biome"/>, set by the host).</summary>

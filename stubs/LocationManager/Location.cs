@@ -5,9 +5,9 @@ using UnityEngine;
 
 namespace LocationManager
 {
-    public enum Rotation { Fixed, Random }
+    public enum Rotation { Random }
 
-    public enum ShowIcon { Never, Always, Explored }
+    public enum ShowIcon { Explored }
 
     public struct Range(float min, float max)
     {
@@ -41,7 +41,7 @@ namespace LocationManager
             foreach (Location l in s_all)
                 zoneSystem.m_locations.Add(new ZoneSystem.ZoneLocation
                 {
-                    m_name = l.Prefab.name, m_prefab = new SoftReference<GameObject>(l.Prefab), m_biome = l.Biome,
+                    m_prefab = new SoftReference<GameObject>(l.Prefab), m_biome = l.Biome,
                     m_quantity = l.Count, m_minDistance = l.SpawnDistance.min, m_maxDistance = l.SpawnDistance.max,
                 });
         }

@@ -1,11 +1,9 @@
 // Stand-in for the LocalizationManager library (a plug-in's embedded translations into the game; small replacement).
-using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
-using System.Text;
 
 namespace LocalizationManager
 {
@@ -22,23 +20,16 @@ namespace LocalizationManager
             foreach (var word in ParseFlat(reader.ReadToEnd())) Localization.instance.AddWord(word.Key, word.Value);
         }
 
-        /// <summary>A flat JSON object of strings.</summary>
+        /// <summary>A flat JSON object of strings (no escapes).</summary>
         static Dictionary<string, string> ParseFlat(string json)
         {
             var words = new Dictionary<string, string>();
             int i = 0;
             string Next()
             {
-                i = json.IndexOf('"', i) + 1;
-                var sb = new StringBuilder();
-                for (char c; (c = json[i++]) != '"';)
-                    sb.Append(c != '\\' ? c : (c = json[i++]) switch
-                    {
-                        'n' => '\n', 't' => '\t', 'r' => '\r',
-                        'u' => (char)Convert.ToInt32(json.Substring((i += 4) - 4, 4), 16),
-                        _ => c,
-                    });
-                return sb.ToString();
+                int start = json.IndexOf('"', i) + 1;
+                i = json.IndexOf('"', start) + 1;
+                return json.Substring(start, i - start - 1);
             }
             while (json.IndexOf('"', i) >= 0) words[Next()] = Next();
             return words;

@@ -24,7 +24,7 @@ public class StatusEffect : ScriptableObject
 /// <summary>A status effect changing the wearer's values; the fields are read where the game applies them.</summary>
 public class SE_Stats : StatusEffect
 {
-    public float m_healthRegenMultiplier, m_staminaRegenMultiplier, m_eitrRegenMultiplier;
+    public float m_healthRegenMultiplier = 1f, m_staminaRegenMultiplier = 1f, m_eitrRegenMultiplier = 1f;
     public float m_runStaminaDrainModifier, m_jumpStaminaUseModifier, m_dodgeStaminaUseModifier, m_swimStaminaUseModifier,
         m_sneakStaminaUseModifier, m_attackStaminaUseModifier, m_blockStaminaUseModifier, m_homeItemStaminaUseModifier;
     public float m_speedModifier, m_swimSpeedModifier, m_windMovementModifier;

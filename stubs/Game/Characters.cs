@@ -70,7 +70,6 @@ public class Character : MonoBehaviour, IDestructible
     }
 
     /// <summary>Death: the death effects spawn (a ragdoll takes over the drops), then the drops fall and the body goes.</summary>
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public virtual void OnDeath()
     {
         CharacterDrop drop = GetComponent<CharacterDrop>();

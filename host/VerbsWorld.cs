@@ -129,19 +129,15 @@ public static partial class Host
             .FirstOrDefault() as T ?? throw new ArgumentException("nothing near named " + name);
 
     /// <summary>`interact name`: uses the nearest such object; then the forge's level and who knows the stands.</summary>
-    static void Verb_interact(string[] a)
-    {
-        Interactable target = Nearest<Interactable>(a[0]);
-        Say(target.Interact(Player, false, false) ? "done" : "nothing happened");
-        EngineLoop.Tick(0.1f);
-        if (target is ForgeStand) Mounted();
-    }
+    static void Verb_interact(string[] a) => Act(a[0], target => target.Interact(Player, false, false));
 
     /// <summary>`useitem name item`: uses an inventory item on the nearest such object.</summary>
-    static void Verb_useitem(string[] a)
+    static void Verb_useitem(string[] a) => Act(a[0], target => target.UseItem(Player, Held(string.Join(" ", a.Skip(1)))));
+
+    static void Act(string name, Func<Interactable, bool> act)
     {
-        Interactable target = Nearest<Interactable>(a[0]);
-        Say(target.UseItem(Player, Held(string.Join(" ", a.Skip(1)))) ? "done" : "nothing happened");
+        Interactable target = Nearest<Interactable>(name);
+        Say(act(target) ? "done" : "nothing happened");
         EngineLoop.Tick(0.1f);
         if (target is ForgeStand) Mounted();
     }

@@ -18,6 +18,8 @@ public static partial class Host
     public static Player Player;
     public static Plugin Plugin;
     public static InventoryGui Gui;
+    /// <summary>What a line prints once its frame has run.</summary>
+    static Action AfterFrame;
 
     public static void Main(string[] args)
     {
@@ -36,7 +38,6 @@ public static partial class Host
         M2Core.Content.GameData.RaiseObjectDbReady();
         new GameObject("ZNet").AddComponent<ZNet>();
         new GameObject("Game").AddComponent<Game>();
-        new GameObject("EnvMan").AddComponent<EnvMan>();
         EngineLoop.Frame(0f);
         new GameObject("ZoneSystem").AddComponent<ZoneSystem>().SetupLocations();
         Gui = InventoryGui.CreateForHost();
@@ -58,7 +59,8 @@ public static partial class Host
         }
         catch (TargetInvocationException e) { System.Console.WriteLine("error: " + e.InnerException.Message); }
         catch (Exception e) { System.Console.WriteLine("error: " + e.Message); }
-        EngineLoop.EndFrame();
+        // Each line ends with one frame of the game's loop, played as this game (a client's act ends with the `as` line).
+        if (ZNet.instance.IsServer()) { EngineLoop.Frame(EngineLoop.FrameTime); AfterFrame?.Invoke(); AfterFrame = null; }
         string message = MessageHud.instance?.m_messageCenterText?.text;
         if (!string.IsNullOrEmpty(message)) { System.Console.WriteLine("[centre] " + L(message)); MessageHud.instance.m_messageCenterText.text = ""; }
     }
@@ -169,7 +171,7 @@ public static partial class Host
         foreach (Transform child in t) Dump(child, button != null || text != null ? indent + "  " : indent);
     }
 
-    static void Verb_close(string[] a) { Gui.Hide(); Say("closed"); }
+    static void Verb_close(string[] a) { Gui.Hide(); Gui.m_textsDialog.gameObject.SetActive(false); Say("closed"); }
 
     /// <summary>An inventory item's tooltip as the game shows it on hover.</summary>
     static void Verb_hover(string[] a)
@@ -180,7 +182,7 @@ public static partial class Host
         EngineLoop.Tick(0.1f);
         InventoryElement element = Gui.m_playerGrid.m_elements.Find(e => e.Position.x == item.m_gridPos.x && e.Position.y == item.m_gridPos.y);
         element.m_tooltip.OnHoverStart(element.gameObject);
-        foreach (TMP_Text t in UITooltip.m_tooltip.GetComponentsInChildren<TMP_Text>()) Say($"{t.name}: {L(t.text)}");
+        foreach (TMP_Text t in UITooltip.m_tooltip.GetComponentsInChildren<TMP_Text>().Where(t => t.enabled)) Say($"{t.name}: {L(t.text)}");
         Object.Destroy(UITooltip.m_tooltip);
         if (!open) Gui.Hide();
     }
@@ -205,7 +207,7 @@ public static partial class Host
         Player.GetInventory().m_onChanged?.Invoke();
     }
 
-    /// <summary>Opens the journal (the game's texts dialog) and prints its pages.</summary>
+    /// <summary>Opens the journal (the game's texts dialog) and prints its pages; it stays open until `close`.</summary>
     static void Verb_journal(string[] a)
     {
         Gui.m_textsDialog.Setup(Player);
@@ -215,7 +217,6 @@ public static partial class Host
             Gui.m_textsDialog.ShowText(info);
             Say("== " + L(info.m_topic) + "\n" + L(Gui.m_textsDialog.m_textArea.text));
         }
-        Gui.m_textsDialog.gameObject.SetActive(false);
     }
 
     /// <summary>Raven hints told so far.</summary>

@@ -43,6 +43,13 @@ public static partial class Host
             .Select(g => $", hunt {g.ToLowerInvariant()} {zdo.GetFloat("foe_hunt_" + g.ToLowerInvariant()):0.###}")));
     }
 
+    /// <summary>`hands hide|show`: the player puts the hand items away on the back, or takes them out again.</summary>
+    static void Verb_hands(string[] a)
+    {
+        if (a[0] == "hide") Player.HideHandItems(); else Player.ShowHandItems();
+        Say("hands " + a[0]);
+    }
+
     /// <summary>One attack with the held weapon (`secondary` for its second): the animation speed, and what it fires (the shot flies off).</summary>
     static void Verb_attack(string[] a) => Object.Destroy(Attack(a.Contains("secondary")));
 

@@ -53,7 +53,7 @@ public static partial class Host
         if (a[0] == "off") { ServerSync.ConfigSync.Disconnect(); Say("disconnected: own settings back"); return; }
         string version = a[0].Count(c => c == '.') == 2 && Version.TryParse(a[0], out _) ? a[0] : ForgeOfEnchantment.Plugin.PluginVersion;
         var values = string.Join(" ", a.SkipWhile(w => w == version)).Split(';').Select(p => p.Split('=')).ToDictionary(p => p[0].Trim(), p => p[1].Trim());
-        if (!ServerSync.ConfigSync.ApplyFromServer(values, version, version)) { Say("refused: the versions do not match"); return; }
+        if (!ServerSync.ConfigSync.ApplyFromServer(values, version, M2Core.Config.ModVersion.SameMinorMinimum(version))) { Say("refused: the versions do not match"); return; }
         foreach (string key in values.Keys) Say($"{key} = {Plugin.Config[key.Split('/')[0], key.Split('/')[1]]?.BoxedValue}");
     }
 
@@ -138,8 +138,7 @@ public static partial class Host
     {
         Interactable target = Nearest<Interactable>(name);
         Say(act(target) ? "done" : "nothing happened");
-        EngineLoop.Tick(0.1f);
-        if (target is ForgeStand) Mounted();
+        if (target is ForgeStand) AfterFrame = Mounted;
     }
 
     static void Mounted()
@@ -165,19 +164,22 @@ public static partial class Host
         Say("on the ground: " + L(drop.GetHoverText()));
     }
 
-    /// <summary>`page topic [button…]`: opens that journal page, presses its buttons given, prints all it shows.</summary>
+    /// <summary>`page topic [button…]`: opens that journal page (the topic of the most words that names one), presses its
+    /// buttons given, prints all it shows; the journal stays open until `close`.</summary>
     static void Verb_page(string[] a)
     {
         TextsDialog dialog = Gui.m_textsDialog;
         dialog.Setup(Player);
-        dialog.ShowText(dialog.m_texts.Find(t => L(t.m_topic).Equals(a[0], StringComparison.OrdinalIgnoreCase) || L(t.m_topic).EndsWith(": " + a[0], StringComparison.OrdinalIgnoreCase)) ?? throw new ArgumentException("no page " + a[0]));
-        foreach (string button in a.Skip(1))
+        TextsDialog.TextInfo Page(int words) => dialog.m_texts.Find(t => L(t.m_topic).Equals(string.Join(" ", a.Take(words)), StringComparison.OrdinalIgnoreCase)
+            || L(t.m_topic).EndsWith(": " + string.Join(" ", a.Take(words)), StringComparison.OrdinalIgnoreCase));
+        int topic = Enumerable.Range(1, a.Length).LastOrDefault(n => Page(n) != null);
+        dialog.ShowText(Page(topic) ?? throw new ArgumentException("no page " + string.Join(" ", a)));
+        foreach (string button in a.Skip(topic))
         {
             dialog.GetComponentsInChildren<Button>().First(b => b.name == button).OnSubmit(null);
             EngineLoop.EndFrame();
         }
         Dump(dialog.m_textArea.transform.parent, "");
-        dialog.gameObject.SetActive(false);
     }
 
     static string Hex(Color c) => "#" + ColorUtility.ToHtmlStringRGB(c);

@@ -41,6 +41,8 @@ namespace BepInEx.Configuration
         public ConfigDescription Description { get; } = description;
         public Type SettingType { get; } = type;
         public object DefaultValue { get; } = defaultValue;
+        /// <summary>The file's own value while a server's is in force (set by ServerSync), else null.</summary>
+        internal string Kept;
         public abstract object BoxedValue { get; set; }
         public string GetSerializedValue() => Convert.ToString(BoxedValue, CultureInfo.InvariantCulture);
         public void SetSerializedValue(string value) => BoxedValue = Convert.ChangeType(value, SettingType, CultureInfo.InvariantCulture);
@@ -112,7 +114,7 @@ namespace BepInEx.Configuration
                     sb.AppendLine("## " + e.Description.Description).AppendLine("# Setting type: " + e.SettingType.Name)
                         .AppendLine("# Default value: " + Convert.ToString(e.DefaultValue, CultureInfo.InvariantCulture));
                     if (e.Description.AcceptableValues != null) sb.AppendLine(e.Description.AcceptableValues.ToDescriptionString());
-                    sb.AppendLine(e.Definition.Key + " = " + e.GetSerializedValue()).AppendLine();
+                    sb.AppendLine(e.Definition.Key + " = " + (e.Kept ?? e.GetSerializedValue())).AppendLine();
                 }
             }
             Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(ConfigFilePath)));

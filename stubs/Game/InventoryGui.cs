@@ -154,8 +154,7 @@ public class InventoryGui : MonoBehaviour
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void UpdateRecipe(Player player, float dt)
     {
-        if (m_craftTimer >= m_craftProgressBar.m_maxValue) { DoCrafting(player); m_craftTimer = -1f; }
-        else if (m_craftTimer >= 0f) m_craftTimer += dt;
+        if (m_craftTimer >= 0f && (m_craftTimer += dt) >= m_craftProgressBar.m_maxValue) { DoCrafting(player); m_craftTimer = -1f; }
         m_craftProgressBar.gameObject.SetActive(m_craftTimer >= 0f);
         m_craftProgressBar.SetValue(m_craftTimer);
         RecipeDataPair selected = m_selectedRecipe;
@@ -305,6 +304,7 @@ public class InventoryGui : MonoBehaviour
         element.m_quality = Text("quality", slot.transform);
         element.m_durability = Ui("durability", slot.transform, typeof(GuiBar)).GetComponent<GuiBar>();
         element.m_selected = Ui("selected", slot.transform, typeof(Image));
+        element.m_selected.SetActive(false);
         element.m_button = slot.GetComponent<Button>();
         element.m_tooltip = slot.GetComponent<UITooltip>();
         element.m_tooltip.m_tooltipPrefab = tip;

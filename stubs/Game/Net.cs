@@ -1,6 +1,6 @@
 // Stand-in for the game's network layer: ZNet, ZNetPeer, ZRpc, ZRoutedRpc, ZNetView, ZDO, ZDOID, ZDOMan, ZDOVars, ZPackage (game, not rebuilt).
 // One process: a call is queued at the connection's other end and handled when that end's ZNet updates its peers;
-// routed RPCs run this peer's own handlers and go to every connected peer.
+// routed RPCs run this peer's own handlers and go from a client to the server, which passes them on to the other peers.
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
@@ -101,20 +101,25 @@ public class ZRoutedRpc
 
     public void Register<T, U>(string name, Action<long, T, U> f) => m_functions[name.GetStableHashCode()] = f;
 
-    /// <summary>A connected peer: routed calls it sends run here.</summary>
+    /// <summary>A connected peer: routed calls it sends are routed here.</summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void AddPeer(ZNetPeer peer)
     {
         m_peers.Add(peer);
-        peer.m_rpc.m_functions["RoutedRPC".GetStableHashCode()] = new Action<ZRpc, long, string, object[]>((_, sender, method, args) => Handle(sender, method, args));
+        peer.m_rpc.m_functions["RoutedRPC".GetStableHashCode()] = new Action<ZRpc, long, long, string, object[]>((_, sender, target, method, args) => Route(sender, target, method, args));
     }
 
-    /// <summary>Runs the handler here when sent to everybody or this peer, and sends it to each connected peer it is for.</summary>
-    public void InvokeRoutedRPC(long targetPeerID, string methodName, params object[] parameters)
+    public void InvokeRoutedRPC(long targetPeerID, string methodName, params object[] parameters) => Route(m_id, targetPeerID, methodName, parameters);
+
+    /// <summary>Runs the handler here when sent to everybody or this peer. A client sends its own calls to the server;
+    /// the server passes each call on to the other peers it is for.</summary>
+    void Route(long sender, long target, string methodName, object[] parameters)
     {
-        if (targetPeerID == Everybody || targetPeerID == m_id) Handle(m_id, methodName, parameters);
+        if (target == Everybody || target == m_id) Handle(sender, methodName, parameters);
+        bool server = ZNet.instance.IsServer();
+        if (target == m_id || !server && sender != m_id) return;
         foreach (ZNetPeer peer in m_peers)
-            if (targetPeerID == Everybody || targetPeerID == peer.m_uid) peer.m_rpc.Invoke("RoutedRPC", m_id, methodName, parameters);
+            if (peer.m_uid != sender && (!server || target == Everybody || target == peer.m_uid)) peer.m_rpc.Invoke("RoutedRPC", sender, target, methodName, parameters);
     }
 
     void Handle(long sender, string methodName, object[] parameters)

@@ -6,6 +6,7 @@ using UnityEngine;
 public class StatusEffect : ScriptableObject
 {
     public string m_name = "";
+    public Sprite m_icon;
     public float m_ttl, m_time;
     public Character m_character;
 

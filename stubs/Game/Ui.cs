@@ -234,12 +234,13 @@ public class TextsDialog : MonoBehaviour
         AddActiveEffects();
     }
 
+    /// <summary>The effects the HUD shows (those with an icon).</summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void AddActiveEffects()
     {
         StringBuilder text = new();
         foreach (StatusEffect se in Player.m_localPlayer.GetSEMan().m_statusEffects)
-            text.Append("<color=orange>" + Localization.instance.Localize(se.m_name) + "</color>\n");
+            if (se.m_icon) text.Append("<color=orange>" + Localization.instance.Localize(se.m_name) + "</color>\n");
         m_texts.Insert(0, new TextInfo(Localization.instance.Localize("$inventory_activeeffects"), text.ToString()));
     }
 

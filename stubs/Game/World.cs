@@ -1,4 +1,4 @@
-// Stand-in for the game's world: Game, wind and ships, minimap, biomes, locations, choppable and minable things, sound and trail holders (game, not rebuilt).
+// Stand-in for the game's world: Game, the wind's and ships' patched members, minimap, biomes, locations, choppable and minable things, sound and trail holders (game, not rebuilt).
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
@@ -21,13 +21,8 @@ public class Game : MonoBehaviour
 
 public class EnvMan : MonoBehaviour
 {
-    public static EnvMan instance;
-    public Vector3 m_windDir = Vector3.forward;
-
-    void Awake() => instance = this;
-
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public Vector3 GetWindDir() => m_windDir;
+    public Vector3 GetWindDir() => Vector3.forward;
 }
 
 public class ShipControlls : MonoBehaviour
@@ -36,26 +31,23 @@ public class ShipControlls : MonoBehaviour
     public long GetUser() => m_user;
 }
 
-/// <summary>A ship sails by the wind: the more it blows from behind, the more force.</summary>
+/// <summary>A ship: only the sailing members the plug-in patches, with plain bodies (nothing sails here).</summary>
 public class Ship : MonoBehaviour
 {
     public ShipControlls m_shipControlls;
     public List<Player> m_players = new();
-    public float m_sailForceFactor = 0.1f;
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public float GetWindAngle() => Mathf.Acos(Mathf.Clamp(Vector3.Dot(transform.forward, EnvMan.instance.GetWindDir().normalized), -1f, 1f)) * Mathf.Rad2Deg;
+    public float GetWindAngle() => 0f;
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public float GetWindAngleFactor() => Mathf.Lerp(0.2f, 1f, 1f - GetWindAngle() / 180f);
+    public float GetWindAngleFactor() => 1f;
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public Vector3 GetSailForce(float sailSize, float dt) => EnvMan.instance.GetWindDir() * (sailSize * m_sailForceFactor * GetWindAngleFactor());
+    public Vector3 GetSailForce(float sailSize, float dt) => Vector3.zero;
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public void UpdateSail() => GetSailForce(1f, Time.fixedDeltaTime);
-
-    void Update() => UpdateSail();
+    public void UpdateSail() { }
 }
 
 /// <summary>The map: a grid of explored cells around the world's centre; the local player explores as they go.</summary>

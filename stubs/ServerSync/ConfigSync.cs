@@ -13,7 +13,7 @@ namespace ServerSync
         static readonly List<ConfigSync> s_all = new();
         static readonly ManualLogSource Log = new("ServerSync");
         readonly Dictionary<string, ConfigEntryBase> _entries = new();
-        readonly Dictionary<ConfigEntryBase, object> _server = new(), _local = new();
+        readonly Dictionary<ConfigEntryBase, object> _server = new();
         public string DisplayName, CurrentVersion, MinimumRequiredVersion;
         public bool ModRequired, IsLocked;
 
@@ -45,7 +45,8 @@ namespace ServerSync
                 foreach (var kv in values)
                     if (sync._entries.TryGetValue(kv.Key, out ConfigEntryBase entry))
                     {
-                        if (!sync._server.Remove(entry)) sync._local[entry] = entry.BoxedValue;
+                        sync._server.Remove(entry);
+                        entry.Kept ??= entry.GetSerializedValue();
                         entry.SetSerializedValue(kv.Value);
                         sync._server[entry] = entry.BoxedValue;
                         received++;
@@ -59,9 +60,14 @@ namespace ServerSync
         {
             foreach (ConfigSync sync in s_all)
             {
+                var held = new List<ConfigEntryBase>(sync._server.Keys);
                 sync._server.Clear();
-                foreach (var kv in sync._local) kv.Key.BoxedValue = kv.Value;
-                sync._local.Clear();
+                foreach (ConfigEntryBase entry in held)
+                {
+                    string kept = entry.Kept;
+                    entry.Kept = null;
+                    entry.SetSerializedValue(kept);
+                }
             }
         }
     }

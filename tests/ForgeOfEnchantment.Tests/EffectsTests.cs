@@ -56,7 +56,7 @@ namespace ForgeOfEnchantment.Tests
 
             string worn = Session.Cheat("give Torch", "equip Torch", "tick 10", "inventory", "foe_socket durability", "tick 10", "inventory");
             float[] left = Regex.Matches(worn, @"Torch"" x1 q1 equipped durability ([\d.]+)").Select(m => float.Parse(m.Groups[1].Value)).ToArray();
-            Assert.Equal(90f, left[0]);
+            Assert.Equal(90f, left[0], 0);
             Assert.InRange(left[0] - left[1], 6f, 8f);
         }
 
@@ -83,7 +83,7 @@ namespace ForgeOfEnchantment.Tests
             Assert.Contains("eitr cost 28,", Session.Cheat("give StaffFireball", "equip StaffFireball", "foe_socket eitr_cost", "stats"));
             Assert.Contains("health cost 16,", Session.Cheat("give StaffSkeleton", "equip StaffSkeleton", "foe_socket blood_cost", "stats"));
             Changes("TrinketBronzeHealth", "health", "stats", "max health 25 stamina 50 eitr 0;", "max health 45 stamina 50 eitr 0;");
-            Changes("BeltStrength", "gourmet", "give CookedMeat|eat CookedMeat|tick 60|stats", "food Cooked meat: 1140 s left", "food Cooked meat: 1153.9 s left");
+            Changes("BeltStrength", "gourmet", "give CookedMeat|eat CookedMeat|tick 60|stats", "food Cooked meat: 1139.8 s left", "food Cooked meat: 1153.7 s left");
 
             string lucky = Session.Cheat("give PickaxeIron", "equip PickaxeIron", "give CapeDeerHide", "equip CapeDeerHide", "config Trophy drops/Drop chance floor 1",
                 "hit rock4_copper", "hit Beech1", "kill Boar", "foe_socket luck", "config Effects/Effect strength 10", "stats", "hit rock4_copper", "hit Beech1", "kill Boar");

@@ -73,9 +73,12 @@ namespace ForgeOfEnchantment.Tests
         {
             _ = Session.StartOutput;
             Host.Player.m_shownTutorials.Remove(Compendium.TutorialName(Compendium.Topic.HuntGroups));
-            string output = Forge("foe_stand brenna", "give SwordIron", "give MushroomYellow 2", "foe_trophy TrophyBoar 3",
-                "config Socket odds/Socket 1 success chance 1", "use foe_forge", "craft", "tab TROPHIES", "pick 1", "craft", "tick 15",
+            // One reel without a stand: its show ends with the effect written and the Hunt groups topic taught.
+            string output = Forge("give SwordIron", "give MushroomYellow 6", "foe_trophy TrophyBoar 3", "foe_trophy TrophyBoar 3",
+                "config Socket odds/Socket 1 success chance 1", "config Socket odds/Socket 2 success chance 1", "use foe_forge", "craft", "craft",
+                "tab TROPHIES", "pick 1", "craft", "tick 15", "journal Hunt", "foe_stand brenna", "pick 1", "craft", "tick 15",
                 "pick 2", "craft", "inventory", "tab REMOVE", "foe_stand brenna off");
+            Assert.Contains("== Forge: Hunt groups", Of(output, "journal Hunt"));
             Assert.Contains("Boar trophy</color>  <color=#8fb6ec>Rare</color>\n  An effect is rolled when inserted.", output);
             string choosing = Of(output, "pick 2");
             Assert.Equal(2, choosing.Split("[foe_trophy_row]").Length - 1);
@@ -85,9 +88,8 @@ namespace ForgeOfEnchantment.Tests
             string chosen = choosing.Split("[foe_trophy_row] (selected)\n  name: ")[1].Split('\n')[0];
             Assert.Contains("name: " + chosen, Of(output, "tab REMOVE"));
             string items = Of(output, "inventory");
-            Assert.Contains("ForgeOfEnchantment.Sockets=1|TrophyBoar:3:", items);
+            Assert.Contains("ForgeOfEnchantment.Sockets=2|TrophyBoar:3:", items);
             Assert.DoesNotContain("TrophyBoar \"", items);
-            Assert.Contains(Compendium.TutorialName(Compendium.Topic.HuntGroups), Host.Player.m_shownTutorials);
         }
 
         [Fact]

@@ -64,7 +64,7 @@ namespace ForgeOfEnchantment.Tests
         [Fact]
         public void ForgeIsPlannedPlacedAndItsStandsTakeTrophies()
         {
-            Session.Run("join bob 10", "join carl 80 admin");
+            Session.Run("join bob 10", "join ann 13", "join carl 80 admin");
             ZoneSystem.instance.m_locationInstances.Clear();
             string plan = Session.Run("as bob foe_plan_forge", "as carl foe_plan_forge", "tick 3", "foe_plan_forge", "map");
             Assert.Contains("Only admins can plan the forge.", plan);
@@ -74,7 +74,7 @@ namespace ForgeOfEnchantment.Tests
 
             ZoneSystem.instance.m_locationInstances.Clear();
             string stands = Session.Cheat("spawn", "interact brenna", "foe_trophy TrophySkeletonHildir 2", "interact brenna",
-                "foe_trophy TrophyCultist_Hildir", "useitem geirrhafa TrophyCultist_Hildir", "foe_trophy TrophyGoblinBruteBrosShaman", "interact zil",
+                "foe_trophy TrophyCultist_Hildir", "useitem geirrhafa TrophyCultist_Hildir", "as bob foe_trophy TrophyGoblinBruteBrosShaman", "as bob interact zil",
                 "foe_trophy TrophyGoblinBruteBrosBrute", "interact thungr", "foe_plan_forge");
             Assert.Contains("stand thungr takes TrophyGoblinBruteBrosBrute", stands);
             Assert.Contains("nothing happened", stands);
@@ -82,6 +82,9 @@ namespace ForgeOfEnchantment.Tests
             Assert.Contains("world keys: foe_stand_brenna\n", stands);
             Assert.Contains("bob: foe_stand_brenna", stands);
             Assert.Contains("carl: no stand", stands);
+            // bob's mount is told by the server to the host's player and to ann.
+            Assert.Contains($"{Host.Player.GetPlayerName()}: foe_stand_brenna foe_stand_geirrhafa foe_stand_zil\n", stands);
+            Assert.Contains("ann: foe_stand_brenna foe_stand_geirrhafa foe_stand_zil\n", stands);
             Assert.Contains("forge level 5", stands);
             Assert.Contains("(standing)", stands);
             Assert.Equal(2, ForgeStands.Reels());

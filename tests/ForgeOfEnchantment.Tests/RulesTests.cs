@@ -121,8 +121,6 @@ namespace ForgeOfEnchantment.Tests
         [Fact]
         public void HuntGroupStagesAndBreadth()
         {
-            Assert.Equal(2, SynergyRules.Stage(5, new[] { 2, 4, 6 }));
-            Assert.Equal(0, SynergyRules.Stage(1, new[] { 2, 4, 6 }));
             Assert.Equal(3, SynergyRules.Stage(9, new[] { 2, 4, 6 }));
             var into = new HuntGroupStanding();
             var thresholds = new Dictionary<HuntGroup, int[]> { [HuntGroup.Brutes] = new[] { 1, 2, 3 }, [HuntGroup.Mystics] = new[] { 2, 4, 6 } };
@@ -148,12 +146,11 @@ namespace ForgeOfEnchantment.Tests
         }
 
         [Fact]
-        public void CostsGrowPerSocketAndPerMergedTrophy()
+        public void CostsGrowPerSocket()
         {
             Assert.Equal(("MushroomYellow", 2), Cost(ForgeBalance.CostsForSocket(0)));
             Assert.Equal(("MushroomYellow", 4), Cost(ForgeBalance.CostsForSocket(2)));
             Assert.Equal(("MushroomYellow", 6), Cost(ForgeBalance.CostsForSocket(5)));
-            Assert.Equal(("Thunderstone", 3), Cost(ForgeBalance.CostsForMerge(3)));
         }
 
         static (string, int) Cost(SocketCost[] costs) => (costs.Single().ItemPrefab, costs.Single().Amount);

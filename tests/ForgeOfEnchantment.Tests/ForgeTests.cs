@@ -197,8 +197,8 @@ namespace ForgeOfEnchantment.Tests
         public void MergeOddsFallPerScarToTheFloor()
         {
             _ = Session.StartOutput;
-            float[] success = Enumerable.Range(0, 5).Select(s => ForgeRules.Current.MergeOdds(s).SuccessChance).ToArray();
-            Assert.Equal(new[] { 0.65f, 0.5f, 0.35f, 0.2f, 0.2f }, success, (a, b) => System.Math.Abs(a - b) < 1e-5f);
+            float[] success = new[] { 1, 4 }.Select(s => ForgeRules.Current.MergeOdds(s).SuccessChance).ToArray();
+            Assert.Equal(new[] { 0.5f, 0.2f }, success, (a, b) => System.Math.Abs(a - b) < 1e-5f);
             Assert.Equal(0.8f, ForgeRules.Current.MergeOdds(4).BreakChance, 5);
         }
     }

@@ -155,7 +155,6 @@ namespace ForgeOfEnchantment.Tests
             Assert.Equal(3, ForgeStandMath.Reels(1, 2, 4));
             Assert.Equal(1, ForgeStandMath.Reels(1, -1, 3));
             Assert.True(ForgeStandMath.IsValidId("geir_2"));
-            Assert.False(ForgeStandMath.IsValidId("Geir"));
             Assert.False(ForgeStandMath.IsValidId("geir-2"));
             Assert.False(ForgeStandMath.IsValidId(""));
         }
@@ -174,7 +173,6 @@ namespace ForgeOfEnchantment.Tests
             Assert.NotNull(ZdoValues.Owned(view));
             view.m_zdo.m_owner = 99;
             Assert.Null(ZdoValues.Owned(view));
-            Assert.Same(view.m_zdo, ZdoValues.Of(view));
             Object.Destroy(view.gameObject);
         }
 

@@ -114,9 +114,15 @@ namespace ForgeOfEnchantment.Tests
         [Fact]
         public void CompendiumTeachesItsTopicsAndShowsTheirPages()
         {
-            string taught = Session.Cheat("spawn", "use foe_forge", "tab MERGE", "close", "foe_trophy TrophyBoar 3", "look thungr", "foe_teach huntgroups", "hints");
-            foreach (string hint in new[] { "The forge: ", "Scars: ", "Trophies: ", "Forge stands: ", "Hunt groups: " }) Assert.Contains(hint, taught);
-            string journal = Session.Cheat("give HelmetBronze", "equip HelmetBronze", "foe_socket health 6 100", "journal");
+            Session.Cheat("spawn", "foe_teach reset");
+            Raven.m_tempTexts.Clear();
+            foreach (var (act, hint) in new[] { ("look thungr", "Forge stands: "), ("give TrophyBoar", "Trophies: "), ("use foe_forge", "The forge: "), ("tab MERGE", "Scars: ") })
+            {
+                Assert.DoesNotContain(hint, Session.Run("hints"));
+                Session.Run(act);
+                Assert.Contains(hint, Session.Run("hints"));
+            }
+            string journal = Session.Cheat("close", "foe_teach huntgroups", "give HelmetBronze", "equip HelmetBronze", "foe_socket health 6 100", "journal");
             foreach (string page in new[] { "Trophies", "The forge", "Effects", "Hunt groups", "Scars", "Forge stands" }) Assert.Contains("== Forge: " + page, journal);
             Assert.Contains("Max health: <color=orange>+20</color>", journal);
             string effects = Session.Run("page effects foe_codex_filter_key foe_codex_group_filter_key");

@@ -14,7 +14,7 @@ namespace ForgeOfEnchantment.Tests
         public static readonly string ConfigDir = Path.Combine(Path.GetTempPath(), "foe-tests-" + Guid.NewGuid().ToString("N"));
         public static readonly string StartOutput = Capture(() => Host.Start(ConfigDir));
 
-        static string Capture(Action action)
+        public static string Capture(Action action)
         {
             TextWriter before = System.Console.Out;
             var writer = new StringWriter();

@@ -1,4 +1,6 @@
 using System.IO;
+using System.Reflection;
+using UnityEngine;
 using Xunit;
 
 namespace ForgeOfEnchantment.Tests
@@ -18,6 +20,31 @@ namespace ForgeOfEnchantment.Tests
             string config = File.ReadAllText(Path.Combine(Session.ConfigDir, Plugin.PluginGuid + ".cfg"));
             Assert.Contains("Drop chance floor = 0.3", config);
             Assert.Contains("Tier-up chance boss = 0.7", config);
+        }
+
+        [Fact]
+        public void CatalogCheckWarnsOfWhatTheGameLacksOnTheFirstGameStart()
+        {
+            _ = Session.StartOutput;
+            GameObject boar = ZNetScene.instance.GetPrefab("Boar");
+            var drops = ZNetScene.instance.GetPrefab("Neck").GetComponent<CharacterDrop>().m_drops;
+            CharacterDrop.Drop trophy = drops[0];
+            ZNetScene.instance.m_namedPrefabs.Remove("Boar".GetStableHashCode());
+            drops.Clear();
+            // A new session: the check waits for the first Game.Start again.
+            typeof(Patches.GamePatches).GetField("s_catalogChecked", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+            try
+            {
+                string output = Session.Capture(Game.instance.Start);
+                Assert.Contains("[Warning: ForgeOfEnchantment] [Catalog] Boar: no such prefab", output);
+                Assert.Contains("[Warning: ForgeOfEnchantment] [Catalog] Neck: does not drop TrophyNeck", output);
+                Assert.Contains("[Catalog] check against the running game: 2 problem(s).", output);
+            }
+            finally
+            {
+                ZNetScene.instance.m_namedPrefabs["Boar".GetStableHashCode()] = boar;
+                drops.Add(trophy);
+            }
         }
 
         [Fact]

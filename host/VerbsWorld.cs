@@ -91,7 +91,6 @@ public static partial class Host
     {
         Client client = Clients.TryGetValue(a[0], out Client c) ? c : throw new ArgumentException("no player " + a[0]);
         client.Run(() => Run(string.Join(" ", a.Skip(1))));
-        EngineLoop.Tick(0.1f);
     }
 
     /// <summary>`spawn [location]`: the location spawns 20 m ahead, as when its zone loads; prints what it holds.</summary>
@@ -170,8 +169,11 @@ public static partial class Host
     {
         TextsDialog dialog = Gui.m_textsDialog;
         dialog.Setup(Player);
-        TextsDialog.TextInfo Page(int words) => dialog.m_texts.Find(t => L(t.m_topic).Equals(string.Join(" ", a.Take(words)), StringComparison.OrdinalIgnoreCase)
-            || L(t.m_topic).EndsWith(": " + string.Join(" ", a.Take(words)), StringComparison.OrdinalIgnoreCase));
+        TextsDialog.TextInfo Page(int words)
+        {
+            string topic = string.Join(" ", a.Take(words));
+            return dialog.m_texts.Find(t => L(t.m_topic).Equals(topic, StringComparison.OrdinalIgnoreCase) || L(t.m_topic).EndsWith(": " + topic, StringComparison.OrdinalIgnoreCase));
+        }
         int topic = Enumerable.Range(1, a.Length).LastOrDefault(n => Page(n) != null);
         dialog.ShowText(Page(topic) ?? throw new ArgumentException("no page " + string.Join(" ", a)));
         foreach (string button in a.Skip(topic))

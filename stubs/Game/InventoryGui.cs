@@ -358,8 +358,12 @@ public class InventoryGui : MonoBehaviour
 
         TextsDialog texts = gui.m_textsDialog = Ui("TextsDialog", go.transform, typeof(TextsDialog)).GetComponent<TextsDialog>();
         ScrollRect area = Ui("TextArea", texts.transform, typeof(ScrollRect)).GetComponent<ScrollRect>();
-        area.content = (RectTransform)Ui("Content", area.transform).transform;
+        ((RectTransform)area.transform).sizeDelta = new Vector2(800f, 600f);
+        // The content grows with the page (its text, and any table put under it); the text spans its width.
+        area.content = (RectTransform)Ui("Content", area.transform, typeof(VerticalLayoutGroup), typeof(ContentSizeFitter)).transform;
         texts.m_textArea = Text("Text", area.content);
+        foreach (RectTransform rt in new[] { area.content, texts.m_textArea.rectTransform })
+            (rt.anchorMin, rt.anchorMax, rt.pivot, rt.sizeDelta) = (new Vector2(0f, 1f), Vector2.one, new Vector2(0.5f, 1f), Vector2.zero);
         texts.m_rightScrollbar = area.verticalScrollbar = Ui("Scrollbar", texts.transform, typeof(Image), typeof(Scrollbar)).GetComponent<Scrollbar>();
         texts.gameObject.SetActive(false);
 

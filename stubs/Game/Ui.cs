@@ -180,14 +180,14 @@ public class GamepadRumble : MonoBehaviour
 
 /// <summary>
 /// The game's input. The host plays the controller: <see cref="s_gamepadActive"/> while one is in use, the buttons pressed
-/// this frame (<see cref="s_pressed"/>, cleared by the host after the frame) and held, and the right stick.
+/// this frame (<see cref="s_pressed"/>, cleared by the host after the frame) and held, and both sticks.
 /// </summary>
 public class ZInput
 {
     public static ZInput instance = new();
     public static bool s_gamepadActive;
     public static HashSet<string> s_pressed = new(), s_held = new();
-    public static Vector2 s_rightStick;
+    public static Vector2 s_rightStick, s_leftStick;
     public static event Action OnInputLayoutChanged;
     /// <summary>Per input, its glyph's sprite name in each sprite asset (here the one layout "xbox").</summary>
     public static Dictionary<string, Dictionary<string, string>> s_gamepadSpriteMap =
@@ -200,7 +200,8 @@ public class ZInput
     public static bool GetButtonDown(string name) => s_pressed.Contains(name);
     public static bool GetButton(string name) => s_held.Contains(name) || s_pressed.Contains(name);
     public static Vector2 GetJoyRightStick() => s_rightStick;
-    public static float GetJoyRightStickY() => s_rightStick.y;
+    /// <summary>Down is positive here, unlike <see cref="GetJoyRightStick"/>.</summary>
+    public static float GetJoyRightStickY() => -s_rightStick.y;
     public string GetBoundKeyString(string name, bool emptyIfNotFound = false) => m_bindings.TryGetValue(name, out string s) ? s : emptyIfNotFound ? "" : name;
 }
 
@@ -249,9 +250,12 @@ public class TextsDialog : MonoBehaviour
 
     void Update() => UpdateGamepadInput();
 
-    /// <summary>The game scrolls the text with the left stick; the stand-in's controller has no left stick axis.</summary>
+    /// <summary>The left stick scrolls the shown text: a full deflection, the whole text in a second.</summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public void UpdateGamepadInput() { }
+    public void UpdateGamepadInput()
+    {
+        if (m_textArea.GetComponentInParent<ScrollRect>() is { } area) area.verticalNormalizedPosition += ZInput.s_leftStick.y * Time.unscaledDeltaTime;
+    }
 }
 
 /// <summary>Messages: the centre one replaces the last; top-left ones queue (<see cref="m_msgQeue"/>).</summary>

@@ -1,12 +1,15 @@
-// Stand-in for Unity's UnityEngine.UI and Canvas types (engine, not rebuilt): values kept, no drawing, no layout pass.
+// Stand-in for Unity's UnityEngine.UI and Canvas types (engine, not rebuilt): values kept, no drawing; the only layout is a
+// size fitter's height.
 using System;
+using System.Linq;
+using TMPro;
 using UnityEngine.Events;
 
 namespace UnityEngine
 {
     public enum TextAnchor { MiddleLeft }
 
-    public class RectOffset(int left, int right, int top, int bottom);
+    public class RectOffset(int left, int right, int top, int bottom) { public int top = top, bottom = bottom; }
 
     public sealed class Canvas : Behaviour { public static void ForceUpdateCanvases() { } }
     public sealed class CanvasGroup : Behaviour { public float alpha; }
@@ -117,12 +120,34 @@ namespace UnityEngine.UI
         public int constraintCount;
     }
 
+    /// <summary>Grows its rect to the height its children ask for, once a frame (where Unity lays out before drawing).</summary>
     [RequireComponent(typeof(RectTransform))]
-    public class ContentSizeFitter : UIBehaviour { }
+    public class ContentSizeFitter : UIBehaviour
+    {
+        void LateUpdate() => LayoutRebuilder.ForceRebuildLayoutImmediate((RectTransform)transform);
+    }
 
     public static class LayoutRebuilder
     {
-        public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot) { }
+        /// <summary>A rect with a size fitter takes its preferred height; widths are left as set.</summary>
+        public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot)
+        {
+            if (layoutRoot.GetComponent<ContentSizeFitter>()) layoutRoot.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, PreferredHeight(layoutRoot));
+        }
+
+        /// <summary>A layout element's height, else a text's, else a group's: its active children stacked (vertical) or side by side.</summary>
+        static float PreferredHeight(Transform t)
+        {
+            var element = t.GetComponent<LayoutElement>();
+            var group = t.GetComponent<HorizontalOrVerticalLayoutGroup>();
+            var heights = t.Cast<Transform>().Where(c => c.gameObject.activeSelf).Select(PreferredHeight).ToList();
+            float own = t.GetComponent<TMP_Text>() is { } text ? text.preferredHeight
+                : group == null ? 0f
+                : (group.padding != null ? group.padding.top + group.padding.bottom : 0f)
+                  + (group is VerticalLayoutGroup ? heights.Sum() + group.spacing * Math.Max(0, heights.Count - 1) : heights.DefaultIfEmpty(0f).Max());
+            if (element && element.preferredHeight > 0f) own = element.preferredHeight;
+            return Math.Max(element ? element.minHeight : 0f, own);
+        }
     }
 }
 

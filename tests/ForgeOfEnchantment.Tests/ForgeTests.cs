@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Text.RegularExpressions;
 using ForgeOfEnchantment.Core;
 using ForgeOfEnchantment.UI;
 using ForgeHost;
@@ -152,12 +153,13 @@ namespace ForgeOfEnchantment.Tests
         }
 
         [Fact]
-        public void GamepadTriggersStepTabsAndTheRightStickRows()
+        public void GamepadTriggersStepTabsAndTheRightStickRowsAndJournalPages()
         {
             string output = Forge("foe_stand brenna", "give SwordIron", "equip SwordIron", "foe_open 1", "unequip SwordIron",
                 "foe_trophy TrophyBoar 3", "foe_trophy TrophyNeck 2", "use foe_forge",
                 "pad JoyRTrigger", "pad JoyRStickDown", "pad JoyRStickDown", "craft", "tick 15", "ui", "pad JoyRStickRight",
-                "pad JoyLTrigger", "foe_stand brenna off");
+                "pad JoyLTrigger", "foe_stand brenna off",
+                "close", "page Effects", "pad JoyRStickDown", "pad JoyRStickDown", "pad JoyLStickDown", "pad JoyRStickUp");
             string trophies = Of(output, "pad JoyRTrigger");
             Assert.Contains("[foe_tab_foe_tab_trophies] (off)", trophies);
             Assert.Contains("text: <sprite=\"xbox\" name=\"lt\">", trophies);
@@ -171,6 +173,9 @@ namespace ForgeOfEnchantment.Tests
             string back = Of(output, "pad JoyLTrigger");
             Assert.Contains("[TabUpgrade] (off)", back);
             Assert.DoesNotContain("name=\"lt\"", back);
+            // On a compendium page the right stick scrolls down and back up; the left stick's scroll is undone.
+            float[] at = Regex.Matches(After(output, "page Effects"), @"TextArea: ([\d.]+)").Select(m => float.Parse(m.Groups[1].Value)).ToArray();
+            Assert.True(at[0] < 1f && at[1] < at[0] && at[2] == at[1] && at[3] > at[2], string.Join(" ", at));
         }
 
         [Fact]

@@ -23,14 +23,15 @@ namespace TMPro
 
         string[] Lines => (richText ? Regex.Replace(text ?? "", "<[^>]*>", "") : text ?? "").Split('\n');
         /// <summary>Estimated: half the font size per shown character.</summary>
-        public float preferredWidth { get { float w = 0; foreach (var l in Lines) w = Mathf.Max(w, l.Length * fontSize * 0.5f); return w; } }
+        float LineWidth(string line) => line.Length * fontSize * 0.5f;
+        public float preferredWidth { get { float w = 0; foreach (var l in Lines) w = Mathf.Max(w, LineWidth(l)); return w; } }
         /// <summary>Estimated: a font size per line, lines wrapped at the rect's width.</summary>
         public float preferredHeight
         {
             get
             {
                 float width = rectTransform.rect.width, h = 0;
-                foreach (var l in Lines) h += fontSize * (textWrappingMode == TextWrappingModes.Normal && width > 0 ? Mathf.Max(1, Mathf.CeilToInt(l.Length * fontSize * 0.5f / width)) : 1);
+                foreach (var l in Lines) h += fontSize * (textWrappingMode == TextWrappingModes.Normal && width > 0 ? Mathf.Max(1, Mathf.CeilToInt(LineWidth(l) / width)) : 1);
                 return h;
             }
         }

@@ -135,18 +135,23 @@ namespace UnityEngine.UI
             if (layoutRoot.GetComponent<ContentSizeFitter>()) layoutRoot.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, PreferredHeight(layoutRoot));
         }
 
-        /// <summary>A layout element's height, else a text's, else a group's: its active children stacked (vertical) or side by side.</summary>
+        /// <summary>A layout element's height, else a text's, else a group's.</summary>
         static float PreferredHeight(Transform t)
         {
             var element = t.GetComponent<LayoutElement>();
-            var group = t.GetComponent<HorizontalOrVerticalLayoutGroup>();
-            var heights = t.Cast<Transform>().Where(c => c.gameObject.activeSelf).Select(PreferredHeight).ToList();
-            float own = t.GetComponent<TMP_Text>() is { } text ? text.preferredHeight
-                : group == null ? 0f
-                : (group.padding != null ? group.padding.top + group.padding.bottom : 0f)
-                  + (group is VerticalLayoutGroup ? heights.Sum() + group.spacing * Math.Max(0, heights.Count - 1) : heights.DefaultIfEmpty(0f).Max());
-            if (element && element.preferredHeight > 0f) own = element.preferredHeight;
+            float own = element && element.preferredHeight > 0f ? element.preferredHeight
+                : t.GetComponent<TMP_Text>() is { } text ? text.preferredHeight
+                : t.GetComponent<HorizontalOrVerticalLayoutGroup>() is { } group ? GroupHeight(group)
+                : 0f;
             return Math.Max(element ? element.minHeight : 0f, own);
+        }
+
+        /// <summary>The group's active children stacked (vertical) or side by side, with its padding and spacing.</summary>
+        static float GroupHeight(HorizontalOrVerticalLayoutGroup group)
+        {
+            var heights = group.transform.Cast<Transform>().Where(c => c.gameObject.activeSelf).Select(PreferredHeight).ToList();
+            return (group.padding != null ? group.padding.top + group.padding.bottom : 0f)
+                + (group is VerticalLayoutGroup ? heights.Sum() + group.spacing * Math.Max(0, heights.Count - 1) : heights.DefaultIfEmpty(0f).Max());
         }
     }
 }

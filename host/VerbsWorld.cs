@@ -202,7 +202,7 @@ public static partial class Host
                 Say($"mark on {drop.name} q{drop.m_itemData.m_quality}: light {Hex(light.color)} range {light.range:0.#}");
         Transform forge = ForgeStation.Prefab.transform;
         Light lamp = forge.Find("_enabled/Point light").GetComponent<Light>();
-        Say($"forge: {string.Join(" ", forge.GetComponentsInChildren<Renderer>(true).SelectMany(r => r.sharedMaterials).Select(m => m.name))}; light {Hex(lamp.color)} x{lamp.intensity:0.##}; "
+        Say($"forge: {string.Join(" ", forge.GetComponentsInChildren<Renderer>(true).SelectMany(r => r.sharedMaterials).Select(m => m.name + (m.IsKeywordEnabled("_EMISSION") ? " glow " + Hex(m.GetColor("_EmissionColor")) : "")))}; light {Hex(lamp.color)} x{lamp.intensity:0.##}; "
             + $"flare {Hex(forge.Find("_enabled/flare").GetComponent<ParticleSystem>().main.startColor.color)}; floor shown {forge.Find("floor_2x2_snow").gameObject.activeSelf}");
         TMP_Text title = MessageHud.instance.m_biomeFoundPrefab.transform.Find("Title").GetComponent<TMP_Text>();
         Say($"discovery title: {title.textWrappingMode}, auto size {title.enableAutoSizing} {title.fontSizeMin:0.#}-{title.fontSizeMax:0.#}");

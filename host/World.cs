@@ -100,6 +100,7 @@ public static class World
         GameObject upgrader = StationPrefab("UpgradeStation", "$piece_artisanstation");
         upgrader.GetComponent<CraftingStation>().m_upgrader = true;
         upgrader.GetComponentInChildren<MeshRenderer>(true).sharedMaterial = Material("UpgradeStation_mat");
+        upgrader.GetComponentInChildren<MeshRenderer>(true).sharedMaterial.SetColor("_EmissionColor", Color.black); // the Standard shader's, keyword off
         Child(upgrader, "floor_2x2_snow");
         GameObject lit = Child(upgrader, "_enabled");
         Child(lit, "Point light", typeof(Light));

@@ -140,9 +140,12 @@ namespace ForgeOfEnchantment.Integration
             // 0.6).
             if (ours.HasProperty("_Color") && copy.HasProperty("_Color"))
                 copy.SetColor("_Color", copy.GetColor("_Color") * ours.GetColor("_Color"));
-            // Emission follows ours where ours glows.
+            // Emission follows ours where ours glows, keyword and colour.
             if (ours.IsKeywordEnabled("_EMISSION") && copy.HasProperty("_EmissionColor"))
+            {
+                copy.EnableKeyword("_EMISSION");
                 copy.SetColor("_EmissionColor", ours.GetColor("_EmissionColor"));
+            }
 
             // Cached before the moss is grown. GrowMoss changes this same instance, so the cached
             // entry carries the moss.

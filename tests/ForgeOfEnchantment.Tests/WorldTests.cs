@@ -149,7 +149,7 @@ namespace ForgeOfEnchantment.Tests
             Assert.Contains("glow on itemstand(Clone)/attach(Clone): 1 x #FF411A", looks);
             Assert.Contains("glow on ArmorStand(Clone)/attach(Clone): 1 x #851AFF", looks);
             Assert.Contains("mark on TrophyDeer(Clone) q4: light #851AFF", looks);
-            Assert.Contains("forge: UpgradeStation_mat_foe_hunter; light #A1FF7A x0.7; flare #1FD900; floor shown False", looks);
+            Assert.Contains("forge: UpgradeStation_mat_foe_hunter glow #1A660D; light #A1FF7A x0.7; flare #1FD900; floor shown False", looks);
             Assert.Contains("discovery title: NoWrap, auto size True 28.8-48", looks);
             Session.Run("pickup");
             Destroy("itemstand");

@@ -97,7 +97,7 @@ public static class ForgeTab
         if (available && !EnsureBuilt(gui)) return;
         if (available) Compendium.Teach(Compendium.Topic.Forge);
         if (!TabsBuilt) return;
-        foreach (var button in _tabButtons) button.gameObject.SetActive(available);
+        foreach (var button in _tabButtons) if (button) button.gameObject.SetActive(available);
         // While forge tabs are shown, the vanilla tab keys rest and StepTab handles the triggers
         // for all tabs.
         SetVanillaTabKeys(gui, available);
@@ -153,7 +153,7 @@ public static class ForgeTab
     {
         if (!TabsBuilt) return;
         for (var i = 0; i < Tabs.Length; i++)
-            _tabButtons[i].interactable = !ReferenceEquals(s_tab, Tabs[i]);
+            if (_tabButtons[i]) _tabButtons[i].interactable = !ReferenceEquals(s_tab, Tabs[i]);
     }
 
     internal static void ResetChoices()

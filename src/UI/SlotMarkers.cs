@@ -125,8 +125,7 @@ namespace ForgeOfEnchantment.UI
         {
             // ApplyColor has no unchanged-state check; it reapplies on every call.
             _shown = ColorState;
-            _sparkleRarity = 0;
-            enabled = false; // static: no sparkles in a recipe slot
+            StartSparkles(0); // static: no sparkles in a recipe slot, live rays hidden
             if (color != null)
             {
                 // Glow() creates both layers on first use, and _core is only set there, so it must

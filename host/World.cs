@@ -99,8 +99,9 @@ public static class World
         StationPrefab("piece_workbench", "$piece_workbench");
         GameObject upgrader = StationPrefab("UpgradeStation", "$piece_artisanstation");
         upgrader.GetComponent<CraftingStation>().m_upgrader = true;
-        upgrader.GetComponentInChildren<MeshRenderer>(true).sharedMaterial = Material("UpgradeStation_mat");
-        upgrader.GetComponentInChildren<MeshRenderer>(true).sharedMaterial.SetColor("_EmissionColor", Color.black); // the Standard shader's, keyword off
+        Material stationMat = Material("UpgradeStation_mat");
+        stationMat.SetColor("_EmissionColor", Color.black); // the Standard shader's, keyword off
+        upgrader.GetComponentInChildren<MeshRenderer>(true).sharedMaterial = stationMat;
         Child(upgrader, "floor_2x2_snow");
         GameObject lit = Child(upgrader, "_enabled");
         Child(lit, "Point light", typeof(Light));

@@ -11,7 +11,7 @@ namespace ForgeOfEnchantment.Patches
         {
             // While ZRoutedRpc.instance is null, no handler is registered.
             ZRoutedRpc.instance?.Register<string, UnityEngine.Vector3>(
-                "foe_StandMounted", ForgeStands.OnStandMounted);
+                ForgeStands.RpcStandMounted, ForgeStands.OnStandMounted);
         }
     }
 }

@@ -131,7 +131,7 @@ namespace ForgeOfEnchantment.Effects.Hooks
         private static void Belay(Character __instance)
         {
             if (!IsHooked || __instance != Player.m_localPlayer) return;
-            Player player = (Player)(object)__instance;
+            Player player = (Player)__instance;
             if (ShouldRelease(player))
             {
                 Release();

@@ -187,7 +187,7 @@ namespace ForgeOfEnchantment.Effects
             int raw = (int)skill;
             // Skill 0 and ids of 128 or more are skipped, as the tables are indexed by the skill
             // id.
-            if (_state != null && raw > 0 && raw < 128)
+            if (_state != null && raw > 0 && raw < EffectState.SkillSlots)
                 value += _state.SkillLevels[raw];
         }
 
@@ -198,7 +198,7 @@ namespace ForgeOfEnchantment.Effects
             if (ForgeRules.Current.LevelExperienceMode) { value += _state.LevelExperience; return; }
 
             int raw = (int)skill;
-            if (raw > 0 && raw < 128) value += _state.SkillExperience[raw];
+            if (raw > 0 && raw < EffectState.SkillSlots) value += _state.SkillExperience[raw];
         }
 
         /// <summary>

@@ -123,12 +123,9 @@ namespace ForgeOfEnchantment.Effects
 
             foreach (var row in Rows)
             {
-                var handle = row.Item1;
-                var assign = row.Item2;
-
-                float v = handle.In(state);
+                float v = row.Handle.In(state);
                 // A zero value leaves its field at the neutral value set by Reset.
-                if (v != 0f) assign(se, v);
+                if (v != 0f) row.Assign(se, v);
             }
         }
     }

@@ -21,7 +21,7 @@ public static class TrophyDrops {
         float bounce = SynergyGift.ValueOf(attacker, SynergyGift.TrophyDrops);
         // 2^(level - 1): level 1 gives 1, level 2 gives 2, level 3 gives 4. Max guards against
         // levels below 1.
-        int level = creature != null ? Mathf.Max(1, (int)Mathf.Pow(2f, creature.GetLevel() - 1)) : 1;
+        int levelFactor = creature != null ? Mathf.Max(1, (int)Mathf.Pow(2f, creature.GetLevel() - 1)) : 1;
 
         foreach (CharacterDrop.Drop entry in __instance.m_drops) {
             // Only trophies the normal roll missed get the extra chance, so a trophy already
@@ -30,14 +30,14 @@ public static class TrophyDrops {
 
             // Scaled the way the normal roll scales it, so the extra chance tops up the same
             // figure.
-            float vanilla = entry.m_levelMultiplier ? entry.m_chance * level : entry.m_chance;
+            float vanilla = entry.m_levelMultiplier ? entry.m_chance * levelFactor : entry.m_chance;
             // Both parts belong to the killer, read through the last hit's attacker.
             float gift = bounce + SynergySync.HuntGroupBonusOf(attacker, entry.m_prefab.name); // each the killer's
             float extra = TrophyDropMath.ExtraChance(vanilla, TrophyDropMath.Target(vanilla, floor, gift));
             // No gift and no floor above the normal chance gives 0 here, which skips the draw.
             if (extra <= 0f || Random.value >= extra) continue;
 
-            int amount = Amount(entry, level);
+            int amount = Amount(entry, levelFactor);
             if (amount > 0) __result.Add(new KeyValuePair<GameObject, int>(entry.m_prefab, amount));
         }
     }

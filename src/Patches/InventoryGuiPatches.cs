@@ -125,7 +125,7 @@ public static class InventoryGuiPatches
             CraftingSocketRow.Show(__instance, __instance.m_selectedRecipe.Recipe != null ? __instance.m_selectedRecipe.ItemData : null);
             if (CraftingSocketRow.IsShown)
             {
-                __instance.m_recipeDecription.text = "\n" + __instance.m_recipeDecription.text;
+                __instance.m_recipeDecription.text = CraftingSocketRow.DescriptionClear + __instance.m_recipeDecription.text;
             }
             return;
         }

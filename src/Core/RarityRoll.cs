@@ -22,10 +22,10 @@ namespace ForgeOfEnchantment.Core
         public static double BaseTier(int biome, double baseTierDeepNorth)
         {
             // Biome numbers outside 1..8 are read as the nearest end.
-            int offshore = Math.Max(1, Math.Min(BiomeCount, biome));
+            int clamped = Math.Max(1, Math.Min(BiomeCount, biome));
             // Example: with a deep-north base of 4.5, biome 1 gives 1.0, biome 3 gives 2.0 and
             // biome 8 gives 4.5.
-            return 1.0 + (offshore - 1) * (baseTierDeepNorth - 1.0) / (BiomeCount - 1);
+            return 1.0 + (clamped - 1) * (baseTierDeepNorth - 1.0) / (BiomeCount - 1);
         }
 
         /// The promotions a star level pays: none below level 2, the one-star shift at level 2 and the
@@ -54,11 +54,11 @@ namespace ForgeOfEnchantment.Core
             RarityParameters parameters,
             Func<double> random)
         {
-            double rolled = BaseTier(biome, parameters.BaseTierDeepNorth);
-            int floor = (int)Math.Floor(rolled);
+            double baseTier = BaseTier(biome, parameters.BaseTierDeepNorth);
+            int floor = (int)Math.Floor(baseTier);
             // The fraction is the chance of starting one tier higher. A base of 2.5 starts at tier
             // 3 half the time, otherwise at tier 2. This assumes random() answers in [0,1).
-            if (random() < rolled - floor) floor++;
+            if (random() < baseTier - floor) floor++;
             // The star promotion is applied after the fraction roll, and the start is capped at
             // the top tier.
             int tier = Math.Min(Highest, floor + StarShift(level, parameters));
@@ -71,9 +71,9 @@ namespace ForgeOfEnchantment.Core
         /// What 'Roll' answers with, as weights: each tier's share, summing to one.
         public static double[] Distribution(int biome, int level, LootClass lootClass, RarityParameters parameters)
         {
-            double rolled = BaseTier(biome, parameters.BaseTierDeepNorth);
-            int floor = (int)Math.Floor(rolled);
-            double alphaFrac = rolled - floor;
+            double baseTier = BaseTier(biome, parameters.BaseTierDeepNorth);
+            int floor = (int)Math.Floor(baseTier);
+            double fraction = baseTier - floor;
             int shift = StarShift(level, parameters);
             double tierUp = TierUp(level, lootClass, parameters);
 
@@ -81,8 +81,8 @@ namespace ForgeOfEnchantment.Core
             double[] result = new double[Highest];
             // The lower start carries 1 minus the fraction. The upper start exists only when the
             // fraction is above zero.
-            AddLadder(result, floor + shift, tierUp, 1.0 - alphaFrac);
-            if (alphaFrac > 0.0) AddLadder(result, floor + 1 + shift, tierUp, alphaFrac);
+            AddLadder(result, floor + shift, tierUp, 1.0 - fraction);
+            if (fraction > 0.0) AddLadder(result, floor + 1 + shift, tierUp, fraction);
             return result;
         }
 

@@ -18,8 +18,7 @@ namespace ForgeOfEnchantment.Core
         public static double Curve(double roll)
         {
             // Clamped even though decoded rolls already lie in 0..1.
-            double clamped = Math.Max(0.0, Math.Min(1.0, roll));
-            return clamped;
+            return Math.Max(0.0, Math.Min(1.0, roll));
         }
 
         public static double Value(double max, int rarity, double roll, double strength)

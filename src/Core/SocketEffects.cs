@@ -33,7 +33,7 @@ namespace ForgeOfEnchantment.Core
         public static double? Value(TrophySocket socket, ForgeCatalog catalog)
         {
             return socket.IsPending || socket.Effect == null
-                ? (double?)null
+                ? null
                 : Value(socket.Effect.Value, socket.Rarity, socket.Roll, catalog);
         }
 

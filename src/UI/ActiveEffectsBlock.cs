@@ -31,7 +31,7 @@ namespace ForgeOfEnchantment.UI
             // Empty when no worn gear contributes, so callers can append nothing.
             if (entries.Count == 0) return "";
             var text = new StringBuilder();
-            text.Append(TextStyle.Colored("orange", TextStyle.L("$foe_active_heading")));
+            text.Append(TextStyle.Colored(TextStyle.Orange, TextStyle.L("$foe_active_heading")));
             foreach (var entry in entries)
             {
                 text.Append('\n').Append(Line(entry));
@@ -39,7 +39,7 @@ namespace ForgeOfEnchantment.UI
                 foreach (var c in entry.Contributions)
                 {
                     text.Append('\n').Append(SourceIndent)
-                        .Append(TextStyle.Colored("#888888", Source(c)));
+                        .Append(TextStyle.Colored(TextStyle.Grey, Source(c)));
                 }
             }
             return text.ToString();
@@ -84,9 +84,9 @@ namespace ForgeOfEnchantment.UI
             if (entry.Resting)
             {
                 var restingLabel = parts.Count > 0 ? label + ": " + string.Join(PartSeparator, parts) : label;
-                return TextStyle.Colored("#888888", restingLabel + "  " + TextStyle.L("$foe_ui_resting"));
+                return TextStyle.Colored(TextStyle.Grey, restingLabel + "  " + TextStyle.L("$foe_ui_resting"));
             }
-            return parts.Count > 0 ? label + ": " + TextStyle.Colored("orange", string.Join(PartSeparator, parts)) : label;
+            return parts.Count > 0 ? label + ": " + TextStyle.Colored(TextStyle.Orange, string.Join(PartSeparator, parts)) : label;
         }
 
         private static string Source(EffectOverview.Contribution c)

@@ -332,7 +332,7 @@ namespace ForgeOfEnchantment.UI
             // Only stands whose trophy the player owns are described.
             foreach (ForgeStandDefinition stand in ForgeCatalog.Current.Stands)
                 if (known.Contains(stand.Trophy))
-                    stands.Add(TextStyle.Colored("yellow", TextStyle.L(ItemPrefabs.SharedName(stand.Trophy))) + "\n" +
+                    stands.Add(TextStyle.Colored(TextStyle.Yellow, TextStyle.L(ItemPrefabs.SharedName(stand.Trophy))) + "\n" +
                                TextStyle.L(ForgeStands.LeverText(stand.Lever)));
 
             StringBuilder text = new StringBuilder(TextStyle.L(ForgeConfig.StandsPerPlayer ? "$foe_codex_stands_intro_player" : "$foe_codex_stands_intro"));

@@ -372,11 +372,11 @@ namespace ForgeOfEnchantment.UI
             float size = template.fontSize * 0.75f;
             // TableHeaders must give at least three entries: icon column, text column and value
             // column.
-            TMP_Text spacer = Text(row, template, TextStyle.Colored("#8a8a8a", headers[0]), size, TextAlignmentOptions.BottomLeft);
+            TMP_Text spacer = Text(row, template, TextStyle.Colored(TextStyle.Header, headers[0]), size, TextAlignmentOptions.BottomLeft);
             FixWidth(spacer.GetComponent<LayoutElement>(), IconColumnWidth);
-            TMP_Text texts = Text(row, template, TextStyle.Colored("#8a8a8a", headers[1]), size, TextAlignmentOptions.BottomLeft);
+            TMP_Text texts = Text(row, template, TextStyle.Colored(TextStyle.Header, headers[1]), size, TextAlignmentOptions.BottomLeft);
             texts.GetComponent<LayoutElement>().flexibleWidth = 1f;
-            TMP_Text value = Text(row, template, TextStyle.Colored("#8a8a8a", headers[2]), size, TextAlignmentOptions.BottomRight);
+            TMP_Text value = Text(row, template, TextStyle.Colored(TextStyle.Header, headers[2]), size, TextAlignmentOptions.BottomRight);
             FixWidth(value.GetComponent<LayoutElement>(), ValueWidth);
             // An empty group slot at the end keeps the header columns the same widths as the rows
             // below.
@@ -386,7 +386,7 @@ namespace ForgeOfEnchantment.UI
 
         static void Heading(RectTransform root, TMP_Text template, string title)
         {
-            TMP_Text heading = Text(root, template, TextStyle.Colored("orange", title), template.fontSize * 1.1f, TextAlignmentOptions.BottomLeft);
+            TMP_Text heading = Text(root, template, TextStyle.Colored(TextStyle.Orange, title), template.fontSize * 1.1f, TextAlignmentOptions.BottomLeft);
             // The minimum height is larger than the text, and the text is aligned to the bottom,
             // which leaves space above each category title.
             heading.GetComponent<LayoutElement>().minHeight = template.fontSize * 2.2f;
@@ -419,9 +419,9 @@ namespace ForgeOfEnchantment.UI
             // A rarity note is shown only for effects whose minimum rarity is above 1.
             if (effect.MinRarity > 1) name += $"   <size=80%>{Compendium.FromRarity(effect.MinRarity)}</size>";
             Text(texts, template, name, template.fontSize, TextAlignmentOptions.TopLeft);
-            Text(texts, template, TextStyle.Colored("#9a9a9a", effect.Description), template.fontSize * 0.8f, TextAlignmentOptions.TopLeft);
+            Text(texts, template, TextStyle.Colored(TextStyle.Description, effect.Description), template.fontSize * 0.8f, TextAlignmentOptions.TopLeft);
 
-            TMP_Text value = Text(line, template, TextStyle.Colored("#ffc84a", effect.Value), template.fontSize, TextAlignmentOptions.Right);
+            TMP_Text value = Text(line, template, TextStyle.Colored(TextStyle.Value, effect.Value), template.fontSize, TextAlignmentOptions.Right);
             FixWidth(value.GetComponent<LayoutElement>(), ValueWidth);
             GroupColumn(line, effect.Home);
         }

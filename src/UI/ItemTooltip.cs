@@ -104,17 +104,17 @@ namespace ForgeOfEnchantment.UI
             if (line < 0) return text;
             int end = text.IndexOf('\n', line + 1);
             if (end < 0) end = text.Length;
-            return text.Insert(end, "\n$item_repairlevel: " + Colored("orange", "1"));
+            return text.Insert(end, "\n$item_repairlevel: " + Colored(Orange, "1"));
         }
 
-        private static string VanillaQualityLine(int quality) { return "\n$item_quality: " + Colored("orange", quality.ToString()); }
+        private static string VanillaQualityLine(int quality) { return "\n$item_quality: " + Colored(Orange, quality.ToString()); }
 
         private static string Subtitle(string prefab, int rarity)
         {
             string quality = "<align=left>" + RarityStyle.ColoredName(rarity) + "</align>";
             HuntGroup? hunt = SocketText.GroupOf(prefab);
             string notes = hunt != null ? Colored(HuntGroupStyle.ColorHex(hunt.Value), HuntGroupStyle.NameKey(hunt.Value))
-                : SocketRules.IsBossTrophy(prefab) ? Colored("#F08A24", "$foe_trophy_boss") : null;
+                : SocketRules.IsBossTrophy(prefab) ? Colored(HuntGroupStyle.BossHex, "$foe_trophy_boss") : null;
             // The zero-height line break puts the right-aligned note on the same visual line as
             // the rarity. A group name takes precedence over the boss label.
             return notes == null ? quality : quality + "<line-height=0>\n</line-height><align=right>" + notes + "</align>";

@@ -95,7 +95,7 @@ public sealed class PoolView
             Canvas.ForceUpdateCanvases();
             FitWheel();
         }
-        _title.text = TextStyle.Colored("orange", TextStyle.L("$foe_pool_title"));
+        _title.text = TextStyle.Colored(TextStyle.Orange, TextStyle.L("$foe_pool_title"));
         // Rows are cleared and rebuilt on every key change.
         ForgeTabView.Clear(_list);
         System.Collections.Generic.List<SocketText.PoolEntry> entries = SocketText.PoolOverview(item, trophy);
@@ -111,7 +111,7 @@ public sealed class PoolView
         // Unavailable rows are not usable. Favored names are shown in gold.
         bool usable = entry.State != SocketText.PoolState.Unavailable;
         string name = entry.State == SocketText.PoolState.Favored
-            ? TextStyle.Colored("#ffd24a", entry.Label) : entry.Label;
+            ? TextStyle.Colored(TextStyle.Favored, entry.Label) : entry.Label;
         GameObject row = ForgeTabView.CreateRow(gui, _list, index,
             new ForgeTabView.RowSpec { Name = name, Usable = usable });
         ForgeTabView.MakePlain(row);

@@ -46,7 +46,7 @@ namespace ForgeOfEnchantment.UI
         public static string EffectText(TrophySocket socket)
         {
             if (socket.IsPending) return TextStyle.L("$foe_ui_pending");
-            if (RollShow.Conceals(socket)) return TextStyle.Colored("#888888", "?");
+            if (RollShow.Conceals(socket)) return TextStyle.Colored(TextStyle.Grey, "?");
             if (!socket.Effect.HasValue) return "";
             EffectDefinition definition = ForgeCatalog.Current.FindEffect(socket.Effect.Value.EffectId);
             string name = EffectNames.Label(socket.Effect.Value);
@@ -56,7 +56,7 @@ namespace ForgeOfEnchantment.UI
                 // The value can be empty, so the colon is added only when there is a number to
                 // follow it.
                 string text = value.Length > 0 ? name + ": " + value : name;
-                return TextStyle.Colored("#888888", text + "  " + TextStyle.L("$foe_ui_resting"));
+                return TextStyle.Colored(TextStyle.Grey, text + "  " + TextStyle.L("$foe_ui_resting"));
             }
 
             return Line(name, value, socket.Rarity, socket.Roll);
@@ -89,7 +89,7 @@ namespace ForgeOfEnchantment.UI
         /// </summary>
         public static string ValueColor(int rarity, float roll)
         {
-            return IsTopRoll(rarity, roll) ? RarityStyle.ColorHex(rarity) : "orange";
+            return IsTopRoll(rarity, roll) ? RarityStyle.ColorHex(rarity) : TextStyle.Orange;
         }
 
         /// <summary>

@@ -26,7 +26,7 @@ namespace ForgeOfEnchantment.UI
 
         public static string Name(SynergyDefinition synergy)
         {
-            return TextStyle.Colored("#F08A24", TextStyle.L(synergy.NameKey));
+            return TextStyle.Colored(HuntGroupStyle.BossHex, TextStyle.L(synergy.NameKey));
         }
 
         public static string Gift(SynergyDefinition synergy, bool highlight)
@@ -35,7 +35,7 @@ namespace ForgeOfEnchantment.UI
             string value = synergy.SpecialValue.ToString("0.#") + "%";
             // The localization key is built from the Special name, and the formatted value is
             // passed as its argument.
-            return TextStyle.L("$foe_synergy_special_" + synergy.Special, highlight ? TextStyle.Colored("orange", value) : value);
+            return TextStyle.L("$foe_synergy_special_" + synergy.Special, highlight ? TextStyle.Colored(TextStyle.Orange, value) : value);
         }
 
         // Each part with its progress when counts are given (met parts in
@@ -59,7 +59,7 @@ namespace ForgeOfEnchantment.UI
                 int counted = SynergyRules.Counted(synergy.Recipe, counts, part.Key);
                 parts.Add(counted >= part.Value
                     ? TextStyle.Colored(HuntGroupStyle.ColorHex(part.Key), group) + " " + counted + "/" + part.Value
-                    : TextStyle.Colored("#888888", group + " " + counted + "/" + part.Value));
+                    : TextStyle.Colored(TextStyle.Grey, group + " " + counted + "/" + part.Value));
             }
 
             return string.Join("  ·  ", parts);
@@ -74,7 +74,7 @@ namespace ForgeOfEnchantment.UI
             IReadOnlyDictionary<HuntGroup, int> counts = SocketEffectService.Current.HuntGroups.Counts;
             string gift = SynergyRules.IsMet(synergy.Recipe, counts)
                 ? Gift(synergy, highlight: true)
-                : TextStyle.Colored("#888888", Gift(synergy, highlight: false));
+                : TextStyle.Colored(TextStyle.Grey, Gift(synergy, highlight: false));
             return TextStyle.L("$foe_ui_synergy") + ": " + Name(synergy) + "\n" + gift + "\n" + Recipe(synergy, counts);
         }
     }

@@ -151,7 +151,7 @@ public static class TooltipSocketList
         string label;
         if (socket.IsPending)
         {
-            label = TextStyle.Colored("#888888", "?");
+            label = TextStyle.Colored(TextStyle.Grey, "?");
         }
         else
         {

@@ -61,7 +61,7 @@ namespace ForgeOfEnchantment.UI
             _mode = mode;
             // Example: extraDown 30 moves the root's bottom edge 30 down, gives a gap of 155 for
             // list start and bottom height, and a contentBottom of 151.
-            float gap = 125f + extraDown;
+            float gap = ForgeTabView.PreviewHeight + extraDown;
             Root.offsetMin = _baseOffsetMin - new Vector2(0f, extraDown);
             _listArea.offsetMin = new Vector2(0f, gap);
             _bottom.sizeDelta = new Vector2(0f, gap);

@@ -271,7 +271,7 @@ namespace ForgeOfEnchantment.UI
             // pinned inside the label's right edge instead of 8 pixels after the text. A 200-wide
             // label puts the key's left edge at 208.
             key.anchorMin = key.anchorMax = key.pivot = new Vector2(hasWidth ? 0f : 1f, 0.5f);
-            key.anchoredPosition = new Vector2(hasWidth ? textWidth + 8f : 0f, 0f);
+            key.anchoredPosition = new Vector2(hasWidth ? textWidth + FilterKeyGap : 0f, 0f);
             key.sizeDelta = new Vector2(FilterKeySize, FilterKeySize);
             Button button = key.GetComponent<Button>();
             // No transition and no navigation, so the key never takes gamepad focus. It is reached
@@ -316,7 +316,7 @@ namespace ForgeOfEnchantment.UI
             float textWidth = label.preferredWidth;
             bool hasWidth = textWidth > 0f && !float.IsInfinity(textWidth);
             key.anchorMin = key.anchorMax = key.pivot = new Vector2(hasWidth ? 0f : 1f, 0.5f);
-            key.anchoredPosition = new Vector2(hasWidth ? textWidth + 8f : 0f, 0f);
+            key.anchoredPosition = new Vector2(hasWidth ? textWidth + FilterKeyGap : 0f, 0f);
             key.sizeDelta = new Vector2(FilterKeySize, FilterKeySize);
 
             Button button = key.GetComponent<Button>();

@@ -551,7 +551,7 @@ public static class ForgeTab
         // Sideways past 0.3 scrolls the pool when it beats the vertical. Vertical scrolls it only
         // when there are no rows to step through, and is inverted so pushing up scrolls back.
         if (Mathf.Abs(stick.x) > SidewaysStick && Mathf.Abs(stick.x) > Mathf.Abs(stick.y)) raw = stick.x;
-        else if (_rowMarkers.Count == 0 && Mathf.Abs(stick.y) > 0.1f) raw = -stick.y;
+        else if (_rowMarkers.Count == 0 && Mathf.Abs(stick.y) > ScrollKit.StickDeadZone) raw = -stick.y;
         if (raw != 0) _choice.Pool.Scroll(raw, Time.deltaTime);
     }
 

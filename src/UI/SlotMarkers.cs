@@ -201,7 +201,7 @@ namespace ForgeOfEnchantment.UI
             if (_stars == null)
             {
                 // Sized for the most rays at once (mythic's 3); a legendary uses only the first 2.
-                _stars = new Image[3];
+                _stars = new Image[MythicStars];
                 _starStart = new float[_stars.Length];
             }
 

@@ -97,7 +97,7 @@ namespace ForgeOfEnchantment.UI
         /// </summary>
         public static bool Sparkles(int rarity, float roll)
         {
-            return rarity >= 5 && IsTopRoll(rarity, roll);
+            return rarity >= SlotMarkers.SparkleFrom && IsTopRoll(rarity, roll);
         }
 
         // Tints a rolled stat by where the roll landed: a top roll takes its

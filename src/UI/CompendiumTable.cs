@@ -298,7 +298,7 @@ namespace ForgeOfEnchantment.UI
         static RectTransform GroupSymbol(RectTransform parent, HuntGroup group, float size)
         {
             Sprite sprite = ForgeCatalog.Current.HuntGroupIcons.TryGetValue(group, out string prefab) ? ItemPrefabs.Icon(prefab) : null;
-            RectTransform slot = SocketSlotWidget.Create(parent, size, sprite, 0, new Color?(HuntGroupStyle.Color(group)));
+            RectTransform slot = SocketSlotWidget.Create(parent, size, sprite, 0, HuntGroupStyle.Color(group));
             // The quality marker is turned off for group symbols.
             slot.GetComponentInChildren<InventoryElement>(true).m_quality.enabled = false;
             return slot;

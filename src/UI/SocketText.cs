@@ -80,7 +80,7 @@ namespace ForgeOfEnchantment.UI
         /// </summary>
         public static bool IsTopRoll(int rarity, float roll)
         {
-            return rarity > 1 && ValueMath.Curve(roll) > (double)RollTopAbove;
+            return rarity > 1 && ValueMath.Curve(roll) > RollTopAbove;
         }
 
         /// <summary>
@@ -105,7 +105,7 @@ namespace ForgeOfEnchantment.UI
         public static Color RollColor(int rarity, float roll)
         {
             if (IsTopRoll(rarity, roll)) return RarityStyle.Color(rarity);
-            return ValueMath.Curve(roll) >= (double)RollMidFrom ? Color.white : TextStyle.GreyColor;
+            return ValueMath.Curve(roll) >= RollMidFrom ? Color.white : TextStyle.GreyColor;
         }
 
         public static string ValueText(EffectPick pick, int rarity, float roll)

@@ -15,7 +15,7 @@ public static class UpgradeTab
     {
         ItemDrop.ItemData target = gui.m_craftUpgradeItem;
         // A null outcome means no attempt was made, so no message and no effect are produced.
-        System.Nullable<SocketOutcome> outcome = ForgeActions.TryOpenSocket(player, target, gui.m_craftRecipe);
+        SocketOutcome? outcome = ForgeActions.TryOpenSocket(player, target, gui.m_craftRecipe);
         if (outcome != null)
         {
             ForgeMessages.SocketOpened(player, target, outcome.Value);
@@ -58,7 +58,7 @@ public static class UpgradeTab
         }
         gui.m_itemCraftType.text = TextStyle.L("$foe_ui_warning_socket");
         // The leading newline matches the one the crafting path adds below a shown socket row.
-        gui.m_recipeDecription.text = "\n" + TextStyle.L(ItemTooltip.WithoutSocketLines(() => ItemDrop.ItemData.GetTooltip(item, item.m_quality, true, (float)Game.m_worldLevel)));
+        gui.m_recipeDecription.text = "\n" + TextStyle.L(ItemTooltip.WithoutSocketLines(() => ItemDrop.ItemData.GetTooltip(item, item.m_quality, true, Game.m_worldLevel)));
         gui.m_craftButton.GetComponentInChildren<TMPro.TMP_Text>().text = TextStyle.L("$foe_ui_button_open");
     }
 }

@@ -25,10 +25,10 @@ namespace ForgeOfEnchantment.UI
             foreach (ItemDrop.ItemData item in items.ToList())
             {
                 bool listed = mode != null
-                    ? mode.ListsItem(player, item, out Recipe recipe, out bool quality)
-                    : UpgradeTab.ListsItem(player, item, out recipe, out quality);
+                    ? mode.ListsItem(player, item, out Recipe recipe, out bool canPay)
+                    : UpgradeTab.ListsItem(player, item, out recipe, out canPay);
                 if (listed)
-                    gui.AddRecipeToList(player, recipe, item, quality);
+                    gui.AddRecipeToList(player, recipe, item, canPay);
             }
 
             // Never shorter than the base size; 10 entries at 32 spacing give 320 unless the base

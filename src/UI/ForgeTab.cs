@@ -175,8 +175,8 @@ public static class ForgeTab
 
         RollShow.Update(gui);
         s_tab.BeforeFrame(gui, item);
-        s_tab.SocketRowPreview(player, item, out var preview, out var targetA, out var targetB);
-        CraftingSocketRow.Show(gui, item, preview, targetA, targetB);
+        s_tab.SocketRowPreview(player, item, out var preview, out var removed, out var revealing);
+        CraftingSocketRow.Show(gui, item, preview, removed, revealing);
         gui.m_recipeDecription.enabled = false;
         _panel.gameObject.SetActive(true);
         UpdateLayout(gui);

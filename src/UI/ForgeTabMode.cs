@@ -182,9 +182,9 @@ namespace ForgeOfEnchantment.UI
         {
             // Without a chosen target nothing happens and no cost is taken.
             if (_target == null) return false;
-            SocketOutcome? outcome = ForgeActions.TryMerge(player, item, _target, gui.m_craftRecipe, out bool refused);
+            SocketOutcome? outcome = ForgeActions.TryMerge(player, item, _target, gui.m_craftRecipe, out bool unscarred);
             // A message is sent for any outcome, including failures; no outcome means no message.
-            if (outcome.HasValue) ForgeMessages.Merged(player, item, _target, outcome.Value, refused);
+            if (outcome.HasValue) ForgeMessages.Merged(player, item, _target, outcome.Value, unscarred);
             // Only a successful merge reports true.
             return outcome == SocketOutcome.Success;
         }

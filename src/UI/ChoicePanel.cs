@@ -94,27 +94,27 @@ namespace ForgeOfEnchantment.UI
             if (requirements == null || requirements.Length == 0) return 0f;
             var parent = Root.parent;
             var corners = new Vector3[4];
-            // Despite the name, this tracks the lowest bottom edge. MaxValue stays only when every
+            // This tracks the lowest bottom edge. MaxValue stays only when every
             // entry is null, which returns zero.
-            var requirementsTop = float.MaxValue;
+            var requirementsBottom = float.MaxValue;
             foreach (var it in requirements)
             {
                 if (it == null) continue;
                 ((RectTransform)it.transform).GetWorldCorners(corners);
                 // corners[0] is bottom-left, taken into the parent's space to compare with Root.
-                requirementsTop = Mathf.Min(requirementsTop, parent.InverseTransformPoint(corners[0]).y);
+                requirementsBottom = Mathf.Min(requirementsBottom, parent.InverseTransformPoint(corners[0]).y);
             }
             // The floor caps how low the result may reach.
-            if (requirementsTop != float.MaxValue && floor != null)
+            if (requirementsBottom != float.MaxValue && floor != null)
             {
                 floor.GetWorldCorners(corners);
-                requirementsTop = Mathf.Max(requirementsTop, parent.InverseTransformPoint(corners[0]).y);
+                requirementsBottom = Mathf.Max(requirementsBottom, parent.InverseTransformPoint(corners[0]).y);
             }
             Root.GetWorldCorners(corners);
             // Adding _extra measures from the unextended edge. Example: unextended -200 and
             // requirement bottom -260 give 60.
             float railTop = parent.InverseTransformPoint(corners[0]).y + _extra;
-            return requirementsTop == float.MaxValue ? 0f : Mathf.Max(0f, railTop - requirementsTop);
+            return requirementsBottom == float.MaxValue ? 0f : Mathf.Max(0f, railTop - requirementsBottom);
         }
     }
 }

@@ -228,11 +228,11 @@ namespace ForgeOfEnchantment.UI
                         .Where(need => need.StartsWith("has_damage:", StringComparison.Ordinal))
                         .Select(need => TextStyle.L("$foe_codex_needs_" + need.Replace(':', '_')))
                         .ToList();
-                    List<string> broke = needs.Where(trait => OnlyTraits.Contains(trait))
+                    List<string> only = needs.Where(trait => OnlyTraits.Contains(trait))
                         .Select(need => TextStyle.L("$foe_codex_needs_" + need)).ToList();
                     // An "only" trait outranks damage needs; if neither applies, the note just
                     // says "some".
-                    string how = broke.Count > 0 ? TextStyle.L("$foe_codex_only", string.Join(", ", broke))
+                    string how = only.Count > 0 ? TextStyle.L("$foe_codex_only", string.Join(", ", only))
                         : props.Count > 0 ? TextStyle.L("$foe_codex_with", string.Join(", ", props))
                         : TextStyle.L("$foe_codex_some");
                     name += " (" + how + ")";

@@ -102,10 +102,10 @@ namespace ForgeOfEnchantment.UI
         static void Build(TextsDialog dialog, RectTransform content)
         {
             TMP_Text template = dialog.m_textArea;
-            RectTransform areaArea = (RectTransform)template.transform;
+            RectTransform area = (RectTransform)template.transform;
             // Before the first layout pass the rect width can still be 0, so the set size is used
             // instead.
-            float width = areaArea.rect.width > 0f ? areaArea.rect.width : areaArea.sizeDelta.x;
+            float width = area.rect.width > 0f ? area.rect.width : area.sizeDelta.x;
 
             RectTransform root = VerticalGroup(RootName, content, 0f);
             root.sizeDelta = new Vector2(width, 0f);

@@ -203,11 +203,11 @@ namespace ForgeOfEnchantment.UI
                 // The marker is one row tall plus one unit above and below, inset from both sides.
                 r.Center.offsetMin = new Vector2(CenterInset, -mark * 0.5f - 1f);
                 r.Center.offsetMax = new Vector2(-CenterInset, mark * 0.5f + 1f);
-                RectTransform hit = r.HighlightImage.rectTransform;
+                RectTransform highlight = r.HighlightImage.rectTransform;
                 // The highlight copies the marker's rect, so the pulse covers exactly the centre
                 // row.
-                hit.offsetMin = r.Center.offsetMin;
-                hit.offsetMax = r.Center.offsetMax;
+                highlight.offsetMin = r.Center.offsetMin;
+                highlight.offsetMax = r.Center.offsetMax;
                 // Label height follows the row height so that auto-sized text fits one row.
                 foreach (TMP_Text l in r.Labels) l.rectTransform.sizeDelta = new Vector2(0f, _rowHeight);
             }

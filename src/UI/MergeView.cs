@@ -8,9 +8,6 @@ using UnityEngine.UI;
 namespace ForgeOfEnchantment.UI;
 
 /// <summary>Over-cap base and trophy side by side, source ghosted dimmer.</summary>
-/// <remarks>See: M2Core.UI.UiTheme.Colors, M2Core.UI.UiConstants, Plugin.Log, ForgeOfEnchantment.Core.ItemSockets, ForgeOfEnchantment.Core.SocketRules, ForgeOfEnchantment.Core.SocketData, ForgeOfEnchantment.Core.TrophySocket, UiKit, UnityEngine.Object.Instantiate, SocketSlotWidget, ItemDrop.ShowTooltip, SocketText.GroupColor, ForgeOfEnchantment.Core.ItemPrefabs.Icon, ForgeOfEnchantment.Core.ItemPrefabs.SharedName, ItemTooltip.SetTrophyTooltip</remarks>
-/// @ai:summary Over-cap base preview sized from the slot grid above
-/// @ai:intent Show what the merge produces before clicking; ghost the incoming side so it reads as compare
 public sealed class MergeView
 {
     /// <summary>

@@ -15,11 +15,7 @@ public readonly struct ReelCell
     public ReelCell(string text, Color color) { Text = text; Color = color; }
 }
 
-/// <remarks>See: ForgeOfEnchantment.Core.ItemPrefabs.DisplayName, ItemDrop.Highlight, ForgeOfEnchantment.Core.ItemPrefabs.Icon, SocketSlotWidget.Create, ForgeOfEnchantment.Core.TrophySocket, ForgeOfEnchantment.Core.YggTree, M2Core.UI.UiTheme.Colors, M2Core.UI.UiConstants, TMPro.TMP_Text, ForgeOfEnchantment.Style.TextStyle.Colored, ForgeOfEnchantment.Style.TextStyle.L, ForgeOfEnchantment.Core.SocketText.PoolOverview, ForgeOfEnchantment.Core.SocketText.PoolEntry, ForgeOfEnchantment.Core.ItemSockets.ReadRaw, UnityEngine.Object.Instantiate, ForgeTabView.CreateList, UnityEngine.Canvas.ForceUpdateCanvases, ForgeTabView.Clear, ForgeTabView.CreateRow, ForgeTabView.RowSpec, ForgeTabView.MakePlain</remarks>
 /// <summary>Socket-pool detail panel shared by the forge tab and the trophy-options window.</summary>
-/// <ai:summary>Socket-pool listing, rebuilt only when the item or trophy it describes changes</ai:summary>
-/// <ai:intent>One pool view for everywhere the forge needs to ask which runes an item can take</ai:intent>
-/// <ai:tags>ui,ForgeTab,TrophyOptions,Sockets</ai:tags>
 public sealed class PoolView
 {
     /// <summary>

@@ -120,7 +120,7 @@ public sealed class MergeView
         catch (System.Exception failure)
         {
             // _key is already set, so the same inputs are not retried after a failure.
-            Plugin.Log.LogError("Merge view failed" + ": " + failure);
+            Plugin.Log.LogError("Merge view failed: " + failure);
         }
     }
 

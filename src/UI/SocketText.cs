@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using ForgeOfEnchantment.Core;
 using ForgeOfEnchantment.Core.Catalogs;
 using ForgeOfEnchantment.Style;
@@ -168,19 +169,19 @@ namespace ForgeOfEnchantment.UI
         /// Entries are kept in first-seen catalog order. Favored entries are then moved to the
         /// front and keep their relative order.
         /// </summary>
-        public static System.Collections.Generic.List<PoolEntry> PoolOverview(ItemDrop.ItemData item, ItemDrop.ItemData trophy)
+        public static List<PoolEntry> PoolOverview(ItemDrop.ItemData item, ItemDrop.ItemData trophy)
         {
-            System.Collections.Generic.List<PoolEntry> entries = new System.Collections.Generic.List<PoolEntry>();
+            List<PoolEntry> entries = new List<PoolEntry>();
             PoolItem traits = ItemTraits.ForPool(item);
             if (traits == null) return entries;
 
             ForgeCatalog catalog = ForgeCatalog.Current;
-            System.Collections.Generic.HashSet<string> taken = SocketEffects.TakenKeys(ItemSockets.Read(item), catalog);
+            HashSet<string> taken = SocketEffects.TakenKeys(ItemSockets.Read(item), catalog);
             // With no trophy held, rarity 6 is used, no group is favored and spans show the full
             // rarity 1–6 range.
             int rarity = trophy != null ? SocketRules.Rarity(trophy) : 6;
             HuntGroup? lean = trophy != null && catalog.TryGetHuntGroup(SocketRules.TrophyPrefabName(trophy), out HuntGroup group) ? group : (HuntGroup?)null;
-            System.Collections.Generic.Dictionary<string, PoolEntry> byLabel = new System.Collections.Generic.Dictionary<string, PoolEntry>();
+            Dictionary<string, PoolEntry> byLabel = new Dictionary<string, PoolEntry>();
 
             foreach (EffectDefinition effect in ForgeRules.RollableEffects())
             {
@@ -211,7 +212,7 @@ namespace ForgeOfEnchantment.UI
                 entries.Add(entry);
             }
 
-            System.Collections.Generic.List<PoolEntry> sorted = new System.Collections.Generic.List<PoolEntry>(entries.Count);
+            List<PoolEntry> sorted = new List<PoolEntry>(entries.Count);
             // FindAll keeps list order, so this is a stable partition: Favored first, then the
             // rest.
             sorted.AddRange(entries.FindAll(entry => entry.State == PoolState.Favored));
@@ -244,9 +245,9 @@ namespace ForgeOfEnchantment.UI
         /// Unlike PoolOverview, this ignores already-taken effects and checks fit at the given
         /// rarity only. Labels are de-duplicated in first-seen order.
         /// </summary>
-        public static System.Collections.Generic.List<string> PoolLabels(ItemDrop.ItemData item, int rarity)
+        public static List<string> PoolLabels(ItemDrop.ItemData item, int rarity)
         {
-            System.Collections.Generic.List<string> names = new System.Collections.Generic.List<string>();
+            List<string> names = new List<string>();
             PoolItem traits = ItemTraits.ForPool(item);
             if (traits == null) return names;
 

@@ -1,7 +1,7 @@
 using ForgeOfEnchantment.Core;
 using ForgeOfEnchantment.Core.Catalogs;
 using UnityEngine;
-using VISt = ForgeOfEnchantment.Style.TextStyle;
+using ForgeOfEnchantment.Style;
 
 namespace ForgeOfEnchantment.Integration;
 
@@ -39,7 +39,7 @@ public sealed class ForgeStand : MonoBehaviour, Hoverable, Interactable
     /// <summary>The vanilla item stand's effects, played on mount.</summary>
     public EffectList m_effects = new();
 
-    public string GetHoverName() => VISt.L("$foe_stand_name");
+    public string GetHoverName() => TextStyle.L("$foe_stand_name");
     public float GetHoverOffset() => 0f;
 
     GameObject m_visual;
@@ -263,8 +263,8 @@ public sealed class ForgeStand : MonoBehaviour, Hoverable, Interactable
             FirstLookedAt?.Invoke();
         }
 
-        if (IsMounted(stand)) return VISt.L(VISt.Colored("orange", ItemPrefabs.SharedName(stand.Trophy)) + "\n" + ForgeStands.LeverText(stand.Lever));
+        if (IsMounted(stand)) return TextStyle.L(TextStyle.Colored("orange", ItemPrefabs.SharedName(stand.Trophy)) + "\n" + ForgeStands.LeverText(stand.Lever));
 
-        return VISt.L("$foe_stand_name\n[" + VISt.Colored("yellow", "<b>$KEY_Use</b>") + "] $piece_itemstand_attach");
+        return TextStyle.L("$foe_stand_name\n[" + TextStyle.Colored("yellow", "<b>$KEY_Use</b>") + "] $piece_itemstand_attach");
     }
 }

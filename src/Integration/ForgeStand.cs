@@ -82,10 +82,10 @@ public sealed class ForgeStand : MonoBehaviour, Hoverable, Interactable
         GameObject stone = ZNetScene.instance != null ? ZNetScene.instance.GetPrefab(VanillaStone) : null;
         Transform model = stone != null ? stone.transform.Find(StoneModel) : null;
         MeshFilter column = model != null ? model.GetComponent<MeshFilter>() : null;
-        MeshRenderer box = model != null ? model.GetComponent<MeshRenderer>() : null;
-        ItemStand attach = stone != null ? stone.GetComponentInChildren<ItemStand>(true) : null;
+        MeshRenderer stoneRenderer = model != null ? model.GetComponent<MeshRenderer>() : null;
+        ItemStand itemStand = stone != null ? stone.GetComponentInChildren<ItemStand>(true) : null;
         if (column == null || column.sharedMesh == null || column.sharedMesh.subMeshCount < 2 ||
-            box == null || box.sharedMaterials.Length < 1 || attach == null)
+            stoneRenderer == null || stoneRenderer.sharedMaterials.Length < 1 || itemStand == null)
         { Plugin.Log.LogError($"Forge stand: vanilla '{VanillaStone}' has no chain as expected; the stand '{stand.Id}' is missing."); return false; }
 
         int piece = LayerMask.NameToLayer("piece");
@@ -95,7 +95,7 @@ public sealed class ForgeStand : MonoBehaviour, Hoverable, Interactable
 
         anchor.name = ObjectPrefix + stand.Id;
         chain.gameObject.AddComponent<MeshFilter>().sharedMesh = column.sharedMesh;
-        chain.gameObject.AddComponent<MeshRenderer>().sharedMaterials = new[] { ChainMaterial(box.sharedMaterials[0]) };
+        chain.gameObject.AddComponent<MeshRenderer>().sharedMaterials = new[] { ChainMaterial(stoneRenderer.sharedMaterials[0]) };
 
         // The touch box is centered on the trophy marker in anchor space, 0.5 × 0.6 × 0.4.
         BoxCollider touch = anchor.gameObject.AddComponent<BoxCollider>();
@@ -107,7 +107,7 @@ public sealed class ForgeStand : MonoBehaviour, Hoverable, Interactable
         mount.m_attach = trophy;
         mount.m_emptyOnly = emptyOnly != null ? emptyOnly.gameObject : null;
         // The vanilla item stand's EffectList is shared, not copied.
-        mount.m_effects = attach.m_effects;
+        mount.m_effects = itemStand.m_effects;
         return true;
     }
 

@@ -123,8 +123,8 @@ namespace ForgeOfEnchantment.Integration
         public static SocketOdds MergeOdds(int scars)
         {
             // Merge odds get no synergy gift.
-            float base_ = ForgeConfig.MergeOdds(scars).SuccessChance;
-            return new SocketOdds(base_, Mounted(StandLever.MergeFail) > 0 ? ForgeConfig.MergeFailBand : 0f);
+            float chance = ForgeConfig.MergeOdds(scars).SuccessChance;
+            return new SocketOdds(chance, Mounted(StandLever.MergeFail) > 0 ? ForgeConfig.MergeFailBand : 0f);
         }
 
         public static float ScarSkipChance() => Mounted(StandLever.ScarSkip) > 0 ? ForgeConfig.ScarlessMergeChance : 0f;

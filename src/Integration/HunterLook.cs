@@ -83,18 +83,18 @@ namespace ForgeOfEnchantment.Integration
                 else Plugin.Log.LogWarning($"Forge station: no '{path}' to hide.");
             }
 
-            foreach ((string Path, Color Color, float Boost) light in StationLights)
+            foreach ((string Path, Color Color, float Boost) entry in StationLights)
             {
-                Light light_ = station.transform.Find(light.Path)?.GetComponent<Light>();
+                Light light = station.transform.Find(entry.Path)?.GetComponent<Light>();
 
-                if (light_ != null)
+                if (light != null)
                 {
-                    light_.color = light.Color;
+                    light.color = entry.Color;
                     // Multiplies the current intensity rather than setting it, so a second call on
                     // the same station compounds: 1.0 becomes 0.7, then 0.49.
-                    light_.intensity *= light.Boost;
+                    light.intensity *= entry.Boost;
                 }
-                else Plugin.Log.LogWarning($"Forge station: no light at '{light.Path}' — it keeps its vanilla color.");
+                else Plugin.Log.LogWarning($"Forge station: no light at '{entry.Path}' — it keeps its vanilla color.");
             }
 
             foreach ((string path, Color color) particle in StationParticles)

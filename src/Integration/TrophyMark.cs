@@ -206,10 +206,10 @@ namespace ForgeOfEnchantment.Integration
 
         static bool ModelBounds(Renderer[] model, out Bounds bounds)
         {
-            // `first` stays false until a usable renderer is found. It doubles as the return
+            // `found` stays false until a usable renderer is found. It doubles as the return
             // value.
             bounds = default;
-            bool first = false;
+            bool found = false;
 
             foreach (Renderer renderer in model)
             {
@@ -217,11 +217,11 @@ namespace ForgeOfEnchantment.Integration
                 if (renderer == null || !renderer.enabled || !renderer.gameObject.activeInHierarchy) continue;
 
                 // Grows the world-space box to include each later renderer.
-                if (first) bounds.Encapsulate(renderer.bounds);
-                else { bounds = renderer.bounds; first = true; }
+                if (found) bounds.Encapsulate(renderer.bounds);
+                else { bounds = renderer.bounds; found = true; }
             }
 
-            return first;
+            return found;
         }
 
         static void LoadPrefab()

@@ -127,7 +127,7 @@ namespace ForgeOfEnchantment.Integration
                     home = parsed;
                 }
 
-                if (entry.minRarity < 1 || entry.minRarity > 6) { Warn($"{where}: min rarity {entry.minRarity} out of 1..6"); continue; }
+                if (entry.minRarity < RarityRoll.Lowest || entry.minRarity > RarityRoll.Highest) { Warn($"{where}: min rarity {entry.minRarity} out of 1..6"); continue; }
                 // !(max > 0) is also true when max is null, so a missing max counts as having
                 // none.
                 if (entry.enabled && unit != EffectUnit.Fixed && !(entry.max > 0)) { Warn(where + ": enabled without a max value"); continue; }
@@ -150,7 +150,7 @@ namespace ForgeOfEnchantment.Integration
             {
                 var where = "creatures.json: " + entry.prefab;
                 if (string.IsNullOrEmpty(entry.prefab) || string.IsNullOrEmpty(entry.trophy)) { Warn(where + ": missing prefab or trophy"); continue; }
-                if (entry.biome < 1 || entry.biome > 8) { Warn($"{where}: biome {entry.biome} out of 1..8"); continue; }
+                if (entry.biome < 1 || entry.biome > RarityRoll.BiomeCount) { Warn($"{where}: biome {entry.biome} out of 1..8"); continue; }
                 if (!TryParse<LootClass>(entry.lootClass, out var lootClass)) { Warn(where + ": unknown loot class '" + entry.lootClass + "'"); continue; }
 
                 HuntGroup? huntGroup = null;
@@ -177,7 +177,7 @@ namespace ForgeOfEnchantment.Integration
                 var values = item.Value;
                 // Exactly three thresholds are needed, the first at least 1 and each above the one
                 // before. [5, 10, 20] passes; [5, 5, 20] and [0, 3, 6] do not.
-                var ascending = values != null && values.Count == 3 && values[0] >= 1;
+                var ascending = values != null && values.Count == SynergyRules.MaxStage && values[0] >= 1;
                 for (var i = 1; ascending && i < values.Count; i++) ascending = values[i] > values[i - 1];
                 if (!ascending) { Warn($"{where}: needs 3 ascending thresholds of at least 1"); continue; }
                 // ToArray stores a copy, so the DTO list is not shared with the catalog.

@@ -128,7 +128,7 @@ namespace ForgeOfEnchantment.Integration
                 true, null);
             // Base reels range from 1 to 3, and each stand adds 0 to 2.
             _baseReels = ordered.Bind("Forge stands", "Base reels", 1,
-                "How many different effects a trophy offers when it is set, before any forge stand; the player picks one. 1 = no choice, the effect is set at once.", true, new AcceptableValueRange<int>(1, 3));
+                "How many different effects a trophy offers when it is set, before any forge stand; the player picks one. 1 = no choice, the effect is set at once.", true, new AcceptableValueRange<int>(1, ForgeStandMath.MaxReels));
             _reelsPerStand = ordered.Bind("Forge stands", "Reels per stand", 1,
                 "Effects to choose from that each mounted reel stand adds (three at most in all).", true, new AcceptableValueRange<int>(0, 2));
             // A band is a share of the break chance. With 0.65 success the break chance is 0.35,
@@ -204,7 +204,7 @@ namespace ForgeOfEnchantment.Integration
             // Ranges from 1 to 6. For example, 4.5 starts Deep North trophies at tier 4 with a 50
             // % chance of tier 5.
             _baseTierDeepNorth = ordered.Bind("Rarity", "Base tier Deep North", 4.5f,
-                "Rarity a trophy starts at in the Deep North (1 = Normal ... 6 = Mythic). The Meadows start at Normal, the biomes between rise evenly; a fraction is the chance to start one tier higher.", true, new AcceptableValueRange<float>(1, 6));
+                "Rarity a trophy starts at in the Deep North (1 = Normal ... 6 = Mythic). The Meadows start at Normal, the biomes between rise evenly; a fraction is the chance to start one tier higher.", true, new AcceptableValueRange<float>(RarityRoll.Lowest, RarityRoll.Highest));
 
             AcceptableValueRange<float> tierUp = new AcceptableValueRange<float>(0f, 0.95f);
             // Indexed by (int)lootClass, so the enum values must run 0 to n-1 with n at most five,
@@ -223,7 +223,7 @@ namespace ForgeOfEnchantment.Integration
             _starShiftTwo = ordered.Bind("Rarity", "Star tier shift 2 stars", 1,
                 "Tiers a two-star creature's trophy starts above the base tier.", true, starShift);
             _starTierUpBonus = ordered.Bind("Rarity", "Star tier-up bonus", 0.15f,
-                string.Format("Added to the tier-up chance for a creature with at least one star (capped at {0:0.##}).", 0.9), true, tierUp);
+                string.Format("Added to the tier-up chance for a creature with at least one star (capped at {0:0.##}).", RarityRoll.MaxTierUpChance), true, tierUp);
         }
 
         /// <summary>The rarity roll's table from all rarity settings (a value edit reaches the next drop).</summary>
@@ -240,7 +240,7 @@ namespace ForgeOfEnchantment.Integration
 
         /// <summary>The merge odds, lowered per scar down to 0.2.</summary>
         public static SocketOdds MergeOdds(int scars) =>
-            new SocketOdds(Mathf.Max(0.2f, _mergeSuccess.Value - scars * _mergeSuccessPerScar.Value), 0f);
+            new SocketOdds(Mathf.Max(Balance.ForgeBalance.MergeMinSuccess, _mergeSuccess.Value - scars * _mergeSuccessPerScar.Value), 0f);
 
         /// <summary>The odds for the nth socket (1-based); sockets past the last listing use the last one.</summary>
         public static SocketOdds OddsFor(int socketIndex)

@@ -1,4 +1,5 @@
 using System.Linq;
+using ForgeOfEnchantment.Core;
 using ForgeOfEnchantment.Style;
 using M2Core.Assets;
 using M2Core.Content;
@@ -52,7 +53,7 @@ namespace ForgeOfEnchantment.Integration
             // Quality 1 is the lowest and gets no mark. Without a loaded prefab, as when headless
             // or the bundle is missing, nothing is attached.
             int rarity = drop.m_itemData.m_quality;
-            if (s_prefab == null || rarity <= 1) return;
+            if (s_prefab == null || rarity <= RarityRoll.Lowest) return;
 
             // The model: mesh and skinned mesh renderers, which the bounds of the item are measured from.
             Renderer[] model = drop.GetComponentsInChildren<Renderer>()

@@ -25,7 +25,7 @@ namespace ForgeOfEnchantment.Integration
 
                 // Written on the shared item data, so every instance of the prefab allows
                 // qualities up to 6.
-                prefab.GetComponent<ItemDrop>().m_itemData.m_shared.m_maxQuality = 6;
+                prefab.GetComponent<ItemDrop>().m_itemData.m_shared.m_maxQuality = RarityRoll.Highest;
                 enabled++;
             }
 

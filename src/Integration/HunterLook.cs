@@ -138,13 +138,13 @@ namespace ForgeOfEnchantment.Integration
             if (ours.mainTexture != null) copy.mainTexture = ours.mainTexture;
             // The tints multiply: Vanilla (1, 0.8, 0.6) times ours (0.5, 1, 1) gives (0.5, 0.8,
             // 0.6).
-            if (ours.HasProperty("_Color") && copy.HasProperty("_Color"))
-                copy.SetColor("_Color", copy.GetColor("_Color") * ours.GetColor("_Color"));
+            if (ours.HasProperty(ColorProperty) && copy.HasProperty(ColorProperty))
+                copy.SetColor(ColorProperty, copy.GetColor(ColorProperty) * ours.GetColor(ColorProperty));
             // Emission follows ours where ours glows, keyword and colour.
-            if (ours.IsKeywordEnabled("_EMISSION") && copy.HasProperty("_EmissionColor"))
+            if (ours.IsKeywordEnabled(EmissionKeyword) && copy.HasProperty(EmissionColor))
             {
-                copy.EnableKeyword("_EMISSION");
-                copy.SetColor("_EmissionColor", ours.GetColor("_EmissionColor"));
+                copy.EnableKeyword(EmissionKeyword);
+                copy.SetColor(EmissionColor, ours.GetColor(EmissionColor));
             }
 
             // Cached before the moss is grown. GrowMoss changes this same instance, so the cached
@@ -181,7 +181,7 @@ namespace ForgeOfEnchantment.Integration
             Material ours = ForgeAssets.OurMaterialFor(vanillaName);
             // Only the exact tag value "1" asks for moss. A missing tag or any other value means
             // none.
-            return ours != null && ours.GetTag("HunterMoss", false) == "1";
+            return ours != null && ours.GetTag(MossTag, false) == "1";
         }
 
         /// <summary>Our material's moss transition tag, where it has one.</summary>
@@ -189,7 +189,7 @@ namespace ForgeOfEnchantment.Integration
         {
             Material ours = ForgeAssets.OurMaterialFor(vanillaName);
             // No material gives an empty tag, which fails to parse and yields null.
-            string tag = ours != null ? ours.GetTag("HunterMossTransition", false) : "";
+            string tag = ours != null ? ours.GetTag(MossTransitionTag, false) : "";
 
             // Invariant culture, so "0.5" parses the same on comma-decimal machines. Null leaves
             // the donor's own transition.
@@ -214,7 +214,7 @@ namespace ForgeOfEnchantment.Integration
             // Fallbacks when the copy's shader lacks the property: bump scale 1, tint white, gloss
             // 0.2.
             float bumpScale = copy.HasProperty("_BumpScale") ? copy.GetFloat("_BumpScale") : 1f;
-            Color tint = copy.HasProperty("_Color") ? copy.GetColor("_Color") : Color.white;
+            Color tint = copy.HasProperty(ColorProperty) ? copy.GetColor(ColorProperty) : Color.white;
             float gloss = copy.HasProperty("_Glossiness") ? copy.GetFloat("_Glossiness") : 0.2f;
 
             // The shader is switched before the donor's properties are copied, so the copy takes
@@ -227,13 +227,13 @@ namespace ForgeOfEnchantment.Integration
             copy.mainTextureOffset = offset;
             copy.SetTexture("_BumpMap", bump);
             copy.SetFloat("_BumpScale", bumpScale);
-            copy.SetColor("_Color", tint);
+            copy.SetColor(ColorProperty, tint);
             copy.SetFloat("_Glossiness", gloss);
             copy.SetFloat("_AddSnow", 0f);
             // Our own transition, where our material gives one.
             if (transition.HasValue) copy.SetFloat("_MossTransition", transition.Value);
             // No emission on the mossed copy.
-            copy.SetColor("_EmissionColor", Color.black);
+            copy.SetColor(EmissionColor, Color.black);
         }
 
         static string BaseName(string name)

@@ -52,7 +52,7 @@ namespace ForgeOfEnchantment.Integration
 
                     // The tag wins over the name prefix: a tagged material is never looked up by
                     // its own name.
-                    string wanted = materials[i].GetTag("ValheimMaterial", false);
+                    string wanted = materials[i].GetTag(ForgeAssets.ValheimMaterialTag, false);
                     if (!string.IsNullOrEmpty(wanted))
                     {
                         if (vanilla.TryGetValue(wanted, out var original))

@@ -263,8 +263,8 @@ public sealed class ForgeStand : MonoBehaviour, Hoverable, Interactable
             FirstLookedAt?.Invoke();
         }
 
-        if (IsMounted(stand)) return TextStyle.L(TextStyle.Colored("orange", ItemPrefabs.SharedName(stand.Trophy)) + "\n" + ForgeStands.LeverText(stand.Lever));
+        if (IsMounted(stand)) return TextStyle.L(TextStyle.Colored(TextStyle.Orange, ItemPrefabs.SharedName(stand.Trophy)) + "\n" + ForgeStands.LeverText(stand.Lever));
 
-        return TextStyle.L("$foe_stand_name\n[" + TextStyle.Colored("yellow", "<b>$KEY_Use</b>") + "] $piece_itemstand_attach");
+        return TextStyle.L("$foe_stand_name\n[" + TextStyle.Colored(TextStyle.Yellow, "<b>$KEY_Use</b>") + "] $piece_itemstand_attach");
     }
 }

@@ -41,7 +41,7 @@ namespace ForgeOfEnchantment.Commands
             // A missing or unparsable rarity gives 1. Values are clamped, so 9 becomes 6 and 0
             // becomes 1.
             int rarity = args.Length > 1 && int.TryParse(args[1], out int r)
-                ? Mathf.Clamp(r, 1, 6) : 1;
+                ? Mathf.Clamp(r, RarityRoll.Lowest, RarityRoll.Highest) : RarityRoll.Lowest;
             var stack = player.GetInventory().AddItem(args[0], 1, rarity, 0, 0L, "", true, false);
             // A null stack covers both an unknown prefab and a full inventory, which is why one
             // message names both.
@@ -84,8 +84,8 @@ namespace ForgeOfEnchantment.Commands
 
             // Defaults to rarity 6, unlike foe_trophy, which defaults to 1.
             int rarity = args.Length > 1 && int.TryParse(args[1], out int r)
-                ? Mathf.Clamp(r, 1, 6)
-                : 6;
+                ? Mathf.Clamp(r, RarityRoll.Lowest, RarityRoll.Highest)
+                : RarityRoll.Highest;
             // The roll is entered as a percent and clamped, so 75 gives 0.75 and 150 gives 1.
             // Without the argument the roll is 1.
             float roll = args.Length > 2 && float.TryParse(args[2], out float x)

@@ -90,7 +90,7 @@ namespace ForgeOfEnchantment.Core
             string[] parts = entry.Split(':');
             if (parts.Length != 5 || parts[0].Length == 0 || parts[2].Length == 0) return false;
             if (!int.TryParse(parts[1], NumberStyles.None, CultureInfo.InvariantCulture, out int rarity) ||
-                rarity < 1)
+                rarity < RarityRoll.Lowest)
                 return false;
             if (!TryRoll(parts[3], out float roll)) return false;
             if (!int.TryParse(parts[4], NumberStyles.None, CultureInfo.InvariantCulture, out int scars)) return false;

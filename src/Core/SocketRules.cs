@@ -113,7 +113,7 @@ namespace ForgeOfEnchantment.Core
             // A null trophy counts as rarity 1. Quality is clamped to 1..6, so 0 becomes 1 and 9
             // becomes 6.
             int quality = trophy?.m_quality ?? 1;
-            return quality < 1 ? 1 : quality > 6 ? 6 : quality;
+            return quality < RarityRoll.Lowest ? RarityRoll.Lowest : quality > RarityRoll.Highest ? RarityRoll.Highest : quality;
         }
 
         public static string TrophyPrefabName(ItemDrop.ItemData trophy) => ItemPrefabs.Name(trophy);

@@ -11,7 +11,7 @@ namespace ForgeOfEnchantment.Core
         /// Rarity is clamped to 1..6. Example: Max 12 gives min 1 at rarity 1 and 6 at rarity 6.
         /// </summary>
         public static double Min(double max, int rarity) =>
-            max / 2.0 * Clamp(rarity) / 6.0;
+            max / 2.0 * Clamp(rarity) / RarityRoll.Highest;
 
         public static double Top(double max, int rarity) => 2.0 * Min(max, rarity);
 
@@ -29,6 +29,6 @@ namespace ForgeOfEnchantment.Core
             return (min + min * Curve(roll)) * strength;
         }
 
-        private static int Clamp(int rarity) => Math.Max(1, Math.Min(6, rarity));
+        private static int Clamp(int rarity) => Math.Max(RarityRoll.Lowest, Math.Min(RarityRoll.Highest, rarity));
     }
 }

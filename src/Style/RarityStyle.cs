@@ -1,4 +1,5 @@
 using System.Linq;
+using ForgeOfEnchantment.Core;
 using UnityEngine;
 
 namespace ForgeOfEnchantment.Style;
@@ -36,7 +37,7 @@ public static class RarityStyle
     /// <summary>
     /// Out-of-range rarity uses the nearest end, so 0 reads entry 1 and 9 reads entry 6.
     /// </summary>
-    private static int Clamp(int rarity) => Mathf.Clamp(rarity, 1, 6);
+    private static int Clamp(int rarity) => Mathf.Clamp(rarity, RarityRoll.Lowest, RarityRoll.Highest);
 
     private static Color Saturated(Color color)
     {

@@ -211,7 +211,7 @@ namespace ForgeOfEnchantment.UI
             {
                 // A kind counts if any row with this name fits any of its items; the count tells a
                 // full fit from a partial one.
-                int fit = kind.Items.Count(item => sameName.Any(row => EffectPool.Fits(row, item, 6)));
+                int fit = kind.Items.Count(item => sameName.Any(row => EffectPool.Fits(row, item, RarityRoll.Highest)));
                 if (fit == 0) continue;
 
                 string name = kind.Label;
@@ -259,7 +259,7 @@ namespace ForgeOfEnchantment.UI
             List<KeyValuePair<int, string>> spans = new List<KeyValuePair<int, string>>();
             // Rarities run 1 to 6, the same range TrophiesPage lists; each span is the lowest and
             // highest value for a base of 100, as whole percents.
-            for (int rarity = 1; rarity <= 6; rarity++)
+            for (int rarity = RarityRoll.Lowest; rarity <= RarityRoll.Highest; rarity++)
                 spans.Add(new KeyValuePair<int, string>(rarity,
                     ValueMath.Min(100d, rarity).ToString("0") + "–" + ValueMath.Top(100d, rarity).ToString("0") + " %"));
             return spans;
@@ -318,7 +318,7 @@ namespace ForgeOfEnchantment.UI
         private static string TrophiesPage()
         {
             List<string> rarities = new List<string>();
-            for (int rarity = 1; rarity <= 6; rarity++) rarities.Add(TextStyle.L(RarityStyle.ColoredName(rarity)));
+            for (int rarity = RarityRoll.Lowest; rarity <= RarityRoll.Highest; rarity++) rarities.Add(TextStyle.L(RarityStyle.ColoredName(rarity)));
 
             return TextStyle.L("$foe_codex_trophies_intro") + "\n\n" +
                    TextStyle.Heading("$foe_codex_rarities") + string.Join("  ·  ", rarities) + "\n\n" +
@@ -457,7 +457,7 @@ namespace ForgeOfEnchantment.UI
         /// </summary>
         private static string EffectsPage() => TextStyle.L("$foe_codex_effects_intro") + "\n\n" +
                    TextStyle.Heading("$foe_codex_effects_values") +
-                   TextStyle.L("$foe_codex_effects_values_body", TextStyle.L(RarityStyle.ColoredName(6)))
+                   TextStyle.L("$foe_codex_effects_values_body", TextStyle.L(RarityStyle.ColoredName(RarityRoll.Highest)))
                    + " " + TextStyle.L("$foe_codex_effects_values_note");
 
         /// <summary>

@@ -417,7 +417,7 @@ namespace ForgeOfEnchantment.UI
             texts.gameObject.AddComponent<LayoutElement>().flexibleWidth = 1f;
             string name = effect.Name;
             // A rarity note is shown only for effects whose minimum rarity is above 1.
-            if (effect.MinRarity > 1) name += $"   <size=80%>{Compendium.FromRarity(effect.MinRarity)}</size>";
+            if (effect.MinRarity > RarityRoll.Lowest) name += $"   <size=80%>{Compendium.FromRarity(effect.MinRarity)}</size>";
             Text(texts, template, name, template.fontSize, TextAlignmentOptions.TopLeft);
             Text(texts, template, TextStyle.Colored(TextStyle.Description, effect.Description), template.fontSize * 0.8f, TextAlignmentOptions.TopLeft);
 

@@ -192,7 +192,7 @@ namespace ForgeOfEnchantment.UI
         /// <summary>
         /// A rarity of 6 or more counts as mythic; 5 is legendary.
         /// </summary>
-        static bool IsMythic(int rarity) => rarity >= 6;
+        static bool IsMythic(int rarity) => rarity >= RarityRoll.Highest;
         static Vector2 PauseFor(int rarity) => IsMythic(rarity) ? MythicPause : LegendaryPause;
 
         void Update()

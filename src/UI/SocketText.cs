@@ -81,7 +81,7 @@ namespace ForgeOfEnchantment.UI
         /// </summary>
         public static bool IsTopRoll(int rarity, float roll)
         {
-            return rarity > 1 && ValueMath.Curve(roll) > RollTopAbove;
+            return rarity > RarityRoll.Lowest && ValueMath.Curve(roll) > RollTopAbove;
         }
 
         /// <summary>
@@ -136,7 +136,7 @@ namespace ForgeOfEnchantment.UI
         {
             EffectDefinition definition = ForgeCatalog.Current.FindEffect(pick.EffectId);
             // Shows only the high end of the rarity-6 range.
-            if (definition == null || !SocketEffects.TryRange(pick, 6, ForgeCatalog.Current, out _, out var high)) return "";
+            if (definition == null || !SocketEffects.TryRange(pick, RarityRoll.Highest, ForgeCatalog.Current, out _, out var high)) return "";
             return Sign(definition) + Format(definition.Unit, high);
         }
 
@@ -179,7 +179,7 @@ namespace ForgeOfEnchantment.UI
             HashSet<string> taken = SocketEffects.TakenKeys(ItemSockets.Read(item), catalog);
             // With no trophy held, rarity 6 is used, no group is favored and spans show the full
             // rarity 1–6 range.
-            int rarity = trophy != null ? SocketRules.Rarity(trophy) : 6;
+            int rarity = trophy != null ? SocketRules.Rarity(trophy) : RarityRoll.Highest;
             HuntGroup? lean = trophy != null && catalog.TryGetHuntGroup(SocketRules.TrophyPrefabName(trophy), out HuntGroup group) ? group : (HuntGroup?)null;
             Dictionary<string, PoolEntry> byLabel = new Dictionary<string, PoolEntry>();
 
@@ -187,7 +187,7 @@ namespace ForgeOfEnchantment.UI
             {
                 // Effects that cannot fit even at rarity 6 are left out entirely. Effects that fit
                 // only at a higher rarity than the trophy's are listed as Unavailable.
-                if (!EffectPool.Fits(effect, traits, 6)) continue;
+                if (!EffectPool.Fits(effect, traits, RarityRoll.Highest)) continue;
                 PoolState state = !EffectPool.IsTaken(effect, traits, taken) && EffectPool.Fits(effect, traits, rarity)
                     ? (lean.HasValue && effect.Home == lean
                         ? PoolState.Favored
@@ -225,8 +225,8 @@ namespace ForgeOfEnchantment.UI
             EffectDefinition definition = ForgeCatalog.Current.FindEffect(pick.EffectId);
             // Low comes from rarity 1 and high from rarity 6. If either lookup fails, the result
             // is empty rather than a one-sided range.
-            if (definition == null || !SocketEffects.TryRange(pick, 1, ForgeCatalog.Current, out var low, out _) ||
-                !SocketEffects.TryRange(pick, 6, ForgeCatalog.Current, out _, out var high)) return "";
+            if (definition == null || !SocketEffects.TryRange(pick, RarityRoll.Lowest, ForgeCatalog.Current, out var low, out _) ||
+                !SocketEffects.TryRange(pick, RarityRoll.Highest, ForgeCatalog.Current, out _, out var high)) return "";
             return Sign(definition) + Number(low) + "–" + Format(definition.Unit, high);
         }
 
